@@ -1,0 +1,6 @@
+using System;
+
+namespace GALTENEX.Optimization.IOS.COM
+{
+    public delegate void FindCheckDeviceHandle(IntPtr handle);
+}

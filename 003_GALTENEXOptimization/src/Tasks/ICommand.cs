@@ -1,0 +1,7 @@
+namespace GALTENEX.Optimization.Tasks
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZALRELIN.Common
+{
+    public enum StretchSizeMode
+    {
+        Normal,
+        Stretch,
+        Center,
+        Zoom,
+        PanScan,
+    }
+}

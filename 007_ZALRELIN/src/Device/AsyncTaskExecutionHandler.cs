@@ -1,0 +1,3 @@
+namespace ZALRELIN.Device {
+    public delegate bool AsyncTaskExecutionHandler(IAsyncTaskExecution sender, object userState);
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace ZALRELIN.Device {
+    /// <summary>
+    /// 封装一个具有 一个参数 并返回 TResult 参数指定的类型的值的方法。
+    /// </summary>
+    /// <typeparam name="T1">
+    /// 此委托封装的方法的参数类型。
+    /// </typeparam>
+    /// <typeparam name="TResult">
+    /// 此委托封装的方法的返回值类型。
+    /// </typeparam>
+    /// <param name="arg1">
+    /// 此委托封装的方法的参数。
+    /// </param>
+    /// <returns>
+    /// TResult 参数所表示的类型。
+    /// </returns>
+    public delegate TResult Func<in T1, out TResult> (T1 arg1);
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+	public interface IAsyncReadLineTask : IAsyncTask
+	{
+        event AsyncTaskReadLineEventHandler NewOutputLine;
+    }
+}

@@ -1,0 +1,4 @@
+namespace ZALRELIN.Device
+{
+    public delegate void ICancelEventHandler(object sender, ICancelEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+    public interface IMobileAssignable
+    {
+        void Assign(object source);
+    }
+}

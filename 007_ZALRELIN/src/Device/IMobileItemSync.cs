@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+    public interface IMobileItemSync
+    {
+        IAsyncTask Save(SyncItemCompletedHandler completed, object userState);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+    public interface IMobileListSync : IMobileSync
+    {
+        IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+    public interface IMobileSync : IMobileReadSync, IMobileWriteSync
+    {
+        MobileSyncMethods SupportSyncMethods { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device
+{
+    public interface IParallelAsyncTaskScheduler : IAsyncTaskScheduler
+    {
+        int MaxParallelTaskCount { get; set; }
+    }
+}

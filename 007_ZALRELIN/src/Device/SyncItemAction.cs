@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+	public enum SyncItemAction
+	{
+        None,
+		Add,
+		Delete,
+		Change
+	}
+}

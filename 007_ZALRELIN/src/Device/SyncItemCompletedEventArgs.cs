@@ -1,0 +1,4 @@
+namespace ZALRELIN.Device
+{
+    public delegate void SyncItemCompletedHandler(object sender, SyncItemCompletedEventArgs e);
+}

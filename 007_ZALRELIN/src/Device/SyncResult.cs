@@ -1,0 +1,15 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+	public enum SyncResult
+	{
+		Unknown,
+		Success,
+		Failure,
+		[Obsolete]
+		Failed = Failure,
+        Timeout,
+        Cancelled
+    }
+}

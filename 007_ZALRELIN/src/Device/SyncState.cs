@@ -1,0 +1,11 @@
+namespace ZALRELIN.Device
+{
+	public enum SyncState
+	{
+		None,
+		Loading,
+		Loaded,
+        Saving,
+        Error
+    }
+}

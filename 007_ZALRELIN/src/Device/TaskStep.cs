@@ -1,0 +1,9 @@
+using ZALRELIN.Common;
+
+namespace ZALRELIN.Device
+{
+    public enum TaskStep
+	{
+		Unknown
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZALRELIN.Tasks.Download
+{
+    public interface IDownloadFileTaskEventArgs
+    {
+        IDownloadFileTask Task { get; }
+    }
+}
