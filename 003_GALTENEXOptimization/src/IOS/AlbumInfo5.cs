@@ -2,6 +2,11 @@ namespace GALTENEX.Optimization.IOS
 {
     public class AlbumInfo5 : AlbumInfo
     {
+        public enum AlbumKindTypes
+        {
+            kLibAlbumKindType = 1550
+        }
+
         private byte[] uid;
         private int keyPhoto;
         public int kind;

@@ -13,7 +13,8 @@ namespace GALTENEX.Optimization.IOS.COM
     public enum SmsType
     {
         Sms = 0,
-        iMessage = 1
+        iMessage = 1,
+        SYSTEM_SMS
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

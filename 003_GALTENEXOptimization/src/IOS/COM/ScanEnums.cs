@@ -1,0 +1,12 @@
+namespace GALTENEX.Optimization.IOS.COM
+{
+    public enum ChatType
+    {
+    }
+
+    public enum CalendarOrReminderType
+    {
+        Calendar,
+        Reminder
+    }
+}
