@@ -73,6 +73,13 @@ namespace GALTENEX.Optimization.IOS
         AppNeed
     }
 
+    public enum AppUser
+    {
+        User,
+        System,
+        Any
+    }
+
     public enum DeviceConnectAction
     {
         Connection,

@@ -44,6 +44,11 @@ namespace GALTENEX.Optimization.IOS
     {
     }
 
+    public enum MediaAttributes
+    {
+        CanModify
+    }
+
     public enum ThumbSizeMode
     {
         Fit,
