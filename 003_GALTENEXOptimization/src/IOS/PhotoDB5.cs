@@ -98,7 +98,6 @@ namespace GALTENEX.Optimization.IOS
             bool result = this.photoDao.DeletePhoto(id);
             if (progress != null)
             {
-                progress.OnProgress(100);
                 progress.FireComplete();
             }
             return result;
