@@ -134,7 +134,7 @@ namespace DataEraser
 
 			} else if (action == DeviceConnectAction.Disconnect) {
 				if (EraserCmd.ToLower ().Equals (EraserAllCmd.ToLower ())) {
-					if (control.FullEraserObject.CurrentStepKind != EraseDataStep.MEFillData) {
+					if ((int)control.FullEraserObject.CurrentStepKind != (int)EraseDataStep.MEFillData) {
 						ConnectCount = 0;
 					}
 				} else if (EraserCmd.ToLower ().Equals (EraserPrivacyCmd.ToLower ())) {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Text;
-using GALTENEX.Optimization.IOS.libimobiledevice;
 using GALTENEX.Serialization;
 
 namespace GALTENEX.Optimization.IOS

@@ -5,11 +5,7 @@ using System.Data;
 using System.IO;
 using System.Data.SQLite;
 
-using GALTENEX.Utility;
-using GALTENEX.Optimization.BackupExtract;
-using GALTENEX.Optimization.IOSBackup;
 using ZALRELIN.Common.Data;
-using WUL.IO;
 using WUL.Localization;
 using WUL;
 

@@ -3,10 +3,8 @@ using System;
 namespace GALTENEX.Optimization.IOS
 {
     using GALTENEX.Optimization.IOS.COM;
-    using GALTENEX.Optimization.Int;
     using ICSharpCode.SharpZipLib.Zip;
     using GALTENEX.Optimization.Tasks;
-    using GALTENEX.File.Helper;
     public class ControlManger
     {
         private SafeIOSDevice devicemanger;

@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using GALTENEX.Optimization.Tasks;
 using GALTENEX.Optimization.IOS.COM;
+using GALTENEX.Optimization.IOS.Interop;
 
 using System.Diagnostics;
 

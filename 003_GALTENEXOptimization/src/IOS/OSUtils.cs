@@ -2,6 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using GALTENEX.Common;
+using ZALRELIN.Common;
+using static GALTENEX.Common.OSUtils;
 
 namespace GALTENEX.Optimization.IOS
 {

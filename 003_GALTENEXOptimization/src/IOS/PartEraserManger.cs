@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GALTENEX.Optimization.Tasks;
-using GALTENEX.WipeData;
 using GALTENEX.Optimization;
-using GALTENEX.ClearUp;
-using GALTENEX.Sync;
 using System.Collections;
 using System.ComponentModel;
 using System.Diagnostics;
-using GALTENEX.Optimization.WindowsDevice;
 namespace GALTENEX.Optimization.IOS
 {
     public class PartEraserManger

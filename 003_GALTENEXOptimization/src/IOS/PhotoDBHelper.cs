@@ -6,6 +6,7 @@ using GALTENEX.Optimization.Tasks;
 using System.Data.SQLite;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using ZALRELIN.Device;
 
 namespace GALTENEX.Optimization.IOS
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using GALTENEX.Common.Data;
 using System.Xml.Serialization;
-using System.Serialization;
 
 namespace GALTENEX.Optimization.IOS
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 
-using GALTENEX.Optimization.Int;
 using GALTENEX.Optimization.Tasks;
-using GALTENEX.Optimization.DBHelper;
-using ICEDB;
 using GALTENEX.Optimization.IOS.COM;
 
 namespace GALTENEX.Optimization.IOS

@@ -7,7 +7,6 @@ namespace GALTENEX.Optimization.IOS
 {
     using GALTENEX.Optimization.Tasks;
     using System.Threading;
-    using GALTENEX.File.Helper;
     public class WipeMedia
     {
         private SmartDevice iPhoneDev;

@@ -6,7 +6,6 @@ using GALTENEX.Optimization.Tasks;
 namespace GALTENEX.Optimization.IOS
 {
     using GALTENEX.Optimization.Tasks;
-    using GALTENEX.File.Helper;
     public class WipePhoto
     {
         private SmartDevice iPhoneDev;

@@ -1,5 +1,6 @@
 using System;
 using GALTENEX.Optimization.IOS.COM;
+using GALTENEX.Optimization.IOS.Interop;
 using GALTENEX.Optimization.Tasks;
 namespace GALTENEX.Optimization.IOS
 {

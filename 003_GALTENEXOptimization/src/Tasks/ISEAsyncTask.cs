@@ -30,6 +30,11 @@ namespace GALTENEX.Optimization.Tasks
     {
         void FireComplete();
 
+        /// <summary>
+        /// Reports the progress; true when the user aborted.
+        /// </summary>
+        bool Async(int percent);
+
         bool UserAbort { get; }
 
          Object SyncRoot { get; }

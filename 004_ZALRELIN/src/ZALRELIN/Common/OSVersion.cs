@@ -28,7 +28,8 @@ namespace ZALRELIN.Common
         Win8,
         Win81,
         Win10,
-        WinNewer
+        WinNewer,
+        UnknownNew = WinNewer
     }
 
     public enum OSBits

@@ -6,6 +6,7 @@ using System.Text;
 using System.Collections.Generic;
 using GALTENEX.Common.Data;
 using GALTENEX.Serialization;
+using ZALRELIN.Serialization;
 using System.Threading;
 using GALTENEX.Optimization.IOS;
 using System.IO;
@@ -216,7 +217,7 @@ namespace GALTENEX.Common.Data
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ResultCode == SQLiteErrorCode.NotADatabase && !string.IsNullOrEmpty(password))//原来没有设置过密码
+                    if (ex.ResultCode == SQLiteErrorCode.NotADb && !string.IsNullOrEmpty(password))//原来没有设置过密码
                     {
                         connection = OpenAndSetPassword(src, password, pooling);
                         continue;

@@ -1,0 +1,4 @@
+namespace GALTENEX.Common
+{
+    public delegate void AsyncExecuteCompletedEventHandler(object sender, AsyncExecuteCompletedEventArgs e);
+}

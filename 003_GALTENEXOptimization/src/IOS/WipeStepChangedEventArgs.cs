@@ -1,0 +1,31 @@
+using System;
+
+namespace GALTENEX.Optimization.IOS
+{
+    public delegate void WipeStepChangedEventHandler(object sender, WipeStepChangedEventArgs e);
+
+    public class WipeStepChangedEventArgs : EventArgs
+    {
+        private readonly WipeStep oldStep;
+        private readonly WipeStep step;
+
+        public WipeStepChangedEventArgs(WipeStep oldStep, WipeStep step)
+        {
+            this.oldStep = oldStep;
+            this.step = step;
+        }
+
+        public WipeStep OldStep
+        {
+            get { return oldStep; }
+        }
+
+        /// <summary>
+        /// The step the wipe has entered.
+        /// </summary>
+        public WipeStep Step
+        {
+            get { return step; }
+        }
+    }
+}

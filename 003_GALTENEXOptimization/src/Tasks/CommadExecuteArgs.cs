@@ -1,0 +1,8 @@
+using System;
+
+namespace GALTENEX.Optimization.Tasks
+{
+    public class CommadExecuteArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+
+namespace GALTENEX.Optimization.Tasks
+{
+    public class SESyncCompletedEventArgs : EventArgs
+    {
+        private readonly object userState;
+        private readonly SESyncResult result;
+        private readonly int errorCode;
+        private readonly string errorText;
+
+        public SESyncCompletedEventArgs(object userState, SESyncResult result, int errorCode, string errorText)
+        {
+            this.userState = userState;
+            this.result = result;
+            this.errorCode = errorCode;
+            this.errorText = errorText;
+        }
+
+        public object UserState
+        {
+            get { return userState; }
+        }
+
+        public SESyncResult Result
+        {
+            get { return result; }
+        }
+
+        public int ErrorCode
+        {
+            get { return errorCode; }
+        }
+
+        public string ErrorText
+        {
+            get { return errorText; }
+        }
+    }
+}

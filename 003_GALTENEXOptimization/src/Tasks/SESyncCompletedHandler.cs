@@ -1,0 +1,4 @@
+namespace GALTENEX.Optimization.Tasks
+{
+    public delegate void SESyncCompletedHandler(object sender, SESyncCompletedEventArgs e);
+}
