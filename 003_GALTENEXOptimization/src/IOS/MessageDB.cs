@@ -6,6 +6,7 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Data.SQLite;
 using ZALRELIN.Serialization;
+using GALTENEX.Serialization;
 using GALTENEX.Optimization.Tasks;
 using GALTENEX.Optimization.IOS.COM;
 namespace GALTENEX.Optimization.IOS

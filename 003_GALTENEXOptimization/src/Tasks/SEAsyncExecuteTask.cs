@@ -51,6 +51,15 @@ namespace GALTENEX.Optimization.Tasks
             OnComplete(EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Ends the task as Success or Failed.
+        /// </summary>
+        public void FireComplete(bool success)
+        {
+            syncResult = success ? SESyncResult.Success : SESyncResult.Failed;
+            FireComplete();
+        }
+
         protected virtual void OnComplete(EventArgs e)
         {
             try

@@ -129,7 +129,6 @@ namespace GALTENEX.Common.Data
                 Command.CommandText = commandText;
                 Command.CommandTimeout = 60;
                 if (p != null) Command.Parameters.AddRange(p);
-                Command.Prepare();
             }
 
             public void Dispose()

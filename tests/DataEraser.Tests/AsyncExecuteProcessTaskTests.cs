@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using GALTENEX.Common;
+using Xunit;
+
+namespace DataEraser.Tests
+{
+	// Part 003: job L9 (AsyncExecuteProcessTask: run a process, line by line).
+	public class AsyncExecuteProcessTaskTests
+	{
+		private static ProcessStartInfo Shell(string script)
+		{
+			return new ProcessStartInfo("/bin/sh", "-c \"" + script + "\"");
+		}
+
+		[Fact]
+		public void EveryLineArrivesAndTheTaskSucceeds()
+		{
+			var lines = new List<string>();
+			var task = new AsyncExecuteProcessTask(null, null);
+			task.NewOutputLine += (s, e) => { lock (lines) { lines.Add(e.Result); } };
+			task.Start(false, Shell("echo one; echo two 1>&2; echo three"));
+
+			Assert.True(task.WaitDone(20000));
+			Assert.True(task.IsSuccessCompleted);
+			// the process may end before its last lines are read
+			for (int i = 0; i < 100 && lines.Count < 3; i++) Thread.Sleep(50);
+			lock (lines) { Assert.Equal(new[] { "one", "three", "two" }, lines.OrderBy(l => l)); }
+		}
+
+		[Fact]
+		public void ASynchronousStartReadsOutputAndErrorOnWait()
+		{
+			var task = new AsyncExecuteProcessTask(null, null);
+			task.Start(true, Shell("echo out; echo err 1>&2; exit 3"));
+
+			Assert.True(task.WaitDone(20000));
+			Assert.Contains("out", task.ResultStr);
+			Assert.Contains("err", task.ResultStr);
+			Assert.Equal(task.ResultStr, task.Result);
+		}
+
+		[Fact]
+		public void AProgramThatCannotStartFailsTheTask()
+		{
+			AsyncExecuteCompletedEventArgs executed = null;
+			var task = new AsyncExecuteProcessTask((s, e) => executed = e, null);
+			task.Start(false, new ProcessStartInfo("/nonexistent/program"));
+
+			Assert.True(task.WaitDone(20000));
+			Assert.False(task.IsSuccessCompleted);
+			Assert.NotNull(task.Error);
+			Assert.Same(task.Error, executed.Error);
+		}
+	}
+}
