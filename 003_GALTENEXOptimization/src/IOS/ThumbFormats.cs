@@ -912,6 +912,36 @@ namespace GALTENEX.Optimization.IOS
 
 			return true;
 		}
+
+
+        /// <summary>
+        /// Writes thumbnail number index of a thumbnail file (blocks of thumbFormat) as a BMP to destStream,
+        /// and leaves destStream at the image's start; false when the file has no such block.
+        /// </summary>
+        public static bool CreateThumnail(Stream destStream, ThumbFormat thumbFormat, string thumbPath, int index)
+        {
+            if (destStream == null || thumbFormat == null || index < 0 || !File.Exists(thumbPath))
+            {
+                return false;
+            }
+            using (Stream srcStream = File.OpenRead(thumbPath))
+            {
+                ThumbNode thumbNode = new ThumbNode();
+                thumbNode.offset = thumbFormat.BlockLength * index;
+                thumbNode.size = thumbFormat.BlockLength;
+                if ((long)thumbNode.offset + thumbNode.size > srcStream.Length)
+                {
+                    return false;
+                }
+                long start = destStream.Position;
+                if (!ReadPhotoThumbData(srcStream, destStream, thumbNode, thumbFormat, true))
+                {
+                    return false;
+                }
+                destStream.Position = start;
+                return true;
+            }
+        }
         
         private static bool IsExistThumbFile(string thumbPath1, string thumbPath2, SmartFileSystem fileSystem)
         {
