@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using GALTENEX.Serialization;
 
 
 
