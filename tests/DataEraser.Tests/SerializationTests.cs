@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Serialization;
+using GALTENEX.Serialization;
+using Xunit;
+using ZALRELIN.Serialization;
+
+namespace DataEraser.Tests
+{
+	public enum SampleMode { None, Fill, [XmlEnum("wipe")] Wipe }
+
+	public class SampleInner
+	{
+		public string Path;
+		public int Size;
+	}
+
+	public class SampleItem
+	{
+		[XmlKey]
+		public int Id;
+		[XmlAttribute("name")]
+		public string Name;
+		public int Count;
+		public SampleMode Mode;
+		public SampleInner Inner;
+	}
+
+	public class SampleRecord
+	{
+		public string Name;
+		public long Length;
+		public SampleMode Mode;
+		public byte[] Hash;
+		public List<string> Tags;
+		public SampleInner Inner;
+	}
+
+	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
+	public class SerializationTests
+	{
+		[Fact]
+		public void PListSerializerRoundTripsThroughBinaryPlist()
+		{
+			var record = new SampleRecord
+			{
+				Name = "IMG_0001.JPG", Length = 5000000000L, Mode = SampleMode.Fill, Hash = new byte[] { 1, 2, 3 },
+				Tags = new List<string> { "camera", "roll" }, Inner = new SampleInner { Path = "DCIM/100APPLE", Size = 42 },
+			};
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, record);
+			Assert.Equal("Fill", dict["Mode"]);
+
+			NSPropertyList plist = PListHelper.PropFromPlist(PListHelper.ToPlist(dict));
+			var back = (SampleRecord)serializer.Deserialize(plist.ContentDict, typeof(SampleRecord));
+			Assert.Equal("IMG_0001.JPG", back.Name);
+			Assert.Equal(5000000000L, back.Length);
+			Assert.Equal(SampleMode.Fill, back.Mode);
+			Assert.Equal(new byte[] { 1, 2, 3 }, back.Hash);
+			Assert.Equal(new[] { "camera", "roll" }, back.Tags);
+			Assert.Equal("DCIM/100APPLE", back.Inner.Path);
+			Assert.Equal(42, back.Inner.Size);
+		}
+
+		[Fact]
+		public void ChangesKeepKeyMembers()
+		{
+			var before = new SampleItem { Id = 9, Name = "a", Count = 1 };
+			var after = new SampleItem { Id = 9, Name = "b", Count = 1 };
+
+			var plistSerializer = new PListSerializer();
+			var changes = new NSDictionary();
+			plistSerializer.Serialize(changes, typeof(SampleItem), after, before);
+			Assert.Equal(new[] { "Id", "name" }, changes.Keys);
+			Assert.Equal(new[] { "name" }, plistSerializer.GetChanges(before, after).Keys);
+
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			new SimpleXmlSerializer().SerializeToNewChild(root, typeof(SampleItem), after, before);
+			Assert.Equal("<SampleItem name=\"b\"><Id>9</Id></SampleItem>", root.InnerXml);
+		}
+
+		[Fact]
+		public void SimpleXmlSerializerRoundTrips()
+		{
+			var item = new SampleItem { Id = 3, Name = "Notes", Count = 12, Mode = SampleMode.Wipe, Inner = new SampleInner { Path = "x/y", Size = 7 } };
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, item);
+			Assert.Equal("Notes", element.GetAttribute("name"));
+			Assert.Equal("wipe", XmlUtils.GetChildNodeInnerText(element, "Mode"));
+
+			var back = (SampleItem)serializer.Deserialize(element, typeof(SampleItem));
+			Assert.Equal(3, back.Id);
+			Assert.Equal("Notes", back.Name);
+			Assert.Equal(12, back.Count);
+			Assert.Equal(SampleMode.Wipe, back.Mode);
+			Assert.Equal("x/y", back.Inner.Path);
+			Assert.Equal(7, back.Inner.Size);
+		}
+	}
+}
