@@ -145,7 +145,7 @@ namespace System
             return null;
         }
 
-        public static bool CharInArray(char ch, char[] array)
+        public static bool CharInArray(this char ch, char[] array)
         {
             foreach (char item in array)
             {

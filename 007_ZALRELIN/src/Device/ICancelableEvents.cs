@@ -1,4 +1,9 @@
 namespace ZALRELIN.Device
 {
     public delegate void ICancelEventHandler(object sender, ICancelEventArgs e);
+
+    public interface ICancelEventArgs
+    {
+        bool Cancel { get; set; }
+    }
 }

@@ -5,6 +5,7 @@ namespace ZALRELIN.Device
         None,
 		Add,
 		Delete,
-		Change
+		Change,
+		Modify = Change
 	}
 }

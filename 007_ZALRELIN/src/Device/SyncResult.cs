@@ -10,6 +10,7 @@ namespace ZALRELIN.Device
 		[Obsolete]
 		Failed = Failure,
         Timeout,
-        Cancelled
+        Cancelled,
+        Succeeded = Success
     }
 }

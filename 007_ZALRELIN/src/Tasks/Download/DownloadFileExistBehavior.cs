@@ -20,6 +20,7 @@ namespace ZALRELIN.Tasks.Download
         /// <summary>
         /// 采用新的文件名保存下载文件。
         /// </summary>
-        Rename
+        Rename,
+        SimpleSkip = ExistSkip
     }
 }

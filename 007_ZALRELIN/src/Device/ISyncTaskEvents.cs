@@ -1,0 +1,8 @@
+namespace ZALRELIN.Device
+{
+    public interface ISyncTaskEvents
+    {
+        event SyncCompletedHandler Completed;
+        event CancelableProgressChangedEventHandler ProgressChanged;
+    }
+}
