@@ -12,7 +12,7 @@ namespace DataEraser.Tests
 	{
 		private static ProcessStartInfo Shell(string script)
 		{
-			return new ProcessStartInfo("/bin/sh", "-c \"" + script + "\"");
+			return new ProcessStartInfo("/bin/sh", "-c \"" + script + "\"") { UseShellExecute = false };
 		}
 
 		[Fact]
