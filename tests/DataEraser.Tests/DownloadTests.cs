@@ -121,7 +121,7 @@ namespace DataEraser.Tests
 
 			task.Restart();
 			Assert.True(task.WaitDone(20000), task.ErrorText);
-			Assert.Equal("bytes=" + kept + "-", lastRange.Substring(0, 7 + kept.ToString().Length));
+			Assert.StartsWith("bytes=" + kept + "-", lastRange);
 			Assert.Equal(content, File.ReadAllBytes(Target("b.bin")));
 		}
 
