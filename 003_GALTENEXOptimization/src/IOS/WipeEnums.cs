@@ -84,6 +84,7 @@ namespace GALTENEX.Optimization.IOS
         MsgAttach,
         Restore,
         MEPartWipeRestore = Restore,
+        // the full erase's step whose reboot (after the settings restore) comes before the fill
         MEFillData = (int)WipeFullKind.SystemSetting,
         ImportPhotoLibrary = 2011,
         MEPartWipePhoto = ImportPhotoLibrary,
