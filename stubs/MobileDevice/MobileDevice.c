@@ -36,7 +36,7 @@
 
 /* ---------------- CoreFoundation ---------------- */
 
-enum { CF_STRING = 7, CF_NUMBER = 22, CF_BOOLEAN = 21, CF_DATA = 20 };
+enum { CF_STRING = 7, CF_NUMBER = 22, CF_BOOLEAN = 21 };
 
 typedef struct cf_object {
 	int type;
@@ -47,8 +47,8 @@ typedef struct cf_object {
 
 static cf_object cf_true = { CF_BOOLEAN, 1 << 30, NULL, 1 };
 static cf_object cf_false = { CF_BOOLEAN, 1 << 30, NULL, 0 };
-const void *kCFBooleanTrue = &cf_true;
-const void *kCFBooleanFalse = &cf_false;
+static const void *kCFBooleanTrue = &cf_true;
+static const void *kCFBooleanFalse = &cf_false;
 
 static cf_object *cf_new(int type)
 {
@@ -68,8 +68,6 @@ static cf_object *cf_string(const char *text)
 unsigned long CFStringGetTypeID(void) { return CF_STRING; }
 unsigned long CFNumberGetTypeID(void) { return CF_NUMBER; }
 unsigned long CFBooleanGetTypeID(void) { return CF_BOOLEAN; }
-unsigned long CFDataGetTypeID(void) { return CF_DATA; }
-
 unsigned long CFGetTypeID(const void *ref)
 {
 	return ref ? (unsigned long)((const cf_object *)ref)->type : 0;
@@ -86,23 +84,11 @@ void CFRelease(const void *ref)
 	}
 }
 
-const void *CFRetain(const void *ref)
-{
-	if (ref)
-		((cf_object *)ref)->refs++;
-	return ref;
-}
-
 /* Only UTF-8 (and its ASCII subset) is produced by the callers. */
 const void *CFStringCreateWithCString(const void *allocator, const char *text, int encoding)
 {
 	(void)allocator; (void)encoding;
 	return text ? cf_string(text) : NULL;
-}
-
-const void *__CFStringMakeConstantString(const char *text)
-{
-	return cf_string(text);
 }
 
 /* Length in UTF-16 units, as CoreFoundation counts. */
@@ -133,17 +119,6 @@ int CFStringGetCString(const void *ref, char *buffer, long size, int encoding)
 		return 0;
 	strcpy(buffer, o->text);
 	return 1;
-}
-
-const void *CFNumberCreate(const void *allocator, int type, const void *value)
-{
-	cf_object *o = cf_new(CF_NUMBER);
-	(void)allocator;
-	if (type == 3 || type == 9) /* SInt32, Int */
-		o->number = *(const int32_t *)value;
-	else
-		o->number = *(const int64_t *)value;
-	return o;
 }
 
 int CFNumberGetValue(const void *ref, int type, void *value)
@@ -397,11 +372,13 @@ const void *AMDeviceCopyDeviceIdentifier(am_device *dev)
 	return id;
 }
 
+/* Connections and sessions are counted: each Connect / StartSession is undone by one
+   Disconnect / StopSession (several parts of the program talk to the device at once). */
 int AMDeviceConnect(am_device *dev)
 {
 	if (!device_ok(dev))
 		return AFC_ERROR;
-	dev->connected = 1;
+	__sync_fetch_and_add(&dev->connected, 1);
 	return 0;
 }
 
@@ -409,25 +386,21 @@ int AMDeviceDisconnect(am_device *dev)
 {
 	if (dev != &the_device)
 		return AFC_ERROR;
-	dev->connected = dev->session = 0;
+	if (__sync_fetch_and_sub(&dev->connected, 1) <= 0)
+		__sync_fetch_and_add(&dev->connected, 1);
 	return 0;
-}
-
-int AMDeviceIsPaired(am_device *dev)
-{
-	return device_ok(dev) ? 1 : 0;
 }
 
 int AMDeviceValidatePairing(am_device *dev)
 {
-	return device_ok(dev) && dev->connected ? 0 : AFC_ERROR;
+	return device_ok(dev) && dev->connected > 0 ? 0 : AFC_ERROR;
 }
 
 int AMDeviceStartSession(am_device *dev)
 {
-	if (!device_ok(dev) || !dev->connected)
+	if (!device_ok(dev) || dev->connected <= 0)
 		return AFC_ERROR;
-	dev->session = 1;
+	__sync_fetch_and_add(&dev->session, 1);
 	return 0;
 }
 
@@ -435,7 +408,8 @@ int AMDeviceStopSession(am_device *dev)
 {
 	if (dev != &the_device)
 		return AFC_ERROR;
-	dev->session = 0;
+	if (__sync_fetch_and_sub(&dev->session, 1) <= 0)
+		__sync_fetch_and_add(&dev->session, 1);
 	return 0;
 }
 
@@ -499,7 +473,7 @@ int AMDeviceSetValue(am_device *dev, const void *domain, const void *key, const 
 	plist_t facts;
 	int ok;
 	(void)domain;
-	if (!device_ok(dev) || !dev->session || !k || !v || k->type != CF_STRING || v->type != CF_STRING
+	if (!device_ok(dev) || dev->session <= 0 || !k || !v || k->type != CF_STRING || v->type != CF_STRING
 		|| strcmp(k->text, "DeviceName") != 0)
 		return AFC_ERROR;
 	facts = read_facts();
@@ -532,7 +506,7 @@ int AMDeviceSecureStartService(am_device *dev, const void *name, const void *opt
 	const cf_object *n = name;
 	int kind = 0;
 	(void)options;
-	if (!connection || !device_ok(dev) || !dev->session || !n || n->type != CF_STRING)
+	if (!connection || !device_ok(dev) || dev->session <= 0 || !n || n->type != CF_STRING)
 		return AFC_ERROR;
 	if (strcmp(n->text, "com.apple.afc") == 0)
 		kind = SVC_AFC;
@@ -667,7 +641,7 @@ static void remove_from_icon_state(plist_t node, const char *identifier)
 		for (uint32_t i = plist_array_get_size(node); i-- > 0;) {
 			plist_t item = plist_array_get_item(node, i);
 			if (plist_get_node_type(item) == PLIST_DICT
-				&& string_equals(plist_dict_get_item(item, "bundleIdentifier"), identifier))
+				&& string_equals(plist_dict_get_item(item, "displayIdentifier"), identifier))
 				plist_array_remove_item(node, i);
 			else
 				remove_from_icon_state(item, identifier);
@@ -937,15 +911,6 @@ int AFCFileRefSeek(afc_connection *afc, int64_t ref, int64_t offset, int whence)
 	return lseek(file->fd, offset, whence) < 0 ? afc_error() : 0;
 }
 
-int AFCFileRefTell(afc_connection *afc, int64_t ref, int64_t *position)
-{
-	afc_file *file = (afc_file *)(intptr_t)ref;
-	if (!afc || !file || !position)
-		return AFC_ERROR;
-	*position = lseek(file->fd, 0, SEEK_CUR);
-	return *position < 0 ? afc_error() : 0;
-}
-
 int AFCFlushData(afc_connection *afc, int64_t ref)
 {
 	afc_file *file = (afc_file *)(intptr_t)ref;
@@ -979,15 +944,6 @@ int AFCRemovePath(afc_connection *afc, const char *path)
 	else
 		result = (S_ISDIR(st.st_mode) ? rmdir(full) : unlink(full)) == 0 ? 0 : afc_error();
 	free(full);
-	return result;
-}
-
-int AFCRenamePath(afc_connection *afc, const char *from, const char *to)
-{
-	char *a = afc_path(afc, from), *b = afc_path(afc, to);
-	int result = (a && b) ? (rename(a, b) == 0 ? 0 : afc_error()) : AFC_ERROR;
-	free(a);
-	free(b);
 	return result;
 }
 
