@@ -66,6 +66,11 @@ namespace GALTENEX.Optimization.IOS
                 this.clearUpManager.Dispose();
                 this.clearUpManager = null;
             }
+            if (this.synchronizer != null)
+            {
+                this.synchronizer.Dispose();
+                this.synchronizer = null;
+            }
             this.wipeManager = null;
         }
     }
