@@ -24,11 +24,4 @@ namespace GALTENEX.Optimization.IOS
         public IntPtr dev_ptr;
         public NotificationMessage msg;
     }
-
-    /// <summary>A device in recovery or DFU mode, as the recovery callbacks receive it.</summary>
-    [StructLayout(LayoutKind.Sequential)]
-    public struct AmRecoveryDevice
-    {
-        public IntPtr dev_ptr;
-    }
 }
