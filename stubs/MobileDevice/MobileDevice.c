@@ -244,6 +244,7 @@ static int64_t facts_integer(plist_t facts, const char *key)
 }
 
 static int64_t used_bytes;
+static pthread_mutex_t used_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static int add_size(const char *path, const struct stat *st, int flag, struct FTW *ftw)
 {
@@ -259,18 +260,22 @@ static int64_t free_bytes(void)
 	int64_t total = facts_integer(facts, "TotalDiskCapacity");
 	plist_t apps = facts ? plist_dict_get_item(facts, "Apps") : NULL;
 	char *media = device_path("Media"), *domains = device_path("Domains");
+	int64_t used;
+	pthread_mutex_lock(&used_lock);
 	used_bytes = 0;
 	if (media)
 		nftw(media, add_size, 16, FTW_PHYS);
 	if (domains)
 		nftw(domains, add_size, 16, FTW_PHYS);
+	used = used_bytes;
+	pthread_mutex_unlock(&used_lock);
 	for (uint32_t i = 0; apps && i < plist_array_get_size(apps); i++)
-		used_bytes += facts_integer(plist_array_get_item(apps, i), "StaticDiskUsage");
+		used += facts_integer(plist_array_get_item(apps, i), "StaticDiskUsage");
 	free(media);
 	free(domains);
 	if (facts)
 		plist_free(facts);
-	return total > used_bytes ? total - used_bytes : 0;
+	return total > used ? total - used : 0;
 }
 
 /* ---------------- notifications ---------------- */
