@@ -7,7 +7,7 @@ using System.Text;
 namespace GALTENEX.Optimization.IOS
 {
     /// <summary>A file or folder on the device, as GetFileInfo reads it.</summary>
-    public struct DevFileInfo
+    public class DevFileInfo
     {
         public string Name;
         public long Size;
