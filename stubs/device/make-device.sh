@@ -13,6 +13,6 @@ rm -rf "$dest"
 mkdir -p "$dest"
 cp -R "$here/template/." "$dest/"
 find "$dest" -type f -name '*.sql' | while IFS= read -r f; do
-	sqlite3 "${f%.sql}" < "$f"
+	sqlite3 "${f%.sql}" < "$f" > /dev/null
 	rm -f "$f"
 done

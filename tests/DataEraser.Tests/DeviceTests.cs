@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GALTENEX.Optimization.IOS;
+using GALTENEX.Serialization;
+using Xunit;
+
+namespace DataEraser.Tests
+{
+    /// <summary>A fresh copy of the sample device (stubs/device) for the MobileDevice stand-in.</summary>
+    public static class SampleDevice
+    {
+        public const string Udid = "0123456789abcdef0123456789abcdef01234567";
+
+        public static string RepoRoot()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            while (!File.Exists(Path.Combine(dir.FullName, "DataEraser.slnx")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public static string Make()
+        {
+            string dest = Path.Combine(Path.GetTempPath(), "dataeraser-device-" + Guid.NewGuid().ToString("N"));
+            using (Process make = Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(RepoRoot(), "stubs/device/make-device.sh") + "\" \"" + dest + "\"") { UseShellExecute = false }))
+            {
+                make.WaitForExit();
+                Assert.Equal(0, make.ExitCode);
+            }
+            return dest;
+        }
+
+        /// <summary>Sets a boolean fact, replacing facts.plist at once as the stand-in reads it at any time.</summary>
+        public static void SetFact(string device, string key, bool value)
+        {
+            string path = Path.Combine(device, "facts.plist");
+            string text = Regex.Replace(File.ReadAllText(path), "(<key>" + key + "</key>\\s*)<(true|false)/>", "$1<" + (value ? "true" : "false") + "/>");
+            File.WriteAllText(path + ".new", text);
+            File.Replace(path + ".new", path, null);
+        }
+    }
+
+    /// <summary>P1, P2: the built DataEraser.exe started under Mono against the stand-in device.</summary>
+    public class ProgramStartTests
+    {
+        private readonly List<string> output = new List<string>();
+
+        private Process Start(string device, string udid, int argCount = 7)
+        {
+            string root = SampleDevice.RepoRoot();
+            string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
+            string exe = Path.Combine(root, "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
+            string work = Path.Combine(Path.GetTempPath(), "dataeraser-run-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(work);
+            string plist = Path.Combine(work, "cmd.plist");
+            File.WriteAllText(plist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>1000</integer></dict></plist>");
+            string[] args = { "x", "10.3.3", Path.Combine(work, "Backup"), Path.Combine(work, "Photos"), "1000", plist, udid };
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Take(argCount).Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            info.EnvironmentVariables["DATAERASER_DEVICE"] = device;
+            Process process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.output) this.output.Add(e.Data.Trim()); };
+            process.BeginOutputReadLine();
+            return process;
+        }
+
+        private int Count(string line)
+        {
+            lock (this.output)
+                return this.output.Count(l => l == line);
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(200))
+                if (condition())
+                    return true;
+            return condition();
+        }
+
+        private static void Stop(Process process)
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit(10000);
+        }
+
+        [Fact]
+        public void SixArgumentsPrintMinus999AndExit()
+        {
+            Process process = this.Start(SampleDevice.Make(), SampleDevice.Udid, 6);
+            Assert.True(process.WaitForExit(30000));
+            process.WaitForExit();
+            Assert.Equal(new[] { "-999" }, this.output);
+        }
+
+        [Fact]
+        public void FindMyiPhoneOnPrintsMinus37EachSecondUntilTheFactsTurnItOff()
+        {
+            string device = SampleDevice.Make();
+            SampleDevice.SetFact(device, "FindMyiPhone", true);
+            Process process = this.Start(device, SampleDevice.Udid);
+            try
+            {
+                Assert.True(WaitFor(() => this.Count("-37") >= 3, 30), "no -37 each second");
+                SampleDevice.SetFact(device, "FindMyiPhone", false);
+                Thread.Sleep(2000);
+                int afterOff = this.Count("-37");
+                Thread.Sleep(3000);
+                Assert.Equal(afterOff, this.Count("-37"));
+            }
+            finally
+            {
+                Stop(process);
+            }
+        }
+
+        [Fact]
+        public void LockedDevicePrintsMinus35()
+        {
+            string device = SampleDevice.Make();
+            SampleDevice.SetFact(device, "PasswordProtected", true);
+            Process process = this.Start(device, SampleDevice.Udid);
+            try
+            {
+                Assert.True(WaitFor(() => this.Count("-35") >= 2, 60), "no -35");
+                Assert.Equal(0, this.Count("-37"));
+            }
+            finally
+            {
+                Stop(process);
+            }
+        }
+
+        [Fact]
+        public void DeviceWithAnotherUdidIsIgnored()
+        {
+            string device = SampleDevice.Make();
+            SampleDevice.SetFact(device, "FindMyiPhone", true);
+            Process process = this.Start(device, "fedcba9876543210fedcba9876543210fedcba98");
+            try
+            {
+                Thread.Sleep(5000);
+                Assert.False(process.HasExited);
+                lock (this.output)
+                    Assert.Empty(this.output);
+            }
+            finally
+            {
+                Stop(process);
+            }
+        }
+    }
+
+    /// <summary>The device layer (003) against the stand-in: one device, subscribed once per test run.</summary>
+    public class DeviceLayerFixture
+    {
+        public DeviceLayerFixture()
+        {
+            this.Folder = SampleDevice.Make();
+            Environment.SetEnvironmentVariable("DATAERASER_DEVICE", this.Folder);
+            ManualResetEvent connected = new ManualResetEvent(false);
+            this.Listener = new Listener(SampleDevice.Udid);
+            this.Listener.Connect += (s, e) =>
+            {
+                if (e.ConnectionAction == DeviceConnectAction.Connect)
+                {
+                    this.Device = e.Device;
+                    connected.Set();
+                }
+            };
+            Assert.True(this.Listener.StartListen());
+            Assert.True(connected.WaitOne(10000));
+        }
+
+        public string Folder { get; private set; }
+
+        public Listener Listener { get; private set; }
+
+        public SmartDevice Device { get; private set; }
+    }
+
+    public class DeviceLayerTests : IClassFixture<DeviceLayerFixture>
+    {
+        private readonly DeviceLayerFixture fixture;
+
+        public DeviceLayerTests(DeviceLayerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void FileSystemMangerWritesReadsListsAndDeletesOverAfc()
+        {
+            byte[] data = { 1, 2, 3, 4, 5 };
+            string local = Path.GetTempFileName();
+            FileSystemManger fs = new FileSystemManger(this.fixture.Device);
+            Assert.True(fs.CreateDirectory("/Test/Sub"));
+            Assert.True(fs.ImportFileToDev(data, "/Test/Sub/a.bin"));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(this.fixture.Folder, "Media/Test/Sub/a.bin")));
+            Assert.Equal(new[] { "/Test/Sub" }, fs.GetDirectories("Test"));
+            Assert.Equal(new[] { "/Test/Sub/a.bin" }, fs.GetDirectoriesAllFiles("/Test"));
+            Assert.True(fs.ExportFileToPC("/Test/Sub/a.bin", local + ".out"));
+            Assert.Equal(data, File.ReadAllBytes(local + ".out"));
+            Assert.True(fs.DeleteDirectory("/Test", true));
+            Assert.False(fs.DirectoryExists("/Test"));
+            Assert.False(fs.ExportFileToPC("/Test/Sub/a.bin", local + ".missing"));
+            fs.Dispose();
+        }
+
+        [Fact]
+        public void InstallationProxyBrowseListsTheUserAppsAndUninstallRemovesOne()
+        {
+            SmartDevice device = this.fixture.Device;
+            Assert.True(device.StartSession());
+            try
+            {
+                using (Service service = new Service(device.deviceHandle))
+                {
+                    Assert.True(service.Create("com.apple.mobile.installation_proxy"));
+                    NSDictionary options = new NSDictionary { { "ApplicationType", "User" }, { "ReturnAttributes", new NSArray { "CFBundleIdentifier" } } };
+                    Assert.True(service.NetSend(PListHelper.ToPlist(new NSDictionary { { "Command", "Browse" }, { "ClientOptions", options } })));
+                    NSPropertyList reply;
+                    Assert.True(service.ReceivePacket(out reply));
+                    string[] ids = ((NSArray)reply.ContentDict["CurrentList"]).Cast<NSDictionary>().Select(d => (string)d["CFBundleIdentifier"]).ToArray();
+                    Assert.Equal(new[] { "com.example.traveldiary", "com.example.chessclock" }, ids);
+                    Assert.True(service.ReceivePacket(out reply));
+                    Assert.Equal("Complete", reply.ContentDict["Status"]);
+
+                    Assert.True(service.NetSend(PListHelper.ToPlist(new NSDictionary { { "Command", "Uninstall" }, { "ApplicationIdentifier", "com.example.chessclock" } })));
+                    do
+                    {
+                        Assert.True(service.ReceivePacket(out reply));
+                    }
+                    while (reply.ContentDict.TryGetValue("Status", string.Empty) != "Complete");
+                    Assert.DoesNotContain("com.example.chessclock", File.ReadAllText(Path.Combine(this.fixture.Folder, "facts.plist")));
+                }
+            }
+            finally
+            {
+                device.StopSession();
+            }
+        }
+    }
+}
