@@ -160,7 +160,11 @@ namespace DataEraser.Tests
         }
     }
 
-    /// <summary>The device layer (003) against the stand-in: one device, subscribed once per test run.</summary>
+    /// <summary>
+    /// The device layer (003) against the stand-in: one device for the whole test run, as the stand-in
+    /// takes one notification subscription per process and DATAERASER_DEVICE is process-wide.
+    /// Tests that need a SmartDevice join [Collection("Device")].
+    /// </summary>
     public class DeviceLayerFixture
     {
         public DeviceLayerFixture()
@@ -188,7 +192,13 @@ namespace DataEraser.Tests
         public SmartDevice Device { get; private set; }
     }
 
-    public class DeviceLayerTests : IClassFixture<DeviceLayerFixture>
+    [CollectionDefinition("Device")]
+    public class DeviceCollection : ICollectionFixture<DeviceLayerFixture>
+    {
+    }
+
+    [Collection("Device")]
+    public class DeviceLayerTests
     {
         private readonly DeviceLayerFixture fixture;
 
