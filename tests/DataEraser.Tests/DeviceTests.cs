@@ -46,9 +46,25 @@ namespace DataEraser.Tests
     }
 
     /// <summary>P1, P2: the built DataEraser.exe started under Mono against the stand-in device.</summary>
-    public class ProgramStartTests
+    public class ProgramStartTests : IDisposable
     {
         private readonly List<string> output = new List<string>();
+        private readonly List<string> folders = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string folder in this.folders)
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        private string NewDevice()
+        {
+            string device = SampleDevice.Make();
+            this.folders.Add(device);
+            return device;
+        }
 
         private Process Start(string device, string udid, int argCount = 7)
         {
@@ -57,6 +73,7 @@ namespace DataEraser.Tests
             string exe = Path.Combine(root, "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
             string work = Path.Combine(Path.GetTempPath(), "dataeraser-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
+            this.folders.Add(work);
             string plist = Path.Combine(work, "cmd.plist");
             File.WriteAllText(plist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>1000</integer></dict></plist>");
             string[] args = { "x", "10.3.3", Path.Combine(work, "Backup"), Path.Combine(work, "Photos"), "1000", plist, udid };
@@ -96,7 +113,7 @@ namespace DataEraser.Tests
         [Fact]
         public void SixArgumentsPrintMinus999AndExit()
         {
-            Process process = this.Start(SampleDevice.Make(), SampleDevice.Udid, 6);
+            Process process = this.Start(this.NewDevice(), SampleDevice.Udid, 6);
             Assert.True(process.WaitForExit(30000));
             process.WaitForExit();
             Assert.Equal(new[] { "-999" }, this.output);
@@ -105,7 +122,7 @@ namespace DataEraser.Tests
         [Fact]
         public void FindMyiPhoneOnPrintsMinus37EachSecondUntilTheFactsTurnItOff()
         {
-            string device = SampleDevice.Make();
+            string device = this.NewDevice();
             SampleDevice.SetFact(device, "FindMyiPhone", true);
             Process process = this.Start(device, SampleDevice.Udid);
             try
@@ -126,7 +143,7 @@ namespace DataEraser.Tests
         [Fact]
         public void LockedDevicePrintsMinus35()
         {
-            string device = SampleDevice.Make();
+            string device = this.NewDevice();
             SampleDevice.SetFact(device, "PasswordProtected", true);
             Process process = this.Start(device, SampleDevice.Udid);
             try
@@ -143,7 +160,7 @@ namespace DataEraser.Tests
         [Fact]
         public void DeviceWithAnotherUdidIsIgnored()
         {
-            string device = SampleDevice.Make();
+            string device = this.NewDevice();
             SampleDevice.SetFact(device, "FindMyiPhone", true);
             Process process = this.Start(device, "fedcba9876543210fedcba9876543210fedcba98");
             try
