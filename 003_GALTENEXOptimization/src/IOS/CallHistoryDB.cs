@@ -6,122 +6,125 @@ using GALTENEX.Common.Data;
 namespace GALTENEX.Optimization.IOS
 {
     /// <summary>
-    /// The call history database of a backup (CallHistory.storedata from iOS 8 on,
-    /// call_history.db before): changes are made on a working copy that EndWrite puts in place
-    /// and records in the backup's manifest.
+    /// The call history database of a backup (iOS 8 and later: CallHistory.storedata, table ZCALLRECORD;
+    /// before: call_history.db, table call). Changes go to a copy that EndWrite puts back.
     /// </summary>
-    internal class CallHistoryDB : IDisposable
+    class CallHistoryDB : IDisposable
     {
-        // sha1 of "HomeDomain-Library/CallHistoryDB/CallHistory.storedata" and of
-        // "WirelessDomain-Library/CallHistory/call_history.db"
-        private const string StoreDataName = "5a4935c78a5255723f707230a451d79c540d2741";
-        private const string CallHistoryName = "2b2b0084a1bc3a5ac8c27afdf14afb42c61a19ca";
+        private const string StoreDataHash = "5a4935c78a5255723f707230a451d79c540d2741";
+        private const string CallHistoryHash = "2b2b0084a1bc3a5ac8c27afdf14afb42c61a19ca";
 
         private string backupPath;
-        private string dbName;
+        private string fileHash;
         private string dbPath;
-        private string dbCopyPath;
+        private string workPath;
         private byte[] dbHash;
-        private string deleteSql;
-        private string clearSql;
+        private bool storeData;
 
         public CallHistoryDB(SmartDevice device, string backupPath)
         {
             this.backupPath = backupPath;
-            if (device.OSVersion.Major >= 8)
+            storeData = device.OSVersion.Major >= 8;
+            fileHash = storeData ? StoreDataHash : CallHistoryHash;
+
+            dbPath = Path.Combine(backupPath, fileHash);
+            if (!File.Exists(dbPath))
             {
-                this.dbName = StoreDataName;
-                this.deleteSql = "DELETE FROM ZCALLRECORD WHERE Z_PK = @id";
-                this.clearSql = "DELETE FROM ZCALLRECORD";
+                // from iOS 10 the backup keeps its files in folders named by the first two characters
+                dbPath = Path.Combine(Path.Combine(backupPath, fileHash.Substring(0, 2)), fileHash);
             }
-            else
-            {
-                this.dbName = CallHistoryName;
-                this.deleteSql = "DELETE FROM call WHERE ROWID = @id";
-                this.clearSql = "DELETE FROM call";
-            }
-            this.dbPath = device.OSVersion.Major >= 10
-                ? Path.Combine(Path.Combine(backupPath, this.dbName.Substring(0, 2)), this.dbName)
-                : Path.Combine(backupPath, this.dbName);
-            this.dbCopyPath = this.dbPath + "_copy";
+            workPath = dbPath + "_clear";
         }
 
         public bool BeginWrite()
         {
-            if (!File.Exists(this.dbPath))
+            if (!File.Exists(dbPath))
             {
+                Loger.WriteLine("CallHistoryDB: no database " + dbPath, LogerLevel.Error);
                 return false;
             }
+
             try
             {
-                this.dbHash = BackupFilesManger.GetBackupFileHash(this.dbPath);
-                File.Copy(this.dbPath, this.dbCopyPath, true);
+                dbHash = BackupFilesManger.GetBackupFileHash(dbPath);
+                File.Copy(dbPath, workPath, true);
                 return true;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Loger.WriteLine(e, false, "Copy CallHistory File");
+                Loger.WriteLine(ex, false, "CallHistoryDB BeginWrite");
                 return false;
             }
         }
 
         public bool DeleteCallHistory(int id)
         {
-            return this.Execute(this.deleteSql, new SQLiteParameter("@id", id));
+            string sql = storeData ? "DELETE FROM ZCALLRECORD WHERE Z_PK = @id" : "DELETE FROM call WHERE ROWID = @id";
+            return Execute(sql, new SQLiteParameter("@id", id));
         }
 
-        public bool ClearCallHistory()
+        public bool Clear()
         {
-            return this.Execute(this.clearSql);
+            return Execute(storeData ? "DELETE FROM ZCALLRECORD" : "DELETE FROM call");
         }
 
-        public void EndWrite(bool needOverwriteSrc)
-        {
-            if (!File.Exists(this.dbCopyPath))
-            {
-                return;
-            }
-            try
-            {
-                if (needOverwriteSrc)
-                {
-                    File.Copy(this.dbCopyPath, this.dbPath, true);
-                    if (!BackupFilesManger.ModifyBackupManifest(this.backupPath, this.dbName, this.dbPath, this.dbHash))
-                    {
-                        Loger.WriteLine("CallHistory ModifyBackupManifest failed", LogerLevel.Error);
-                    }
-                }
-                File.Delete(this.dbCopyPath);
-            }
-            catch (Exception e)
-            {
-                Loger.WriteLine(e, false, "Copy CallHistory File To Src");
-            }
-        }
-
-        public void Dispose()
-        {
-            if (File.Exists(this.dbCopyPath))
-            {
-                File.Delete(this.dbCopyPath);
-            }
-        }
-
-        private bool Execute(string sql, params SQLiteParameter[] parameters)
+        private bool Execute(string sql, params SQLiteParameter[] p)
         {
             try
             {
-                using (SqliteHelper helper = new SqliteHelper(this.dbCopyPath))
+                using (SqliteHelper helper = new SqliteHelper(workPath))
                 {
-                    helper.ExecuteNonQuery(sql, parameters);
+                    helper.ExecuteNonQuery(sql, p);
                     helper.Close();
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Loger.WriteLine(e, false, "CallHistory " + sql);
+                Loger.WriteLine(ex, false, "CallHistoryDB " + sql);
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Puts the changed copy in the place of the database (and its record in the backup manifest)
+        /// when needOverwriteSrc, then deletes the copy.
+        /// </summary>
+        public bool EndWrite(bool needOverwriteSrc)
+        {
+            if (!File.Exists(workPath)) return false;
+
+            bool result = true;
+            try
+            {
+                if (needOverwriteSrc)
+                {
+                    File.Copy(workPath, dbPath, true);
+                    result = BackupFilesManger.ModifyBackupManifest(backupPath, fileHash, dbPath, dbHash);
+                    if (!result)
+                    {
+                        Loger.WriteLine("CallHistoryDB ModifyBackupManifest failed", LogerLevel.Error);
+                    }
+                }
+                File.Delete(workPath);
+            }
+            catch (Exception ex)
+            {
+                Loger.WriteLine(ex, false, "CallHistoryDB EndWrite");
+                result = false;
+            }
+            return result;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (File.Exists(workPath)) File.Delete(workPath);
+            }
+            catch (Exception ex)
+            {
+                Loger.WriteLine(ex, false, "CallHistoryDB Dispose");
             }
         }
     }
