@@ -131,7 +131,7 @@ namespace DataEraser.Tests
                 SampleDevice.SetFact(device, "FindMyiPhone", false);
                 Thread.Sleep(2000);
                 int afterOff = this.Count("-37");
-                Thread.Sleep(3000);
+                Assert.True(WaitFor(() => { lock (this.output) return this.output.Any(l => l != "-37"); }, 20), "the erase did not go on");
                 Assert.Equal(afterOff, this.Count("-37"));
             }
             finally
