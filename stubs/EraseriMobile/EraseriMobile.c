@@ -5,7 +5,8 @@
  * The device is the folder named by DATAERASER_DEVICE (facts.plist, Media/, Domains/; README.md).
  *   EraserSqlistDB  writes <dumpDir>/<dbName>_tmp: the database rebuilt without deleted rows' remnants
  *   ResetiOSDevice  writes the reset-settings backup skeleton (Manifest.db or .mbdb, Manifest/Status.plist)
- *   Backup          writes the device's domains as an iTunes backup in <path>/<udid>
+ *   Backup          writes the device's domains as an iTunes backup in <path>/<udid>; -19 while the
+ *                   device is locked (facts PasswordProtected), -31 when its backups are encrypted
  *   Restore         writes such a backup back into the device folder (the backup's domains replace the
  *                   device's); -37 Find My iPhone on, -36 not enough space
  *   ChangePassword, ClearPassword, AddPassword   the backup password in facts.plist
@@ -29,6 +30,7 @@
 
 #define ERR_FAILED -1
 #define ERR_CANCELLED -4
+#define ERR_LOCKED -19
 #define ERR_ENCRYPTED -31
 #define ERR_NO_SPACE -36
 #define ERR_FIND_MY_IPHONE -37
@@ -617,6 +619,10 @@ int Backup(void *handle, const char *udid, const uint16_t *save_path, progress_c
 	stop_requested = 0;
 	if (!root || !facts || !parent || !udid || strcmp(udid, facts_string(facts, "UniqueDeviceID")) != 0)
 		goto done;
+	if (facts_bool(facts, "PasswordProtected")) {
+		result = ERR_LOCKED;
+		goto done;
+	}
 	if (facts_bool(facts, "BackupEncrypted")) {
 		result = ERR_ENCRYPTED;
 		goto done;
