@@ -1,0 +1,165 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using GALTENEX.Optimization.IOS;
+using GALTENEX.Optimization.IOS.COM;
+using GALTENEX.Optimization.Tasks;
+using Xunit;
+
+namespace DataEraser.Tests
+{
+    /// <summary>Tests that point DATAERASER_DEVICE at their own device run alone.</summary>
+    [CollectionDefinition("Stand-in device", DisableParallelization = true)]
+    public class StandInDeviceCollection
+    {
+    }
+
+    /// <summary>Backup and restore through AppleMobileBackup and the libEraseriMobile stand-in (issue 7).</summary>
+    [Collection("Stand-in device")]
+    public class BackupTests : IDisposable
+    {
+        private const string SmsKey = "3d0d7e5fb2ce288813306e4d4636395e047a3d28";
+        private readonly string device = SampleDevice.Make();
+        private readonly string backupDir = Path.Combine(Path.GetTempPath(), "dataeraser-backup-" + Guid.NewGuid().ToString("N"));
+        private readonly string previousDevice = Environment.GetEnvironmentVariable("DATAERASER_DEVICE");
+
+        public BackupTests()
+        {
+            Environment.SetEnvironmentVariable("DATAERASER_DEVICE", device);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("DATAERASER_DEVICE", previousDevice);
+            Directory.Delete(device, true);
+            if (Directory.Exists(backupDir))
+            {
+                Directory.Delete(backupDir, true);
+            }
+        }
+
+        private string Backup()
+        {
+            ISEAsyncTask2 task = AppleMobileBackup.Backup(SampleDevice.Udid, backupDir, null, null);
+            Assert.True(task.WaitDone(60000));
+            Assert.Equal(0, task.ErrorCode);
+            return Path.Combine(backupDir, SampleDevice.Udid);
+        }
+
+        private string[] Databases()
+        {
+            return Directory.GetFiles(device, "*", SearchOption.AllDirectories)
+                .Where(f => f.EndsWith(".db") || f.EndsWith(".sqlite") || f.EndsWith(".sqlitedb") || f.EndsWith(".storedata")).OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void BackupThenRestoreBringsTheDatabasesBack()
+        {
+            string[] databases = Databases();
+            byte[][] before = databases.Select(File.ReadAllBytes).ToArray();
+            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(device, "Domains/HomeDomain/Library/SMS/sms.db")), File.ReadAllBytes(sms));
+
+            Directory.Delete(Path.Combine(device, "Domains"), true);
+            ITunesBackup iBackup;
+            int last = -1;
+            Assert.Equal(0, AppleMobileBackup.Restore(SampleDevice.Udid, backupDir, "", p => last = p, out iBackup));
+            Assert.Equal(100, last);
+            Assert.Equal(databases, Databases());
+            for (int i = 0; i < databases.Length; i++)
+            {
+                Assert.Equal(before[i], File.ReadAllBytes(databases[i]));
+            }
+        }
+
+        [Fact]
+        public void RestoreWithFindMyIPhoneOnGivesMinus37()
+        {
+            Backup();
+            SampleDevice.SetFact(device, "FindMyiPhone", true);
+            ITunesBackup iBackup;
+            Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, backupDir, "", p => 0, out iBackup));
+        }
+
+        [Fact]
+        public void LockedOrEncryptedDeviceRefusesTheBackup()
+        {
+            Assert.Equal(0, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
+            SampleDevice.SetFact(device, "BackupEncrypted", true);
+            Assert.Equal(-31, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
+            SampleDevice.SetFact(device, "PasswordProtected", true);
+            Assert.Equal(-19, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
+        }
+
+        [Fact]
+        public void EraserDelDataScrubsDeletedRowsAndUpdatesTheDigest()
+        {
+            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            Assert.Contains("deleted message remnant", Encoding.UTF8.GetString(File.ReadAllBytes(sms)));
+
+            MethodInfo erase = typeof(ITunesBackup).Assembly.GetType("GALTENEX.Optimization.IOS.COM.EraserHelper").GetMethod("EraserDelData");
+            string work = Path.Combine(backupDir, "ws_se_tmp");
+            Assert.True((bool)erase.Invoke(null, new object[] { new[] { sms }, work, 10 }));
+
+            byte[] scrubbed = File.ReadAllBytes(sms);
+            Assert.DoesNotContain("deleted message remnant", Encoding.UTF8.GetString(scrubbed));
+            Assert.Contains("Are we still meeting at noon?", Encoding.UTF8.GetString(scrubbed));
+            byte[] digest;
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                digest = sha1.ComputeHash(scrubbed);
+            }
+            Assert.Equal(digest, BackupFilesManger.GetBackupFileHash(sms));
+            Assert.True(Contains(ManifestRecord(SmsKey), digest));
+        }
+
+        [Fact]
+        public void BackupFilesMangerNamesAndRemovesFiles()
+        {
+            Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));
+            string backup = Backup();
+            string attachment = "~/Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
+            MBFileRecord record = BackupFilesManger.GetDelPathInMbdb(backup, new[] { attachment }).Single();
+            Assert.Equal("MediaDomain", record.Domain);
+            string file = Path.Combine(backup, record.key.Substring(0, 2), record.key);
+            Assert.True(File.Exists(file));
+
+            Assert.True(BackupFilesManger.DelManifestBackupFiles(backup, new[] { record }));
+            Assert.False(File.Exists(file));
+            Assert.Null(ManifestRecord(record.key));
+
+            Assert.True(BackupFilesManger.DelFilesInMbdb(backup, new[] { "/DCIM/100APPLE" }));
+            Assert.Null(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG")));
+            Assert.NotNull(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/PhotoData/Photos.sqlite")));
+        }
+
+        private byte[] ManifestRecord(string key)
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(backupDir, SampleDevice.Udid, "Manifest.db")))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand("select file from Files where fileID = @key", connection))
+                {
+                    command.Parameters.AddWithValue("@key", key);
+                    return command.ExecuteScalar() as byte[];
+                }
+            }
+        }
+
+        private static bool Contains(byte[] data, byte[] part)
+        {
+            for (int i = 0; i + part.Length <= data.Length; i++)
+            {
+                if (data.Skip(i).Take(part.Length).SequenceEqual(part))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}
