@@ -67,7 +67,7 @@ namespace DataEraser.Tests
             Directory.Delete(Path.Combine(device, "Domains"), true);
             ITunesBackup iBackup;
             int last = -1;
-            Assert.Equal(0, AppleMobileBackup.Restore(SampleDevice.Udid, backupDir, "", p => last = p, out iBackup));
+            Assert.Equal(0, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => last = p, out iBackup));
             Assert.Equal(100, last);
             Assert.Equal(databases, Databases());
             for (int i = 0; i < databases.Length; i++)
@@ -82,7 +82,7 @@ namespace DataEraser.Tests
             Backup();
             SampleDevice.SetFact(device, "FindMyiPhone", true);
             ITunesBackup iBackup;
-            Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, backupDir, "", p => 0, out iBackup));
+            Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => 0, out iBackup));
         }
 
         [Fact]

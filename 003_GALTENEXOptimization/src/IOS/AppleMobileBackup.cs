@@ -89,20 +89,29 @@ namespace GALTENEX.Optimization.IOS
         }
 
         /// <summary>
-        /// Restores the backup in path/udid to the device; returns 0 or the error code.
+        /// The folder that holds the device's backup folder (BackupDir of BackupDir/UDID): where the
+        /// native restore looks for the folder named by the UDID.
+        /// </summary>
+        private static string BackupParent(string path)
+        {
+            return Path.GetDirectoryName(path.TrimEnd('/', '\\'));
+        }
+
+        /// <summary>
+        /// Restores the device's backup folder path (BackupDir/UDID) to the device; returns 0 or the error code.
         /// </summary>
         public static int Restore(string udid, string path, string pwd, BackupAndResotreProgressCall progress, out ITunesBackup iBackup)
         {
             ITunesBackup backup = iTunesBackupHelper.CreateiTunesBackup();
             iBackup = backup;
-            int code = Run(backup, b => iTunesBackupHelper.RestoreByiTunes(b, udid, path, pwd ?? string.Empty, progress));
+            int code = Run(backup, b => iTunesBackupHelper.RestoreByiTunes(b, udid, BackupParent(path), pwd ?? string.Empty, progress));
             Loger.WriteLine("Restore returns " + code, LogerLevel.Info);
             return code;
         }
 
         public static ISEAsyncTask2 Restore(string udid, string path, string pwd, SESyncCompletedHandler completed, object userState)
         {
-            return Start(task => Run(task.CreateBackup(), b => iTunesBackupHelper.RestoreByiTunes(b, udid, path, pwd ?? string.Empty, task.Progress)), completed, userState);
+            return Start(task => Run(task.CreateBackup(), b => iTunesBackupHelper.RestoreByiTunes(b, udid, BackupParent(path), pwd ?? string.Empty, task.Progress)), completed, userState);
         }
 
         /// <summary>

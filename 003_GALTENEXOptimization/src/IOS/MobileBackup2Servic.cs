@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GALTENEX.Optimization.IOS.COM;
 using GALTENEX.Optimization.IOS.Interop;
 using GALTENEX.Optimization.Tasks;
@@ -24,7 +23,6 @@ namespace GALTENEX.Optimization.IOS
         /// </summary>
         public int Restore(string path, ISEProgress progress)
         {
-            string backupDir = Path.GetDirectoryName(path.TrimEnd('/', '\\'));
             BackupAndResotreProgressCall callback = percent =>
             {
                 if (progress != null)
@@ -33,7 +31,7 @@ namespace GALTENEX.Optimization.IOS
                 }
                 return 0;
             };
-            return AppleMobileBackup.Restore(device.UDID, backupDir, string.Empty, callback, out iBackup);
+            return AppleMobileBackup.Restore(device.UDID, path, string.Empty, callback, out iBackup);
         }
 
         public void Stop()
