@@ -41,9 +41,10 @@ typedef int (*progress_callback)(int percent);
 
 static volatile int stop_requested;
 
-/* The Media/ folders a backup holds, with their domains; relativePath is "Media/<folder>/...". */
+/* The Media/ folders a backup holds, with their domains; relativePath is "Media/<folder>/...".
+ * The camera roll's files (DCIM) stay out: the project deletes photos on the device over AFC and
+ * writes the photo library (PhotoData) back after the restore. */
 static const char *media_folders[][2] = {
-	{ "DCIM", "CameraRollDomain" },
 	{ "PhotoData", "CameraRollDomain" },
 	{ "Recordings", "MediaDomain" },
 };

@@ -132,8 +132,8 @@ namespace DataEraser.Tests
             Assert.False(File.Exists(file));
             Assert.Null(ManifestRecord(record.key));
 
-            Assert.True(BackupFilesManger.DelFilesInMbdb(backup, new[] { "/DCIM/100APPLE" }));
-            Assert.Null(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG")));
+            Assert.True(BackupFilesManger.DelFilesInMbdb(backup, new[] { "/Recordings" }));
+            Assert.Null(ManifestRecord(BackupFilesManger.GetBackupFileName("MediaDomain", "Media/Recordings/Recordings.db")));
             Assert.NotNull(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/PhotoData/Photos.sqlite")));
         }
 
