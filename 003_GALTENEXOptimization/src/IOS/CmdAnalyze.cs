@@ -92,7 +92,7 @@ namespace GALTENEX.Optimization.IOS
         public void CheckCmdPlist()
         {
             bool isPower = false;
-            while (bCheckCmd)
+            do
             {
                 string strhash = string.Empty;
                 isPower = false;
@@ -121,7 +121,7 @@ namespace GALTENEX.Optimization.IOS
                     }
                 }
                 Thread.Sleep(1000);
-            }
+            } while (bCheckCmd);
         }
         private void GetCmdPlist()
         {

@@ -9,6 +9,8 @@ CREATE TABLE attachment (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT UNIQ
 CREATE TABLE chat_handle_join (chat_id INTEGER REFERENCES chat (ROWID) ON DELETE CASCADE, handle_id INTEGER REFERENCES handle (ROWID) ON DELETE CASCADE, UNIQUE(chat_id, handle_id));
 CREATE TABLE chat_message_join (chat_id INTEGER REFERENCES chat (ROWID) ON DELETE CASCADE, message_id INTEGER REFERENCES message (ROWID) ON DELETE CASCADE, PRIMARY KEY (chat_id, message_id));
 CREATE TABLE message_attachment_join (message_id INTEGER REFERENCES message (ROWID) ON DELETE CASCADE, attachment_id INTEGER REFERENCES attachment (ROWID) ON DELETE CASCADE, UNIQUE(message_id, attachment_id));
+-- as on iOS: a message no chat holds any more goes with its last chat_message_join row (MessageDB deletes a thread's joins)
+CREATE TRIGGER after_delete_on_chat_message_join AFTER DELETE ON chat_message_join BEGIN DELETE FROM message WHERE ROWID = OLD.message_id AND (SELECT 1 FROM chat_message_join WHERE message_id = OLD.message_id LIMIT 1) IS NULL; END;
 
 INSERT INTO _SqliteDatabaseProperties VALUES ('_ClientVersion', '10013');
 INSERT INTO handle VALUES (1, '+491701111111', 'de', 'SMS', '+49 170 1111111');
