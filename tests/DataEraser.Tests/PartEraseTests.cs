@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using GALTENEX.Optimization.IOS;
+using GALTENEX.Optimization.Tasks;
+using Xunit;
+
+namespace DataEraser.Tests
+{
+    /// <summary>DataEraser.exe started with a partial erase command (2000, 2011, 2012) on a fresh sample device.</summary>
+    public sealed class PartEraseRun : IDisposable
+    {
+        public readonly string Device = SampleDevice.Make();
+        public readonly string Work = Path.Combine(Path.GetTempPath(), "dataeraser-part-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> output = new List<string>();
+        private readonly List<Process> processes = new List<Process>();
+
+        public PartEraseRun()
+        {
+            Directory.CreateDirectory(Path.Combine(this.Work, "Photos"));
+            foreach (string file in Directory.GetFiles(Path.Combine(this.Device, "Media/PhotoData")))
+            {
+                Directory.CreateDirectory(Path.Combine(this.Work, "Photos/PhotoData"));
+                File.Copy(file, Path.Combine(this.Work, "Photos/PhotoData", Path.GetFileName(file)));
+            }
+        }
+
+        public string CmdPlist
+        {
+            get { return Path.Combine(this.Work, "cmd.plist"); }
+        }
+
+        public string[] Output
+        {
+            get { lock (this.output) return this.output.ToArray(); }
+        }
+
+        public void WriteCommand(int operation, string deleteType)
+        {
+            File.WriteAllText(this.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>"
+                + operation + "</integer><key>DeleteType</key><dict>" + deleteType + "</dict></dict></plist>");
+        }
+
+        /// <summary>The front end's backup in BackupDir/UDID, through the stand-in's Backup.</summary>
+        public void Backup()
+        {
+            string previous = Environment.GetEnvironmentVariable("DATAERASER_DEVICE");
+            Environment.SetEnvironmentVariable("DATAERASER_DEVICE", this.Device);
+            try
+            {
+                ISEAsyncTask2 task = AppleMobileBackup.Backup(SampleDevice.Udid, Path.Combine(this.Work, "Backup"), null, null);
+                Assert.True(task.WaitDone(60000));
+                Assert.Equal(0, task.ErrorCode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DATAERASER_DEVICE", previous);
+            }
+        }
+
+        public Process StartProcess(string file, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            info.EnvironmentVariables["DATAERASER_DEVICE"] = this.Device;
+            Process process = Process.Start(info);
+            this.processes.Add(process);
+            return process;
+        }
+
+        public void Start(string cmd)
+        {
+            string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
+            string exe = Path.Combine(SampleDevice.RepoRoot(), "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
+            string[] args = { "x", "10.3.3", Path.Combine(this.Work, "Backup"), Path.Combine(this.Work, "Photos"), cmd, this.CmdPlist, SampleDevice.Udid };
+            Process process = this.StartProcess("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.output) this.output.Add(e.Data.Trim()); };
+            process.BeginOutputReadLine();
+        }
+
+        /// <summary>Waits until the output holds a line after the given line; returns that line (null on timeout).</summary>
+        public string After(string line, int seconds)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
+            {
+                string[] lines = this.Output;
+                int index = Array.IndexOf(lines, line);
+                if (index >= 0 && index + 1 < lines.Length)
+                    return lines[index + 1];
+            }
+            return null;
+        }
+
+        public bool WaitFor(string line, int seconds)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
+            {
+                if (this.Output.Contains(line))
+                    return true;
+            }
+            return false;
+        }
+
+        public void Stop()
+        {
+            foreach (Process process in this.processes)
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit(10000);
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Stop();
+            foreach (string folder in new[] { this.Device, this.Work })
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        public long[] Ids(string database, string sql)
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(this.Device, "Domains", database)))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    List<long> ids = new List<long>();
+                    while (reader.Read())
+                        ids.Add(reader.GetInt64(0));
+                    return ids.OrderBy(i => i).ToArray();
+                }
+            }
+        }
+    }
+
+    /// <summary>P5, P8 and the empty list: runs that take the stand-in's backup (DATAERASER_DEVICE in this process) run alone.</summary>
+    [Collection("Stand-in device")]
+    public class PartEraseTests
+    {
+        private const string Contacts = "HomeDomain/Library/AddressBook/AddressBook.sqlitedb";
+        private const string Sms = "HomeDomain/Library/SMS/sms.db";
+        private const string Notes = "AppDomainGroup-group.com.apple.notes/NoteStore.sqlite";
+
+        [Fact]
+        public void Command2000DeletesTheChosenRowsScrubsTheirTextAndRestores()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                run.Backup();
+                run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer><integer>2</integer></array>"
+                    + "<key>sms</key><array><dict><key>ThreadId</key><integer>1</integer></dict></array>"
+                    + "<key>note</key><array><integer>3</integer></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+                Assert.Equal(new[] { "2001", "0", "2002", "0", "2003", "0", "2004", "0", "2005", "0", "2006", "0", "2007", "0", "2008", "0", "2009", "0" }, run.Output.Take(18));
+
+                Assert.Equal(new long[] { 3 }, run.Ids(Contacts, "select ROWID from ABPerson"));
+                Assert.Equal(new long[] { 2 }, run.Ids(Sms, "select ROWID from chat"));
+                Assert.Equal(new long[] { 3, 4 }, run.Ids(Sms, "select ROWID from message"));
+                Assert.Equal(new long[] { 4 }, run.Ids(Notes, "select Z_PK from ZICCLOUDSYNCINGOBJECT where Z_ENT = 7"));
+                string text = string.Concat(new[] { Contacts, Sms, Notes }.Select(d => Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(run.Device, "Domains", d)))));
+                foreach (string gone in new[] { "Anna", "Carlos", "Are we still meeting", "see you at the cafe", "Shopping list", "milk, bread", "remnant" })
+                    Assert.DoesNotContain(gone, text);
+                foreach (string kept in new[] { "Eva", "photo of the boat", "Trip ideas" })
+                    Assert.Contains(kept, text);
+            }
+        }
+
+        [Fact]
+        public void EmptyDeleteListErasesNothingAndRefusesTheRestore()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                run.WriteCommand(2000, "<key>contact</key><array/>");
+                run.Start("2000");
+                Assert.True(run.WaitFor("-2000", 120));
+                Thread.Sleep(1000);
+                Assert.Equal(new[] { "2001", "0", "2002", "0", "2003", "0", "2004", "0", "2005", "0", "2006", "0", "2007", "0", "2008", "0", "-2000" }, run.Output);
+            }
+        }
+
+        [Fact]
+        public void Command2222StopsTheEraseWaitingForTheBackup()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // the erase waits while the front end's AppleMobileBackup runs
+                string backupExe = Path.Combine(run.Work, "AppleMobileBackup");
+                File.Copy("/bin/sleep", backupExe);
+                Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
+                Process backup = run.StartProcess(backupExe, "60");
+                run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
+                run.Start("2000");
+                Thread.Sleep(10000);
+                File.WriteAllText(run.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>2222</integer></dict></plist>");
+                Thread.Sleep(3000);
+                backup.Kill();
+                Thread.Sleep(8000);
+                Assert.Empty(run.Output);
+            }
+        }
+    }
+
+    /// <summary>P6: command 2011, after the device came back, imports the photo library.</summary>
+    public class PartEraseImportPhotoTests
+    {
+        [Fact]
+        public void Command2011ImportsThePhotoLibrary()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                run.WriteCommand(2000, string.Empty);
+                string library = Path.Combine(run.Device, "Media/PhotoData/Photos.sqlite");
+                File.Delete(library);
+                run.Start("2011");
+                Assert.Equal("0", run.After("2011", 180));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(run.Work, "Photos/PhotoData/Photos.sqlite")), File.ReadAllBytes(library));
+            }
+        }
+    }
+
+    /// <summary>P7: command 2012 fills the free space, reports its progress and removes the fill.</summary>
+    public class PartEraseFillTests
+    {
+        [Fact]
+        public void Command2012FillsTheFreeSpaceAndCleansUp()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                run.WriteCommand(2000, string.Empty);
+                run.Start("2012");
+                Assert.True(run.WaitFor("0", 240));
+                Assert.Equal("2013", run.After("0", 10));
+                Assert.Equal("2012", run.Output.First());
+                Assert.Contains("50", run.Output);
+                Assert.Contains("100", run.Output);
+                Assert.False(Directory.Exists(Path.Combine(run.Device, "Media/ws_wipedata")));
+            }
+        }
+    }
+}
