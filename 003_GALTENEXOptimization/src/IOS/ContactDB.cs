@@ -63,6 +63,7 @@ namespace GALTENEX.Optimization.IOS
         {
             this.addressHelper = new SqliteHelper(this.addressCopyPath);
             this.imageHelper = new SqliteHelper(this.addressImgCopyPath);
+            this.allAccounts = this.SelectAccounts(SelectDataKind.All);
         }
 
         public bool BeginWrite()
