@@ -63,7 +63,6 @@ namespace GALTENEX.Optimization.IOS
         {
             this.addressHelper = new SqliteHelper(this.addressCopyPath);
             this.imageHelper = new SqliteHelper(this.addressImgCopyPath);
-            this.allAccounts = this.SelectAccounts(SelectDataKind.All);
         }
 
         public bool BeginWrite()
@@ -330,6 +329,7 @@ namespace GALTENEX.Optimization.IOS
                         break;
                     }
             }
+            this.allAccounts = this.SelectAccounts(SelectDataKind.All);
             List<Contact> contacts = new List<Contact>();
             DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, sql);
             if (rowCollection != null)
