@@ -46,7 +46,7 @@ namespace DataEraser.Tests
     }
 
     /// <summary>P1, P2: the built DataEraser.exe started under Mono against the stand-in device.</summary>
-    public class ProgramStartTests : IDisposable
+    public partial class ProgramStartTests : IDisposable
     {
         private readonly List<string> output = new List<string>();
         private readonly List<string> folders = new List<string>();
@@ -66,7 +66,7 @@ namespace DataEraser.Tests
             return device;
         }
 
-        private Process Start(string device, string udid, int argCount = 7)
+        private Process Start(string device, string udid, int argCount = 7, string cmd = "1000")
         {
             string root = SampleDevice.RepoRoot();
             string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
@@ -76,7 +76,7 @@ namespace DataEraser.Tests
             this.folders.Add(work);
             string plist = Path.Combine(work, "cmd.plist");
             File.WriteAllText(plist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>1000</integer></dict></plist>");
-            string[] args = { "x", "10.3.3", Path.Combine(work, "Backup"), Path.Combine(work, "Photos"), "1000", plist, udid };
+            string[] args = { "x", "10.3.3", Path.Combine(work, "Backup"), Path.Combine(work, "Photos"), cmd, plist, udid };
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Take(argCount).Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
