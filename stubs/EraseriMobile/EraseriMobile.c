@@ -27,6 +27,7 @@
 #include <openssl/evp.h>
 #include <plist/plist.h>
 #include <sqlite3.h>
+#include "../DeviceFolder/device_folder.h"
 
 #define ERR_FAILED -1
 #define ERR_CANCELLED -4
@@ -143,34 +144,6 @@ static int copy_file(const char *from, const char *to)
 	return (fclose(out) == 0) && ok;
 }
 
-static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
-{
-	(void)st; (void)flag; (void)ftw;
-	return remove(path);
-}
-
-static void remove_tree(const char *path)
-{
-	nftw(path, remove_entry, 16, FTW_DEPTH | FTW_PHYS);
-}
-
-static int64_t tree_bytes;
-
-static int add_bytes(const char *path, const struct stat *st, int flag, struct FTW *ftw)
-{
-	(void)path; (void)ftw;
-	if (flag == FTW_F)
-		tree_bytes += st->st_size;
-	return 0;
-}
-
-static int64_t tree_size(const char *path)
-{
-	tree_bytes = 0;
-	nftw(path, add_bytes, 16, FTW_PHYS);
-	return tree_bytes;
-}
-
 static int sha1_hex(const char *text, char hex[41])
 {
 	unsigned char digest[EVP_MAX_MD_SIZE];
@@ -203,66 +176,6 @@ static int sha1_file(const char *path, unsigned char digest[20])
 
 /* ---------------- device facts ---------------- */
 
-static const char *device_root(void)
-{
-	const char *root = getenv("DATAERASER_DEVICE");
-	return (root && *root) ? root : NULL;
-}
-
-static plist_t read_plist(const char *path)
-{
-	plist_t plist = NULL;
-	FILE *f = path ? fopen(path, "rb") : NULL;
-	long size;
-	char *data;
-	if (!f)
-		return NULL;
-	fseek(f, 0, SEEK_END);
-	size = ftell(f);
-	fseek(f, 0, SEEK_SET);
-	data = malloc(size > 0 ? size : 1);
-	if (fread(data, 1, size, f) == (size_t)size)
-		plist_from_memory(data, (uint32_t)size, &plist);
-	fclose(f);
-	free(data);
-	return plist;
-}
-
-static int write_plist(plist_t plist, const char *path, int binary)
-{
-	char *data = NULL, *tmp = NULL;
-	uint32_t length = 0;
-	int ok = 0;
-	FILE *f;
-	if (binary)
-		plist_to_bin(plist, &data, &length);
-	else
-		plist_to_xml(plist, &data, &length);
-	if (data && asprintf(&tmp, "%s.tmp", path) >= 0 && (f = fopen(tmp, "wb"))) {
-		ok = fwrite(data, 1, length, f) == length;
-		ok = (fclose(f) == 0) && ok && rename(tmp, path) == 0;
-	}
-	free(data);
-	free(tmp);
-	return ok;
-}
-
-static plist_t read_facts(void)
-{
-	char *path = device_root() ? join(device_root(), "facts.plist") : NULL;
-	plist_t facts = read_plist(path);
-	free(path);
-	return facts;
-}
-
-static int write_facts(plist_t facts)
-{
-	char *path = device_root() ? join(device_root(), "facts.plist") : NULL;
-	int ok = path && write_plist(facts, path, 0);
-	free(path);
-	return ok;
-}
-
 static int facts_bool(plist_t facts, const char *key)
 {
 	uint8_t value = 0;
@@ -272,35 +185,12 @@ static int facts_bool(plist_t facts, const char *key)
 	return value;
 }
 
-static int64_t facts_integer(plist_t facts, const char *key)
-{
-	uint64_t value = 0;
-	plist_t node = facts ? plist_dict_get_item(facts, key) : NULL;
-	if (node && plist_get_node_type(node) == PLIST_UINT)
-		plist_get_uint_val(node, &value);
-	return (int64_t)value;
-}
-
 static const char *facts_string(plist_t facts, const char *key)
 {
 	plist_t node = facts ? plist_dict_get_item(facts, key) : NULL;
 	if (node && plist_get_node_type(node) == PLIST_STRING)
 		return plist_get_string_ptr(node, NULL);
 	return "";
-}
-
-/* Free space as the MobileDevice stand-in reports it: capacity - Media/ - Domains/ - apps. */
-static int64_t free_bytes(plist_t facts)
-{
-	const char *root = device_root();
-	char *media = join(root, "Media"), *domains = join(root, "Domains");
-	int64_t used = tree_size(media) + tree_size(domains), total = facts_integer(facts, "TotalDiskCapacity");
-	plist_t apps = plist_dict_get_item(facts, "Apps");
-	for (uint32_t i = 0; apps && i < plist_array_get_size(apps); i++)
-		used += facts_integer(plist_array_get_item(apps, i), "StaticDiskUsage");
-	free(media);
-	free(domains);
-	return total > used ? total - used : 0;
 }
 
 /* ---------------- backup plists ---------------- */

@@ -26,6 +26,7 @@
 #include <sys/stat.h>
 #include <unistd.h>
 #include <plist/plist.h>
+#include "../DeviceFolder/device_folder.h"
 
 #define RESTART_SECONDS 2
 #define AFC_NOT_FOUND 8
@@ -162,69 +163,6 @@ typedef void (*notification_callback)(notification_info *info);
 static pthread_mutex_t device_lock = PTHREAD_MUTEX_INITIALIZER;
 static volatile int device_down;
 
-static const char *device_root(void)
-{
-	const char *root = getenv("DATAERASER_DEVICE");
-	return (root && *root) ? root : NULL;
-}
-
-static char *device_path(const char *relative)
-{
-	const char *root = device_root();
-	char *path = NULL;
-	if (!root)
-		return NULL;
-	if (asprintf(&path, "%s/%s", root, relative) < 0)
-		return NULL;
-	return path;
-}
-
-static plist_t read_plist_file(const char *path)
-{
-	plist_t plist = NULL;
-	FILE *f = path ? fopen(path, "rb") : NULL;
-	if (!f)
-		return NULL;
-	fseek(f, 0, SEEK_END);
-	long size = ftell(f);
-	fseek(f, 0, SEEK_SET);
-	char *data = malloc(size > 0 ? size : 1);
-	if (fread(data, 1, size, f) == (size_t)size)
-		plist_from_memory(data, (uint32_t)size, &plist);
-	fclose(f);
-	free(data);
-	return plist;
-}
-
-static plist_t read_facts(void)
-{
-	char *path = device_path("facts.plist");
-	plist_t facts = read_plist_file(path);
-	free(path);
-	return facts;
-}
-
-static int write_facts(plist_t facts)
-{
-	char *path = device_path("facts.plist"), *xml = NULL, *tmp = NULL;
-	uint32_t length = 0;
-	int ok = 0;
-	if (!path)
-		return 0;
-	plist_to_xml(facts, &xml, &length);
-	if (asprintf(&tmp, "%s.tmp", path) >= 0) {
-		FILE *f = fopen(tmp, "wb");
-		if (f) {
-			ok = fwrite(xml, 1, length, f) == length;
-			ok = (fclose(f) == 0) && ok && rename(tmp, path) == 0;
-		}
-	}
-	plist_to_xml_free(xml);
-	free(tmp);
-	free(path);
-	return ok;
-}
-
 static char *facts_string(plist_t facts, const char *key)
 {
 	char *value = NULL;
@@ -232,50 +170,6 @@ static char *facts_string(plist_t facts, const char *key)
 	if (node && plist_get_node_type(node) == PLIST_STRING)
 		plist_get_string_val(node, &value);
 	return value;
-}
-
-static int64_t facts_integer(plist_t facts, const char *key)
-{
-	uint64_t value = 0;
-	plist_t node = facts ? plist_dict_get_item(facts, key) : NULL;
-	if (node && plist_get_node_type(node) == PLIST_UINT)
-		plist_get_uint_val(node, &value);
-	return (int64_t)value;
-}
-
-static int64_t used_bytes;
-static pthread_mutex_t used_lock = PTHREAD_MUTEX_INITIALIZER;
-
-static int add_size(const char *path, const struct stat *st, int flag, struct FTW *ftw)
-{
-	(void)path; (void)ftw;
-	if (flag == FTW_F)
-		used_bytes += st->st_size;
-	return 0;
-}
-
-static int64_t free_bytes(void)
-{
-	plist_t facts = read_facts();
-	int64_t total = facts_integer(facts, "TotalDiskCapacity");
-	plist_t apps = facts ? plist_dict_get_item(facts, "Apps") : NULL;
-	char *media = device_path("Media"), *domains = device_path("Domains");
-	int64_t used;
-	pthread_mutex_lock(&used_lock);
-	used_bytes = 0;
-	if (media)
-		nftw(media, add_size, 16, FTW_PHYS);
-	if (domains)
-		nftw(domains, add_size, 16, FTW_PHYS);
-	used = used_bytes;
-	pthread_mutex_unlock(&used_lock);
-	for (uint32_t i = 0; apps && i < plist_array_get_size(apps); i++)
-		used += facts_integer(plist_array_get_item(apps, i), "StaticDiskUsage");
-	free(media);
-	free(domains);
-	if (facts)
-		plist_free(facts);
-	return total > used ? total - used : 0;
 }
 
 /* ---------------- notifications ---------------- */
@@ -457,7 +351,7 @@ const void *AMDeviceCopyValue(am_device *dev, const void *domain, const void *ke
 		return NULL;
 	if (strcmp(k->text, "AmountDataAvailable") == 0) {
 		cf_object *o = cf_new(CF_NUMBER);
-		o->number = free_bytes();
+		o->number = free_bytes(NULL);
 		return o;
 	}
 	facts = read_facts();
@@ -592,7 +486,6 @@ static int string_equals(plist_t node, const char *text)
 	return node && plist_get_node_type(node) == PLIST_STRING && plist_string_val_compare(node, text) == 0;
 }
 
-static void remove_tree(const char *path);
 
 static void installation_browse(service_connection *c, plist_t request, int binary)
 {
@@ -892,7 +785,7 @@ int AFCFileRefWrite(afc_connection *afc, int64_t ref, const void *buffer, int le
 	afc_file *file = (afc_file *)(intptr_t)ref;
 	if (!afc || !file || !buffer || length < 0)
 		return AFC_ERROR;
-	int64_t space = free_bytes();
+	int64_t space = free_bytes(NULL);
 	if (space < length) {
 		file->full = 1;
 		if (space > 0 && write(file->fd, buffer, (size_t)space) < 0)
@@ -1054,7 +947,7 @@ int AFCDeviceInfoOpen(afc_connection *afc, afc_dictionary **info)
 	facts = read_facts();
 	afc_dictionary *d = calloc(1, sizeof(afc_dictionary));
 	dictionary_add(d, "FSTotalBytes", "%lld", (long long)facts_integer(facts, "TotalDiskCapacity"));
-	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes());
+	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes(facts));
 	dictionary_add(d, "FSBlockSize", "%lld", 4096);
 	if (facts)
 		plist_free(facts);
@@ -1086,15 +979,4 @@ int AFCKeyValueClose(afc_dictionary *d)
 	free(d->pairs);
 	free(d);
 	return 0;
-}
-
-static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
-{
-	(void)st; (void)flag; (void)ftw;
-	return remove(path);
-}
-
-static void remove_tree(const char *path)
-{
-	nftw(path, remove_entry, 16, FTW_DEPTH | FTW_PHYS);
 }
