@@ -50,7 +50,7 @@ namespace ZALRELIN.Device
         {
             lock (syncRoot)
             {
-                return waitingTasks.Remove(task) | workingTasks.Remove(task);
+                return waitingTasks.Remove(task);
             }
         }
 
