@@ -25,7 +25,6 @@ namespace GALTENEX.Optimization.IOS
         /// <summary>Bytes per AFC read or write.</summary>
         public const int MaxWirte = 1024 * 1024;
 
-        private readonly SmartDevice device;
         private IntPtr serviceConnection;
         private IntPtr afcHandle;
         private volatile bool stopWrite;
@@ -36,7 +35,6 @@ namespace GALTENEX.Optimization.IOS
 
         public SmartFileSystem(SmartDevice device, AFCTYPE type)
         {
-            this.device = device;
             string serviceName = type == AFCTYPE.AFC2 ? "com.apple.afc2" : "com.apple.afc";
             if (!device.StartSession())
             {
@@ -72,11 +70,6 @@ namespace GALTENEX.Optimization.IOS
         public IntPtr AfcHandle
         {
             get { return this.afcHandle; }
-        }
-
-        public SmartDevice Device
-        {
-            get { return this.device; }
         }
 
         /// <summary>Set to make running copies stop.</summary>
