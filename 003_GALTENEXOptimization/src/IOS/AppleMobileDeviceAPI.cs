@@ -152,19 +152,6 @@ namespace GALTENEX.Optimization.IOS
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool CFBooleanGetValue(IntPtr boolean);
         #endregion
-
-        /// <summary>Reads a zero-terminated UTF-8 string.</summary>
-        public static string PtrToUtf8(IntPtr text)
-        {
-            if (text == IntPtr.Zero)
-                return null;
-            int length = 0;
-            while (Marshal.ReadByte(text, length) != 0)
-                length++;
-            byte[] bytes = new byte[length];
-            Marshal.Copy(text, bytes, 0, length);
-            return System.Text.Encoding.UTF8.GetString(bytes);
-        }
     }
 
     /// <summary>

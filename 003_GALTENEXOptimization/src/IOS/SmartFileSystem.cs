@@ -126,7 +126,7 @@ namespace GALTENEX.Optimization.IOS
                 IntPtr entry;
                 while (AppleMobileDeviceAPI.AFCDirectoryRead(this.afcHandle, dir, out entry) == 0 && entry != IntPtr.Zero)
                 {
-                    string name = AppleMobileDeviceAPI.PtrToUtf8(entry);
+                    string name = StringUtils.StringFromUTF8(entry);
                     if (name != "." && name != "..")
                     {
                         names.Add(name);
@@ -227,7 +227,7 @@ namespace GALTENEX.Optimization.IOS
             IntPtr key, value;
             while (AppleMobileDeviceAPI.AFCKeyValueRead(dictionary, out key, out value) == 0 && key != IntPtr.Zero)
             {
-                pairs.Add(new KeyValuePair<string, string>(AppleMobileDeviceAPI.PtrToUtf8(key), AppleMobileDeviceAPI.PtrToUtf8(value)));
+                pairs.Add(new KeyValuePair<string, string>(StringUtils.StringFromUTF8(key), StringUtils.StringFromUTF8(value)));
             }
             return pairs;
         }
