@@ -6,23 +6,18 @@ namespace GALTENEX.Optimization.IOS.Interop
     /// <summary>A CoreFoundation string: wraps a CFStringRef, or creates one (then released on Dispose).</summary>
     public class CFString : IDisposable
     {
-        private const string CoreFoundationLibrary = "/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation";
-
-        [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(AppleMobileDeviceAPI.CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CFStringCreateWithCString(IntPtr allocator, byte[] text, CFStringEncoding encoding);
 
-        [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(AppleMobileDeviceAPI.CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CFStringGetLength(IntPtr text);
 
-        [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(AppleMobileDeviceAPI.CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CFStringGetMaximumSizeForEncoding(IntPtr length, CFStringEncoding encoding);
 
-        [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(AppleMobileDeviceAPI.CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CFStringGetCString(IntPtr text, byte[] buffer, IntPtr size, CFStringEncoding encoding);
-
-        [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CFRelease(IntPtr cf);
 
         private IntPtr handle;
         private bool owned;
@@ -60,7 +55,7 @@ namespace GALTENEX.Optimization.IOS.Interop
         public void Dispose()
         {
             if (this.owned && this.handle != IntPtr.Zero)
-                CFRelease(this.handle);
+                AppleMobileDeviceAPI.CFRelease(this.handle);
             this.handle = IntPtr.Zero;
         }
     }
