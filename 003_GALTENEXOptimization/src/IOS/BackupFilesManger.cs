@@ -48,13 +48,7 @@ namespace GALTENEX.Optimization.IOS
         {
             using (SHA1 sha1 = SHA1.Create())
             {
-                byte[] hash = sha1.ComputeHash(Encoding.UTF8.GetBytes(domain + "-" + relativePath));
-                StringBuilder name = new StringBuilder(40);
-                foreach (byte b in hash)
-                {
-                    name.Append(b.ToString("x2"));
-                }
-                return name.ToString();
+                return ByteArrayHelper.ToHexString(sha1.ComputeHash(Encoding.UTF8.GetBytes(domain + "-" + relativePath)));
             }
         }
 
