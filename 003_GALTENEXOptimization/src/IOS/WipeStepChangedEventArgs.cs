@@ -6,18 +6,11 @@ namespace GALTENEX.Optimization.IOS
 
     public class WipeStepChangedEventArgs : EventArgs
     {
-        private readonly WipeStep oldStep;
         private readonly WipeStep step;
 
         public WipeStepChangedEventArgs(WipeStep oldStep, WipeStep step)
         {
-            this.oldStep = oldStep;
             this.step = step;
-        }
-
-        public WipeStep OldStep
-        {
-            get { return oldStep; }
         }
 
         /// <summary>
