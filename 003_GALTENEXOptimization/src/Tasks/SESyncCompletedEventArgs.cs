@@ -4,22 +4,15 @@ namespace GALTENEX.Optimization.Tasks
 {
     public class SESyncCompletedEventArgs : EventArgs
     {
-        private readonly object userState;
         private readonly SESyncResult result;
         private readonly int errorCode;
         private readonly string errorText;
 
         public SESyncCompletedEventArgs(object userState, SESyncResult result, int errorCode, string errorText)
         {
-            this.userState = userState;
             this.result = result;
             this.errorCode = errorCode;
             this.errorText = errorText;
-        }
-
-        public object UserState
-        {
-            get { return userState; }
         }
 
         public SESyncResult Result
