@@ -80,7 +80,7 @@ namespace GALTENEX.Optimization.IOS
             return ModifyBackupManifest(backupDir, dbName, dbPath, srcHash);
         }
 
-        private static string GetBackupFilePath(string backupDir, string key)
+        internal static string GetBackupFilePath(string backupDir, string key)
         {
             string path = Path.Combine(Path.Combine(backupDir, key.Substring(0, 2)), key);
             return File.Exists(path) ? path : Path.Combine(backupDir, key);

@@ -27,12 +27,7 @@ namespace GALTENEX.Optimization.IOS
             storeData = device.OSVersion.Major >= 8;
             fileHash = storeData ? StoreDataHash : CallHistoryHash;
 
-            dbPath = Path.Combine(backupPath, fileHash);
-            if (!File.Exists(dbPath))
-            {
-                // from iOS 10 the backup keeps its files in folders named by the first two characters
-                dbPath = Path.Combine(Path.Combine(backupPath, fileHash.Substring(0, 2)), fileHash);
-            }
+            dbPath = BackupFilesManger.GetBackupFilePath(backupPath, fileHash);
             workPath = dbPath + "_clear";
         }
 
