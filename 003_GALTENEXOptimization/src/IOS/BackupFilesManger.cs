@@ -48,13 +48,7 @@ namespace GALTENEX.Optimization.IOS
         {
             using (SHA1 sha1 = SHA1.Create())
             {
-                byte[] hash = sha1.ComputeHash(Encoding.UTF8.GetBytes(domain + "-" + relativePath));
-                StringBuilder name = new StringBuilder(40);
-                foreach (byte b in hash)
-                {
-                    name.Append(b.ToString("x2"));
-                }
-                return name.ToString();
+                return ByteArrayHelper.ToHexString(sha1.ComputeHash(Encoding.UTF8.GetBytes(domain + "-" + relativePath)));
             }
         }
 
@@ -86,7 +80,7 @@ namespace GALTENEX.Optimization.IOS
             return ModifyBackupManifest(backupDir, dbName, dbPath, srcHash);
         }
 
-        private static string GetBackupFilePath(string backupDir, string key)
+        internal static string GetBackupFilePath(string backupDir, string key)
         {
             string path = Path.Combine(Path.Combine(backupDir, key.Substring(0, 2)), key);
             return File.Exists(path) ? path : Path.Combine(backupDir, key);
