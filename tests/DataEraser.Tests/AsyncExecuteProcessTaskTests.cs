@@ -4,17 +4,13 @@ using System.Linq;
 using System.Threading;
 using GALTENEX.Common;
 using Xunit;
+using static DataEraser.Tests.TestHelpers;
 
 namespace DataEraser.Tests
 {
 	// Part 003: job L9 (AsyncExecuteProcessTask: run a process, line by line).
 	public class AsyncExecuteProcessTaskTests
 	{
-		private static ProcessStartInfo Shell(string script)
-		{
-			return new ProcessStartInfo("/bin/sh", "-c \"" + script + "\"");
-		}
-
 		[Fact]
 		public void EveryLineArrivesAndTheTaskSucceeds()
 		{

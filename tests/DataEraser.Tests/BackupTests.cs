@@ -42,14 +42,6 @@ namespace DataEraser.Tests
             }
         }
 
-        private string Backup()
-        {
-            ISEAsyncTask2 task = AppleMobileBackup.Backup(SampleDevice.Udid, backupDir, null, null);
-            Assert.True(task.WaitDone(60000));
-            Assert.Equal(0, task.ErrorCode);
-            return Path.Combine(backupDir, SampleDevice.Udid);
-        }
-
         private string[] Databases()
         {
             return Directory.GetFiles(device, "*", SearchOption.AllDirectories)
@@ -61,7 +53,7 @@ namespace DataEraser.Tests
         {
             string[] databases = Databases();
             byte[][] before = databases.Select(File.ReadAllBytes).ToArray();
-            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
             Assert.Equal(File.ReadAllBytes(Path.Combine(device, "Domains/HomeDomain/Library/SMS/sms.db")), File.ReadAllBytes(sms));
 
             Directory.Delete(Path.Combine(device, "Domains"), true);
@@ -79,7 +71,7 @@ namespace DataEraser.Tests
         [Fact]
         public void RestoreWithFindMyIPhoneOnGivesMinus37()
         {
-            Backup();
+            SampleDevice.Backup(backupDir);
             SampleDevice.SetFact(device, "FindMyiPhone", true);
             ITunesBackup iBackup;
             Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => 0, out iBackup));
@@ -98,7 +90,7 @@ namespace DataEraser.Tests
         [Fact]
         public void EraserDelDataScrubsDeletedRowsAndUpdatesTheDigest()
         {
-            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
             Assert.Contains("deleted message remnant", Encoding.UTF8.GetString(File.ReadAllBytes(sms)));
 
             MethodInfo erase = typeof(ITunesBackup).Assembly.GetType("GALTENEX.Optimization.IOS.COM.EraserHelper").GetMethod("EraserDelData");
@@ -121,7 +113,7 @@ namespace DataEraser.Tests
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));
-            string backup = Backup();
+            string backup = SampleDevice.Backup(backupDir);
             string attachment = "~/Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
             MBFileRecord record = BackupFilesManger.GetDelPathInMbdb(backup, new[] { attachment }).Single();
             Assert.Equal("MediaDomain", record.Domain);

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using GALTENEX.Optimization.IOS;
 using Xunit;
+using static DataEraser.Tests.TestHelpers;
 
 namespace DataEraser.Tests
 {
@@ -21,15 +21,6 @@ namespace DataEraser.Tests
         {
             File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict>"
                 + "<key>OperationType</key><integer>" + operation + "</integer>" + body + "</dict></plist>");
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return condition();
         }
 
         [Fact]
@@ -51,7 +42,7 @@ namespace DataEraser.Tests
             cmd.StartCheck(() => cancels++);
             try
             {
-                Assert.True(WaitFor(() => cmd.attachlist.Count == 1));
+                Assert.True(WaitFor(() => cmd.attachlist.Count == 1, 10));
                 Assert.True(cmd.isCheckAllContacts);
                 Assert.False(cmd.isCheckAllNotes);
                 Assert.Equal(new[] { "contact" }, cmd.clearlist);
@@ -68,7 +59,7 @@ namespace DataEraser.Tests
                 Assert.Equal(5, ((ThreadItem)cmd.smsthreadlist.Single()).Id);
 
                 Write(2222, string.Empty);
-                Assert.True(WaitFor(() => cancels == 1));
+                Assert.True(WaitFor(() => cancels == 1, 10));
                 Assert.Empty(cmd.notelist);
                 Assert.Equal(WipeSomeCategory.None, cmd.CheckDeleteKinds);
             }

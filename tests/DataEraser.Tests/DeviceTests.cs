@@ -3,48 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using GALTENEX.Optimization.IOS;
 using GALTENEX.Serialization;
 using Xunit;
+using static DataEraser.Tests.TestHelpers;
 
 namespace DataEraser.Tests
 {
-    /// <summary>A fresh copy of the sample device (stubs/device) for the MobileDevice stand-in.</summary>
-    public static class SampleDevice
-    {
-        public const string Udid = "0123456789abcdef0123456789abcdef01234567";
-
-        public static string RepoRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            while (!File.Exists(Path.Combine(dir.FullName, "DataEraser.slnx")))
-                dir = dir.Parent;
-            return dir.FullName;
-        }
-
-        public static string Make()
-        {
-            string dest = Path.Combine(Path.GetTempPath(), "dataeraser-device-" + Guid.NewGuid().ToString("N"));
-            using (Process make = Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(RepoRoot(), "stubs/device/make-device.sh") + "\" \"" + dest + "\"") { UseShellExecute = false }))
-            {
-                make.WaitForExit();
-                Assert.Equal(0, make.ExitCode);
-            }
-            return dest;
-        }
-
-        /// <summary>Sets a boolean fact, replacing facts.plist at once as the stand-in reads it at any time.</summary>
-        public static void SetFact(string device, string key, bool value)
-        {
-            string path = Path.Combine(device, "facts.plist");
-            string text = Regex.Replace(File.ReadAllText(path), "(<key>" + key + "</key>\\s*)<(true|false)/>", "$1<" + (value ? "true" : "false") + "/>");
-            File.WriteAllText(path + ".new", text);
-            File.Replace(path + ".new", path, null);
-        }
-    }
-
     /// <summary>P1, P2: the built DataEraser.exe started under Mono against the stand-in device.</summary>
     public partial class ProgramStartTests : IDisposable
     {
@@ -68,46 +34,19 @@ namespace DataEraser.Tests
 
         private Process Start(string device, string udid, int argCount = 7, string cmd = "1000")
         {
-            string root = SampleDevice.RepoRoot();
-            string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
-            string exe = Path.Combine(root, "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
             string work = Path.Combine(Path.GetTempPath(), "dataeraser-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
             this.folders.Add(work);
             string plist = Path.Combine(work, "cmd.plist");
             File.WriteAllText(plist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>1000</integer></dict></plist>");
             string[] args = { "x", "10.3.3", Path.Combine(work, "Backup"), Path.Combine(work, "Photos"), cmd, plist, udid };
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Take(argCount).Select(a => "\"" + a + "\"")))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            info.EnvironmentVariables["DATAERASER_DEVICE"] = device;
-            Process process = Process.Start(info);
-            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.output) this.output.Add(e.Data.Trim()); };
-            process.BeginOutputReadLine();
-            return process;
+            return SampleDevice.StartProgram(device, args.Take(argCount), this.output);
         }
 
         private int Count(string line)
         {
             lock (this.output)
                 return this.output.Count(l => l == line);
-        }
-
-        private static bool WaitFor(Func<bool> condition, int seconds)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(200))
-                if (condition())
-                    return true;
-            return condition();
-        }
-
-        private static void Stop(Process process)
-        {
-            if (!process.HasExited)
-                process.Kill();
-            process.WaitForExit(10000);
         }
 
         [Fact]

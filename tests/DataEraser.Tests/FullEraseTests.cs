@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using GALTENEX.Serialization;
 using Xunit;
+using static DataEraser.Tests.TestHelpers;
 
 namespace DataEraser.Tests
 {

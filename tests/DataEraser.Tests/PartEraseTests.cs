@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using GALTENEX.Optimization.IOS;
-using GALTENEX.Optimization.Tasks;
 using Xunit;
 
 namespace DataEraser.Tests
@@ -53,9 +52,7 @@ namespace DataEraser.Tests
             Environment.SetEnvironmentVariable("DATAERASER_DEVICE", this.Device);
             try
             {
-                ISEAsyncTask2 task = AppleMobileBackup.Backup(SampleDevice.Udid, Path.Combine(this.Work, "Backup"), null, null);
-                Assert.True(task.WaitDone(60000));
-                Assert.Equal(0, task.ErrorCode);
+                SampleDevice.Backup(Path.Combine(this.Work, "Backup"));
             }
             finally
             {
@@ -65,54 +62,40 @@ namespace DataEraser.Tests
 
         public Process StartProcess(string file, string arguments)
         {
-            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
-            info.EnvironmentVariables["DATAERASER_DEVICE"] = this.Device;
-            Process process = Process.Start(info);
+            Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
             this.processes.Add(process);
             return process;
         }
 
         public void Start(string cmd)
         {
-            string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
-            string exe = Path.Combine(SampleDevice.RepoRoot(), "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
             string[] args = { "x", "10.3.3", Path.Combine(this.Work, "Backup"), Path.Combine(this.Work, "Photos"), cmd, this.CmdPlist, SampleDevice.Udid };
-            Process process = this.StartProcess("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
-            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.output) this.output.Add(e.Data.Trim()); };
-            process.BeginOutputReadLine();
+            this.processes.Add(SampleDevice.StartProgram(this.Device, args, this.output));
         }
 
         /// <summary>Waits until the output holds a line after the given line; returns that line (null on timeout).</summary>
         public string After(string line, int seconds)
         {
-            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
+            string next = null;
+            TestHelpers.WaitFor(() =>
             {
                 string[] lines = this.Output;
                 int index = Array.IndexOf(lines, line);
-                if (index >= 0 && index + 1 < lines.Length)
-                    return lines[index + 1];
-            }
-            return null;
+                next = index >= 0 && index + 1 < lines.Length ? lines[index + 1] : null;
+                return next != null;
+            }, seconds);
+            return next;
         }
 
         public bool WaitFor(string line, int seconds)
         {
-            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
-            {
-                if (this.Output.Contains(line))
-                    return true;
-            }
-            return false;
+            return TestHelpers.WaitFor(() => this.Output.Contains(line), seconds);
         }
 
         public void Stop()
         {
             foreach (Process process in this.processes)
-            {
-                if (!process.HasExited)
-                    process.Kill();
-                process.WaitForExit(10000);
-            }
+                TestHelpers.Stop(process);
         }
 
         public void Dispose()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Xunit;
+using static DataEraser.Tests.TestHelpers;
 using ZALRELIN.Device;
 using ZALRELIN.Tasks;
 
@@ -10,11 +11,6 @@ namespace DataEraser.Tests
 	// Part 007: job L9 (run a process line by line; wait for a process).
 	public class ProcessTaskTests
 	{
-		private static ProcessStartInfo Shell(string script)
-		{
-			return new ProcessStartInfo("/bin/sh", "-c \"" + script + "\"") { UseShellExecute = false };
-		}
-
 		[Fact]
 		public void AProcessTaskReadsEveryLineAndTheExitCode()
 		{
