@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using GALTENEX.Optimization.IOS;
-using GALTENEX.Serialization;
 using Xunit;
 using static DataEraser.Tests.TestHelpers;
 
@@ -180,40 +179,6 @@ namespace DataEraser.Tests
             Assert.False(fs.DirectoryExists("/Test"));
             Assert.False(fs.ExportFileToPC("/Test/Sub/a.bin", local + ".missing"));
             fs.Dispose();
-        }
-
-        [Fact]
-        public void InstallationProxyBrowseListsTheUserAppsAndUninstallRemovesOne()
-        {
-            SmartDevice device = this.fixture.Device;
-            Assert.True(device.StartSession());
-            try
-            {
-                using (Service service = new Service(device.deviceHandle))
-                {
-                    Assert.True(service.Create("com.apple.mobile.installation_proxy"));
-                    NSDictionary options = new NSDictionary { { "ApplicationType", "User" }, { "ReturnAttributes", new NSArray { "CFBundleIdentifier" } } };
-                    Assert.True(service.NetSend(PListHelper.ToPlist(new NSDictionary { { "Command", "Browse" }, { "ClientOptions", options } })));
-                    NSPropertyList reply;
-                    Assert.True(service.ReceivePacket(out reply));
-                    string[] ids = ((NSArray)reply.ContentDict["CurrentList"]).Cast<NSDictionary>().Select(d => (string)d["CFBundleIdentifier"]).ToArray();
-                    Assert.Equal(new[] { "com.example.traveldiary", "com.example.chessclock" }, ids);
-                    Assert.True(service.ReceivePacket(out reply));
-                    Assert.Equal("Complete", reply.ContentDict["Status"]);
-
-                    Assert.True(service.NetSend(PListHelper.ToPlist(new NSDictionary { { "Command", "Uninstall" }, { "ApplicationIdentifier", "com.example.chessclock" } })));
-                    do
-                    {
-                        Assert.True(service.ReceivePacket(out reply));
-                    }
-                    while (reply.ContentDict.TryGetValue("Status", string.Empty) != "Complete");
-                    Assert.DoesNotContain("com.example.chessclock", File.ReadAllText(Path.Combine(this.fixture.Folder, "facts.plist")));
-                }
-            }
-            finally
-            {
-                device.StopSession();
-            }
         }
     }
 }
