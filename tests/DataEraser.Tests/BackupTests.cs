@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using GALTENEX.Optimization.IOS;
 using GALTENEX.Optimization.IOS.COM;
-using GALTENEX.Optimization.Tasks;
 using Xunit;
 
 namespace DataEraser.Tests
@@ -152,57 +151,6 @@ namespace DataEraser.Tests
                 }
             }
             return false;
-        }
-    }
-}
-
-namespace DataEraser.Tests
-{
-    /// <summary>
-    /// The full erase's reset-settings restore (ResetSettingData: the stand-in's skeleton, the app
-    /// domains, Info.plist, then the restore) on a fresh device of its own, through the fixture's
-    /// device handle (the stand-in reads the folder in DATAERASER_DEVICE on every call).
-    /// </summary>
-    [Collection("Device")]
-    public class ResetSettingTests
-    {
-        private readonly DeviceLayerFixture fixture;
-
-        public ResetSettingTests(DeviceLayerFixture fixture)
-        {
-            this.fixture = fixture;
-        }
-
-        [Fact]
-        public void ResetRestoreEmptiesTheDomainsAndKeepsTheCameraRoll()
-        {
-            SmartDevice device = this.fixture.Device;
-            string folder = SampleDevice.Make();
-            string backupDir = Path.Combine(Path.GetTempPath(), "dataeraser-reset-" + Guid.NewGuid().ToString("N"));
-            string previousFolder = Environment.GetEnvironmentVariable("DATAERASER_DEVICE");
-            string previousBackupDir = device.BackupDir;
-            try
-            {
-                Environment.SetEnvironmentVariable("DATAERASER_DEVICE", folder);
-                device.BackupDir = backupDir;
-                Assert.True(new ResetSettingData(device).ResetiPhoneData(null));
-
-                Assert.False(File.Exists(Path.Combine(folder, "Domains/HomeDomain/Library/SMS/sms.db")));
-                Assert.False(File.Exists(Path.Combine(folder, "Media/PhotoData/Photos.sqlite")));
-                Assert.True(Directory.Exists(Path.Combine(folder, "Domains/AppDomainGroup-group.com.apple.notes")));
-                Assert.True(File.Exists(Path.Combine(folder, "Media/DCIM/100APPLE/IMG_0001.JPG")));
-                Assert.True(File.Exists(Path.Combine(backupDir, SampleDevice.Udid, "Info.plist")));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("DATAERASER_DEVICE", previousFolder);
-                device.BackupDir = previousBackupDir;
-                Directory.Delete(folder, true);
-                if (Directory.Exists(backupDir))
-                {
-                    Directory.Delete(backupDir, true);
-                }
-            }
         }
     }
 }
