@@ -127,10 +127,8 @@ int CFNumberGetValue(const void *ref, int type, void *value)
 	const cf_object *o = ref;
 	if (!o || o->type != CF_NUMBER || !value)
 		return 0;
-	if (type == 3 || type == 9)
-		*(int32_t *)value = (int32_t)o->number;
-	else
-		*(int64_t *)value = o->number;
+	(void)type; /* the callers ask for kCFNumberSInt64Type */
+	*(int64_t *)value = o->number;
 	return 1;
 }
 
@@ -340,13 +338,14 @@ static const void *cf_from_node(plist_t node)
 	}
 }
 
-/* A value of the device facts (domain: a dict of that name in the facts, if any);
-   AmountDataAvailable is computed from the folder. */
+/* A value of the device facts; AmountDataAvailable (domain com.apple.disk_usage) is computed from
+   the folder. */
 const void *AMDeviceCopyValue(am_device *dev, const void *domain, const void *key)
 {
-	const cf_object *d = domain, *k = key;
+	const cf_object *k = key;
 	const void *value = NULL;
-	plist_t facts, scope;
+	plist_t facts;
+	(void)domain;
 	if (!device_ok(dev) || !k || k->type != CF_STRING)
 		return NULL;
 	if (strcmp(k->text, "AmountDataAvailable") == 0) {
@@ -355,13 +354,10 @@ const void *AMDeviceCopyValue(am_device *dev, const void *domain, const void *ke
 		return o;
 	}
 	facts = read_facts();
-	scope = facts;
-	if (facts && d && d->type == CF_STRING && plist_dict_get_item(facts, d->text))
-		scope = plist_dict_get_item(facts, d->text);
-	if (scope && plist_get_node_type(scope) == PLIST_DICT)
-		value = cf_from_node(plist_dict_get_item(scope, k->text));
-	if (facts)
+	if (facts) {
+		value = cf_from_node(plist_dict_get_item(facts, k->text));
 		plist_free(facts);
+	}
 	return value;
 }
 
@@ -623,8 +619,6 @@ static void handle_request(service_connection *c, plist_t request, int binary)
 				close(fd);
 			free(restart);
 			queue_reply(c, status_reply(fd >= 0 ? "Success" : "Failure"), binary);
-		} else if (string_equals(what, "Goodbye")) {
-			queue_reply(c, status_reply("Success"), binary);
 		} else {
 			queue_reply(c, status_reply("UnknownRequest"), binary);
 		}
