@@ -41,13 +41,12 @@ enum { CF_STRING = 7, CF_NUMBER = 22, CF_BOOLEAN = 21 };
 
 typedef struct cf_object {
 	int type;
-	int refs;
 	char *text;
 	int64_t number;
 } cf_object;
 
-static cf_object cf_true = { CF_BOOLEAN, 1 << 30, NULL, 1 };
-static cf_object cf_false = { CF_BOOLEAN, 1 << 30, NULL, 0 };
+static cf_object cf_true = { CF_BOOLEAN, NULL, 1 };
+static cf_object cf_false = { CF_BOOLEAN, NULL, 0 };
 static const void *kCFBooleanTrue = &cf_true;
 static const void *kCFBooleanFalse = &cf_false;
 
@@ -55,7 +54,6 @@ static cf_object *cf_new(int type)
 {
 	cf_object *o = calloc(1, sizeof(cf_object));
 	o->type = type;
-	o->refs = 1;
 	return o;
 }
 
@@ -79,10 +77,8 @@ void CFRelease(const void *ref)
 	cf_object *o = (cf_object *)ref;
 	if (!o || o == &cf_true || o == &cf_false)
 		return;
-	if (--o->refs <= 0) {
-		free(o->text);
-		free(o);
-	}
+	free(o->text);
+	free(o);
 }
 
 /* Only UTF-8 (and its ASCII subset) is produced by the callers. */
