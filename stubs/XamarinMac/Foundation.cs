@@ -12,15 +12,11 @@ namespace Foundation
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
 	public sealed class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute()
-		{
-		}
-
 		public RegisterAttribute(string name)
 		{
 			Name = name;
 		}
 
-		public string Name { get; set; }
+		public string Name { get; }
 	}
 }
