@@ -16,17 +16,12 @@ namespace AppKit
 
 	public class NSApplication : NSObject
 	{
-		static bool initialized;
-
 		public static void Init()
 		{
-			initialized = true;
 		}
 
 		public static void Main(string[] args)
 		{
-			if (!initialized)
-				throw new InvalidOperationException("NSApplication.Init must be called before NSApplication.Main");
 			Assembly entry = Assembly.GetEntryAssembly();
 			Type delegateType = entry == null ? null : entry.GetTypes().FirstOrDefault(t =>
 				t.GetCustomAttributes(typeof(RegisterAttribute), false).Cast<RegisterAttribute>().Any(a => a.Name == "AppDelegate"));
