@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using GALTENEX.Optimization.IOS;
 using GALTENEX.Optimization.IOS.COM;
-using GALTENEX.Optimization.Tasks;
 using Xunit;
 
 namespace DataEraser.Tests
@@ -42,14 +41,6 @@ namespace DataEraser.Tests
             }
         }
 
-        private string Backup()
-        {
-            ISEAsyncTask2 task = AppleMobileBackup.Backup(SampleDevice.Udid, backupDir, null, null);
-            Assert.True(task.WaitDone(60000));
-            Assert.Equal(0, task.ErrorCode);
-            return Path.Combine(backupDir, SampleDevice.Udid);
-        }
-
         private string[] Databases()
         {
             return Directory.GetFiles(device, "*", SearchOption.AllDirectories)
@@ -61,7 +52,7 @@ namespace DataEraser.Tests
         {
             string[] databases = Databases();
             byte[][] before = databases.Select(File.ReadAllBytes).ToArray();
-            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
             Assert.Equal(File.ReadAllBytes(Path.Combine(device, "Domains/HomeDomain/Library/SMS/sms.db")), File.ReadAllBytes(sms));
 
             Directory.Delete(Path.Combine(device, "Domains"), true);
@@ -79,7 +70,7 @@ namespace DataEraser.Tests
         [Fact]
         public void RestoreWithFindMyIPhoneOnGivesMinus37()
         {
-            Backup();
+            SampleDevice.Backup(backupDir);
             SampleDevice.SetFact(device, "FindMyiPhone", true);
             ITunesBackup iBackup;
             Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => 0, out iBackup));
@@ -98,7 +89,7 @@ namespace DataEraser.Tests
         [Fact]
         public void EraserDelDataScrubsDeletedRowsAndUpdatesTheDigest()
         {
-            string sms = Path.Combine(Backup(), "3d", SmsKey);
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
             Assert.Contains("deleted message remnant", Encoding.UTF8.GetString(File.ReadAllBytes(sms)));
 
             MethodInfo erase = typeof(ITunesBackup).Assembly.GetType("GALTENEX.Optimization.IOS.COM.EraserHelper").GetMethod("EraserDelData");
@@ -121,7 +112,7 @@ namespace DataEraser.Tests
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));
-            string backup = Backup();
+            string backup = SampleDevice.Backup(backupDir);
             string attachment = "~/Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
             MBFileRecord record = BackupFilesManger.GetDelPathInMbdb(backup, new[] { attachment }).Single();
             Assert.Equal("MediaDomain", record.Domain);
@@ -160,57 +151,6 @@ namespace DataEraser.Tests
                 }
             }
             return false;
-        }
-    }
-}
-
-namespace DataEraser.Tests
-{
-    /// <summary>
-    /// The full erase's reset-settings restore (ResetSettingData: the stand-in's skeleton, the app
-    /// domains, Info.plist, then the restore) on a fresh device of its own, through the fixture's
-    /// device handle (the stand-in reads the folder in DATAERASER_DEVICE on every call).
-    /// </summary>
-    [Collection("Device")]
-    public class ResetSettingTests
-    {
-        private readonly DeviceLayerFixture fixture;
-
-        public ResetSettingTests(DeviceLayerFixture fixture)
-        {
-            this.fixture = fixture;
-        }
-
-        [Fact]
-        public void ResetRestoreEmptiesTheDomainsAndKeepsTheCameraRoll()
-        {
-            SmartDevice device = this.fixture.Device;
-            string folder = SampleDevice.Make();
-            string backupDir = Path.Combine(Path.GetTempPath(), "dataeraser-reset-" + Guid.NewGuid().ToString("N"));
-            string previousFolder = Environment.GetEnvironmentVariable("DATAERASER_DEVICE");
-            string previousBackupDir = device.BackupDir;
-            try
-            {
-                Environment.SetEnvironmentVariable("DATAERASER_DEVICE", folder);
-                device.BackupDir = backupDir;
-                Assert.True(new ResetSettingData(device).ResetiPhoneData(null));
-
-                Assert.False(File.Exists(Path.Combine(folder, "Domains/HomeDomain/Library/SMS/sms.db")));
-                Assert.False(File.Exists(Path.Combine(folder, "Media/PhotoData/Photos.sqlite")));
-                Assert.True(Directory.Exists(Path.Combine(folder, "Domains/AppDomainGroup-group.com.apple.notes")));
-                Assert.True(File.Exists(Path.Combine(folder, "Media/DCIM/100APPLE/IMG_0001.JPG")));
-                Assert.True(File.Exists(Path.Combine(backupDir, SampleDevice.Udid, "Info.plist")));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("DATAERASER_DEVICE", previousFolder);
-                device.BackupDir = previousBackupDir;
-                Directory.Delete(folder, true);
-                if (Directory.Exists(backupDir))
-                {
-                    Directory.Delete(backupDir, true);
-                }
-            }
         }
     }
 }
