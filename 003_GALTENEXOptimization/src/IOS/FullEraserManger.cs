@@ -86,10 +86,10 @@ namespace GALTENEX.Optimization.IOS
                     currentWipeAllKind = WipeFullKind.SystemSetting;
                     break;
             }
+            Console.WriteLine((int)currentWipeAllKind);
             if (currentWipeAllKind != WipeFullKind.SystemSetting &&
                 currentWipeAllKind != default(WipeFullKind))
                 this.DoFullWipe(currentWipCategory);
-            Console.WriteLine((int)currentWipeAllKind);
             Loger.WriteLine(string.Format("{0}", currentWipeAllKind), LogerLevel.All);
         }
 		#endregion
