@@ -5,8 +5,9 @@ using GALTENEX.Optimization.Tasks;
 namespace GALTENEX.Optimization.IOS
 {
     /// <summary>
-    /// The photo library database (PhotoData/Photos.sqlite of the exported photo library):
-    /// changes are made on a working copy that EndWrite puts in place.
+    /// The photo library database of the backup (Photos.sqlite, 12b144c0bd44f2b3dffd9186d3f9c05b917cee25
+    /// in BackupDir/UDID), which the restore writes to the device: changes are made on a working copy
+    /// that EndWrite puts in place.
     /// </summary>
     internal class PhotoDB5 : IDisposable
     {
@@ -18,14 +19,14 @@ namespace GALTENEX.Optimization.IOS
         public PhotoDB5(SmartDevice device)
         {
             this.device = device;
-            this.dbPath = Path.Combine(device.PhotoLibraryPath, "PhotoData/Photos.sqlite");
+            this.dbPath = BackupFilesManger.GetBackupFilePath(Path.Combine(device.BackupDir, device.UDID), "12b144c0bd44f2b3dffd9186d3f9c05b917cee25");
             this.dbCopyPath = this.dbPath + "_copy";
             this.photoDao = new PhotoDao(this.dbPath, this.dbCopyPath, device.OSVersion,
                 AlbumCategory.Camera | AlbumCategory.Stream | AlbumCategory.Library);
         }
 
         /// <summary>
-        /// Makes the working copy (from the library database, or keeps an existing copy
+        /// Makes the working copy (from the database, or keeps an existing copy
         /// when copySource is false).
         /// </summary>
         public bool BeginWrite(bool copySource)
@@ -109,8 +110,8 @@ namespace GALTENEX.Optimization.IOS
         }
 
         /// <summary>
-        /// Deletes the journal files beside the library database, which would replay the
-        /// library's earlier state over the changed database.
+        /// Deletes the journal files beside the database, which would replay its earlier
+        /// state over the changed database.
         /// </summary>
         public void DeleteChangesFiles()
         {
