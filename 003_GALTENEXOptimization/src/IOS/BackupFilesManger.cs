@@ -140,7 +140,8 @@ namespace GALTENEX.Optimization.IOS
         }
 
         /// <summary>
-        /// The manifest records of the device files in paths ("~/Library/..." or "/var/mobile/Library/...").
+        /// The manifest records of the device files and folders in paths ("~/Library/..." or
+        /// "/var/mobile/Library/...", a folder may end in "/") and of the files under those folders.
         /// </summary>
         public static List<MBFileRecord> GetDelPathInMbdb(string backupDir, string[] paths)
         {
@@ -153,7 +154,7 @@ namespace GALTENEX.Optimization.IOS
                     relativePaths.Add(path.Substring(index));
                 }
             }
-            return ReadRecords(backupDir).FindAll(r => relativePaths.Contains(r.Path));
+            return ReadRecords(backupDir).FindAll(r => relativePaths.Exists(p => (r.Path + "/").StartsWith(p.TrimEnd('/') + "/", StringComparison.Ordinal)));
         }
 
         /// <summary>
