@@ -28,7 +28,7 @@ namespace GALTENEX.Optimization.IOS
         Notes = 64,
         VoiceMemo = 128,
         SafariBookmark = 256,
-        SafariHistory = 512,
+        SafariHistory = SafariBookmark, // one Safari step (PartEraserManger) scrubs bookmarks and history
         Photo = 1024,
         App = 2048,
         RestoreiDevice = 4096,
