@@ -39,10 +39,10 @@ namespace DataEraser.Tests
             get { lock (this.output) return this.output.ToArray(); }
         }
 
-        public void WriteCommand(int operation, string deleteType)
+        public void WriteCommand(int operation, string deleteType, string clearType = "")
         {
             File.WriteAllText(this.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>"
-                + operation + "</integer><key>DeleteType</key><dict>" + deleteType + "</dict></dict></plist>");
+                + operation + "</integer><key>DeleteType</key><dict>" + deleteType + "</dict>" + clearType + "</dict></plist>");
         }
 
         /// <summary>The front end's backup in BackupDir/UDID, through the stand-in's Backup.</summary>
@@ -107,9 +107,10 @@ namespace DataEraser.Tests
             }
         }
 
+        /// <summary>The first column of the rows, ordered; database is a path in the device folder, or a full path.</summary>
         public long[] Ids(string database, string sql)
         {
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(this.Device, "Domains", database)))
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(this.Device, database)))
             {
                 connection.Open();
                 using (SQLiteCommand command = new SQLiteCommand(sql, connection))
@@ -128,9 +129,21 @@ namespace DataEraser.Tests
     [Collection("Stand-in device")]
     public class PartEraseTests
     {
-        private const string Contacts = "HomeDomain/Library/AddressBook/AddressBook.sqlitedb";
-        private const string Sms = "HomeDomain/Library/SMS/sms.db";
-        private const string Notes = "AppDomainGroup-group.com.apple.notes/NoteStore.sqlite";
+        private const string Contacts = "Domains/HomeDomain/Library/AddressBook/AddressBook.sqlitedb";
+        private const string Sms = "Domains/HomeDomain/Library/SMS/sms.db";
+        private const string Notes = "Domains/AppDomainGroup-group.com.apple.notes/NoteStore.sqlite";
+        private const string History = "Domains/AppDomain-com.apple.mobilesafari/Library/Safari/History.db";
+        private const string Photos = "Media/PhotoData/Photos.sqlite";
+        private const string Attachment = "Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
+
+        /// <summary>Whether the attachment is gone from the device, the backup folder and its Manifest.db.</summary>
+        private static bool AttachmentGone(PartEraseRun run)
+        {
+            string backup = Path.Combine(run.Work, "Backup", SampleDevice.Udid);
+            return !File.Exists(Path.Combine(run.Device, "Domains/MediaDomain", Attachment))
+                && Directory.GetFiles(backup, "*", SearchOption.AllDirectories).All(f => Path.GetFileName(f) != BackupFilesManger.GetBackupFileName("MediaDomain", Attachment))
+                && run.Ids(Path.Combine(backup, "Manifest.db"), "select count(*) from Files where relativePath = '" + Attachment + "'").Single() == 0;
+        }
 
         [Fact]
         public void Command2000DeletesTheChosenRowsScrubsTheirTextAndRestores()
@@ -140,7 +153,10 @@ namespace DataEraser.Tests
                 run.Backup();
                 run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer><integer>2</integer></array>"
                     + "<key>sms</key><array><dict><key>ThreadId</key><integer>1</integer></dict></array>"
-                    + "<key>note</key><array><integer>3</integer></array>");
+                    + "<key>note</key><array><integer>3</integer></array>"
+                    + "<key>photo</key><array><string>Media/DCIM/100APPLE/IMG_0001.JPG</string></array>"
+                    + "<key>safarihistory</key><array><string>https://news.example.com/today</string></array>"
+                    + "<key>smsattachment</key><array><string>~/" + Attachment + "</string></array>");
                 run.Start("2000");
                 Assert.Equal("0", run.After("2009", 120));
                 run.Stop();
@@ -150,11 +166,36 @@ namespace DataEraser.Tests
                 Assert.Equal(new long[] { 2 }, run.Ids(Sms, "select ROWID from chat"));
                 Assert.Equal(new long[] { 3, 4 }, run.Ids(Sms, "select ROWID from message"));
                 Assert.Equal(new long[] { 4 }, run.Ids(Notes, "select Z_PK from ZICCLOUDSYNCINGOBJECT where Z_ENT = 7"));
-                string text = string.Concat(new[] { Contacts, Sms, Notes }.Select(d => Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(run.Device, "Domains", d)))));
-                foreach (string gone in new[] { "Anna", "Carlos", "Are we still meeting", "see you at the cafe", "Shopping list", "milk, bread", "remnant" })
+                Assert.Equal(new long[] { 1, 3 }, run.Ids(History, "select id from history_items"));
+                // the photo leaves the device and the library copy that 2011 imports
+                Assert.Equal(new long[] { 2 }, run.Ids(Photos, "select Z_PK from ZGENERICASSET"));
+                Assert.Equal(new long[] { 2 }, run.Ids(Path.Combine(run.Work, "Photos/PhotoData/Photos.sqlite"), "select Z_PK from ZGENERICASSET"));
+                Assert.False(File.Exists(Path.Combine(run.Device, "Media/DCIM/100APPLE/IMG_0001.JPG")));
+                Assert.True(File.Exists(Path.Combine(run.Device, "Media/DCIM/100APPLE/IMG_0002.JPG")));
+                Assert.True(AttachmentGone(run));
+                string text = string.Concat(new[] { Contacts, Sms, Notes, History }.Select(d => Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(run.Device, d)))));
+                foreach (string gone in new[] { "Anna", "Carlos", "Are we still meeting", "see you at the cafe", "Shopping list", "milk, bread", "remnant", "news.example.com" })
                     Assert.DoesNotContain(gone, text);
-                foreach (string kept in new[] { "Eva", "photo of the boat", "Trip ideas" })
+                foreach (string kept in new[] { "Eva", "photo of the boat", "Trip ideas", "maps.example.net" })
                     Assert.Contains(kept, text);
+            }
+        }
+
+        [Fact]
+        public void ClearTypeClearsAllMessagesWithTheirAttachmentsAndAllPhotos()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                run.Backup();
+                run.WriteCommand(2000, string.Empty, "<key>ClearType</key><array><string>sms</string><string>photo</string></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+
+                Assert.Empty(run.Ids(Sms, "select ROWID from message"));
+                Assert.True(AttachmentGone(run));
+                Assert.Empty(run.Ids(Photos, "select Z_PK from ZGENERICASSET"));
+                Assert.Empty(Directory.GetFiles(Path.Combine(run.Device, "Media/DCIM/100APPLE")));
             }
         }
 
