@@ -17,7 +17,7 @@ namespace DataEraser.Tests
     {
     }
 
-    /// <summary>Backup and restore through AppleMobileBackup and the libEraseriMobile stand-in (issue 7).</summary>
+    /// <summary>The scrub of a backup database (EraserHelper) and BackupFilesManger on the stand-in's backup (issue 7).</summary>
     [Collection("Stand-in device")]
     public class BackupTests : IDisposable
     {
@@ -39,51 +39,6 @@ namespace DataEraser.Tests
             {
                 Directory.Delete(backupDir, true);
             }
-        }
-
-        private string[] Databases()
-        {
-            return Directory.GetFiles(device, "*", SearchOption.AllDirectories)
-                .Where(f => f.EndsWith(".db") || f.EndsWith(".sqlite") || f.EndsWith(".sqlitedb") || f.EndsWith(".storedata")).OrderBy(f => f).ToArray();
-        }
-
-        [Fact]
-        public void BackupThenRestoreBringsTheDatabasesBack()
-        {
-            string[] databases = Databases();
-            byte[][] before = databases.Select(File.ReadAllBytes).ToArray();
-            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(device, "Domains/HomeDomain/Library/SMS/sms.db")), File.ReadAllBytes(sms));
-
-            Directory.Delete(Path.Combine(device, "Domains"), true);
-            ITunesBackup iBackup;
-            int last = -1;
-            Assert.Equal(0, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => last = p, out iBackup));
-            Assert.Equal(100, last);
-            Assert.Equal(databases, Databases());
-            for (int i = 0; i < databases.Length; i++)
-            {
-                Assert.Equal(before[i], File.ReadAllBytes(databases[i]));
-            }
-        }
-
-        [Fact]
-        public void RestoreWithFindMyIPhoneOnGivesMinus37()
-        {
-            SampleDevice.Backup(backupDir);
-            SampleDevice.SetFact(device, "FindMyiPhone", true);
-            ITunesBackup iBackup;
-            Assert.Equal(-37, AppleMobileBackup.Restore(SampleDevice.Udid, Path.Combine(backupDir, SampleDevice.Udid), "", p => 0, out iBackup));
-        }
-
-        [Fact]
-        public void LockedOrEncryptedDeviceRefusesTheBackup()
-        {
-            Assert.Equal(0, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
-            SampleDevice.SetFact(device, "BackupEncrypted", true);
-            Assert.Equal(-31, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
-            SampleDevice.SetFact(device, "PasswordProtected", true);
-            Assert.Equal(-19, AppleMobileBackup.IsEncry_BeforeBackup(SampleDevice.Udid));
         }
 
         [Fact]

@@ -67,10 +67,12 @@ namespace DataEraser.Tests
             return process;
         }
 
-        public void Start(string cmd)
+        public Process Start(string cmd)
         {
             string[] args = { "x", "10.3.3", Path.Combine(this.Work, "Backup"), Path.Combine(this.Work, "Photos"), cmd, this.CmdPlist, SampleDevice.Udid };
-            this.processes.Add(SampleDevice.StartProgram(this.Device, args, this.output));
+            Process process = SampleDevice.StartProgram(this.Device, args, this.output);
+            this.processes.Add(process);
+            return process;
         }
 
         /// <summary>Waits until the output holds a line after the given line; returns that line (null on timeout).</summary>
@@ -152,7 +154,8 @@ namespace DataEraser.Tests
             {
                 run.Backup();
                 run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer><integer>2</integer></array>"
-                    + "<key>sms</key><array><dict><key>ThreadId</key><integer>1</integer></dict></array>"
+                    + "<key>sms</key><array><dict><key>ThreadId</key><integer>1</integer></dict>"
+                    + "<dict><key>MessageId</key><integer>4</integer><key>ThreadId</key><integer>2</integer></dict></array>"
                     + "<key>note</key><array><integer>3</integer></array>"
                     + "<key>photo</key><array><string>Media/DCIM/100APPLE/IMG_0001.JPG</string></array>"
                     + "<key>safarihistory</key><array><string>https://news.example.com/today</string></array>"
@@ -164,7 +167,8 @@ namespace DataEraser.Tests
 
                 Assert.Equal(new long[] { 3 }, run.Ids(Contacts, "select ROWID from ABPerson"));
                 Assert.Equal(new long[] { 2 }, run.Ids(Sms, "select ROWID from chat"));
-                Assert.Equal(new long[] { 3, 4 }, run.Ids(Sms, "select ROWID from message"));
+                Assert.Equal(new long[] { 3 }, run.Ids(Sms, "select ROWID from message"));
+                Assert.Equal(new long[] { 3 }, run.Ids(Sms, "select message_id from chat_message_join"));
                 Assert.Equal(new long[] { 4 }, run.Ids(Notes, "select Z_PK from ZICCLOUDSYNCINGOBJECT where Z_ENT = 7"));
                 Assert.Equal(new long[] { 1, 3 }, run.Ids(History, "select id from history_items"));
                 // the photo leaves the device and the library copy that 2011 imports
@@ -174,7 +178,7 @@ namespace DataEraser.Tests
                 Assert.True(File.Exists(Path.Combine(run.Device, "Media/DCIM/100APPLE/IMG_0002.JPG")));
                 Assert.True(AttachmentGone(run));
                 string text = string.Concat(new[] { Contacts, Sms, Notes, History }.Select(d => Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(run.Device, d)))));
-                foreach (string gone in new[] { "Anna", "Carlos", "Are we still meeting", "see you at the cafe", "Shopping list", "milk, bread", "remnant", "news.example.com" })
+                foreach (string gone in new[] { "Anna", "Carlos", "Are we still meeting", "see you at the cafe", "Shopping list", "milk, bread", "remnant", "news.example.com", "Nice, thanks!" })
                     Assert.DoesNotContain(gone, text);
                 foreach (string kept in new[] { "Eva", "photo of the boat", "Trip ideas", "maps.example.net" })
                     Assert.Contains(kept, text);
@@ -223,12 +227,13 @@ namespace DataEraser.Tests
                 Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
                 Process backup = run.StartProcess(backupExe, "60");
                 run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
-                run.Start("2000");
+                Process program = run.Start("2000");
                 Thread.Sleep(10000);
                 File.WriteAllText(run.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>2222</integer></dict></plist>");
                 Thread.Sleep(3000);
                 backup.Kill();
                 Thread.Sleep(8000);
+                Assert.False(program.HasExited);
                 Assert.Empty(run.Output);
             }
         }
