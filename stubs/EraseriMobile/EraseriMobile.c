@@ -1,8 +1,11 @@
 /*
  * Stand-in for libEraseriMobile.dylib, the maker's native helper (not in the repository), as far as
  * 003's COM/Eraserex.cs declares it. Written from the project's callers, not from the maker's code.
- * Every function accepts the NULL handle that IOSFactory hands when its COM marshaler cannot load.
  * The device is the folder named by DATAERASER_DEVICE (facts.plist, Media/, Domains/; README.md).
+ *   CreateMobileDevMgr  makes an object for either class id that IOSFactory names (0), refuses any
+ *                   other (-1); the functions below take it as their handle and do not read it
+ *   ReleaseObj      frees that object; Mono cannot marshal IOSFactory's LPStruct string, so the call
+ *                   throws (MarshalDirectiveException) before it gets here, and cid is not read
  *   EraserSqlistDB  writes <dumpDir>/<dbName>_tmp: the database rebuilt without deleted rows' remnants
  *   ResetiOSDevice  writes the reset-settings backup skeleton (Manifest.db or .mbdb, Manifest/Status.plist)
  *   Backup          writes the device's domains as an iTunes backup in <path>/<udid>; -19 while the
@@ -11,7 +14,7 @@
  *                   device's); -37 Find My iPhone on, -36 not enough space
  *   ChangePassword, ClearPassword, AddPassword   the backup password in facts.plist
  *   KillAppleMobileBackup                        stops a running Backup or Restore
- * Strings: LPWStr and BStr arrive as UTF-16 (Mono), LPStr as UTF-8.
+ * Strings: LPWStr, BStr and the class id (WSTRMarshaler) arrive as UTF-16 (Mono), LPStr as UTF-8.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
@@ -50,6 +53,14 @@ static const char *media_folders[][2] = {
 	{ "Recordings", "MediaDomain" },
 };
 #define MEDIA_FOLDER_COUNT (sizeof(media_folders) / sizeof(media_folders[0]))
+
+/* The class ids that IOSFactory (003 COM/Eraserex.cs) names: IEraserSqlitedb, ITunesBackup. */
+static const char *class_ids[] = { "7BD1B66F-5484-4e31-82A8-9624075881FA", "7762EE5C-36C9-4d00-8153-68CB13CF5E86" };
+#define CLASS_ID_COUNT (sizeof(class_ids) / sizeof(class_ids[0]))
+
+typedef struct mobile_object {
+	const char *class_id;
+} mobile_object;
 
 /* ---------------- strings ---------------- */
 
@@ -441,17 +452,24 @@ static char *device_file(const char *root, const char *domain, const char *relat
 
 /* ---------------- exports ---------------- */
 
-int CreateMobileDevMgr(const void *cid, void **obj)
+int CreateMobileDevMgr(const uint16_t *cid, void **obj)
 {
-	(void)cid;
-	if (obj)
-		*obj = NULL;
-	return ERR_FAILED;
+	char *id = utf16_to_utf8(cid);
+	mobile_object *made = NULL;
+	for (size_t i = 0; id && !made && i < CLASS_ID_COUNT; i++)
+		if (!strcmp(id, class_ids[i])) {
+			made = malloc(sizeof(mobile_object));
+			made->class_id = class_ids[i];
+		}
+	free(id);
+	*obj = made;
+	return made ? 0 : ERR_FAILED;
 }
 
 void ReleaseObj(const void *cid, void *handle)
 {
-	(void)cid; (void)handle;
+	(void)cid;
+	free(handle);
 }
 
 int EraserSqlistDB(void *handle, const uint16_t *db_path, const uint16_t *db_name, const uint16_t *dump_dir)
