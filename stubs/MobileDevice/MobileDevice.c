@@ -733,19 +733,16 @@ int AFCConnectionClose(afc_connection *afc)
 	return 0;
 }
 
-/* mode 1: read only; 2: read/write, existing; 3: write, create or truncate; 4: read/write, create or
-   truncate; 5: append, create; 6: read/append, create. */
+/* mode 1: read only; 3: write, create or truncate. */
 int AFCFileRefOpen(afc_connection *afc, const char *path, int mode, int unused, int64_t *ref)
 {
-	static const int flags[] = { 0, O_RDONLY, O_RDWR, O_WRONLY | O_CREAT | O_TRUNC, O_RDWR | O_CREAT | O_TRUNC,
-		O_WRONLY | O_CREAT | O_APPEND, O_RDWR | O_CREAT | O_APPEND };
 	char *full = afc_path(afc, path);
 	(void)unused;
-	if (!full || !ref || mode < 1 || mode > 6) {
+	if (!full || !ref || (mode != 1 && mode != 3)) {
 		free(full);
 		return AFC_ERROR;
 	}
-	int fd = open(full, flags[mode], 0644);
+	int fd = open(full, mode == 1 ? O_RDONLY : O_WRONLY | O_CREAT | O_TRUNC, 0644);
 	free(full);
 	if (fd < 0)
 		return afc_error();
