@@ -902,7 +902,7 @@ static void dictionary_add(afc_dictionary *d, const char *key, const char *forma
 	d->count++;
 }
 
-/* st_size, st_blocks, st_nlink, st_ifmt (S_IFREG, S_IFDIR, S_IFLNK), st_mtime and st_birthtime (ns). */
+/* st_size, st_ifmt (S_IFREG, S_IFDIR, S_IFLNK), st_mtime and st_birthtime (ns). */
 int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info)
 {
 	char *full = afc_path(afc, path);
@@ -915,8 +915,6 @@ int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info
 		return afc_error();
 	afc_dictionary *d = calloc(1, sizeof(afc_dictionary));
 	dictionary_add(d, "st_size", "%lld", (long long)st.st_size);
-	dictionary_add(d, "st_blocks", "%lld", (long long)st.st_blocks);
-	dictionary_add(d, "st_nlink", "%lld", (long long)st.st_nlink);
 	d->pairs = realloc(d->pairs, (d->count + 2) * sizeof(char *));
 	d->pairs[d->count++] = strdup("st_ifmt");
 	d->pairs[d->count++] = strdup(S_ISDIR(st.st_mode) ? "S_IFDIR" : S_ISLNK(st.st_mode) ? "S_IFLNK" : "S_IFREG");
@@ -928,16 +926,10 @@ int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info
 
 int AFCDeviceInfoOpen(afc_connection *afc, afc_dictionary **info)
 {
-	plist_t facts;
 	if (!afc || !info)
 		return AFC_ERROR;
-	facts = read_facts();
 	afc_dictionary *d = calloc(1, sizeof(afc_dictionary));
-	dictionary_add(d, "FSTotalBytes", "%lld", (long long)facts_integer(facts, "TotalDiskCapacity"));
-	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes(facts));
-	dictionary_add(d, "FSBlockSize", "%lld", 4096);
-	if (facts)
-		plist_free(facts);
+	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes(NULL));
 	*info = d;
 	return 0;
 }
