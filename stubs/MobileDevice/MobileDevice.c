@@ -591,11 +591,6 @@ static void handle_request(service_connection *c, plist_t request, int binary)
 			installation_browse(c, request, binary);
 		else if (string_equals(command, "Uninstall"))
 			installation_uninstall(c, request, binary);
-		else {
-			plist_t error = plist_new_dict();
-			plist_dict_set_item(error, "Error", plist_new_string("UnknownCommand"));
-			queue_reply(c, error, binary);
-		}
 		break;
 	case SVC_SPRINGBOARD:
 		if (string_equals(plist_dict_get_item(request, "command"), "getIconState")) {
@@ -606,20 +601,16 @@ static void handle_request(service_connection *c, plist_t request, int binary)
 				plist_free(facts);
 		}
 		break;
-	case SVC_DIAGNOSTICS: {
-		plist_t what = plist_dict_get_item(request, "Request");
-		if (string_equals(what, "Restart")) {
+	case SVC_DIAGNOSTICS:
+		if (string_equals(plist_dict_get_item(request, "Request"), "Restart")) {
 			char *restart = device_path(".restart");
 			int fd = restart ? open(restart, O_CREAT | O_WRONLY, 0644) : -1;
 			if (fd >= 0)
 				close(fd);
 			free(restart);
 			queue_reply(c, status_reply(fd >= 0 ? "Success" : "Failure"), binary);
-		} else {
-			queue_reply(c, status_reply("UnknownRequest"), binary);
 		}
 		break;
-	}
 	}
 }
 
