@@ -2,7 +2,7 @@
  * Stand-in for Apple's MobileDevice and CoreFoundation libraries (macOS), as far as the project's
  * P/Invoke declarations (003 AppleMobileDeviceAPI.cs, CFString.cs) call them. Written from those
  * callers, not from Apple's code. It emulates one iPhone kept in the folder named by the
- * environment variable DATAERASER_DEVICE (layout in README.md / PLAN.md):
+ * environment variable DATAERASER_DEVICE (layout in README.md):
  *   facts.plist   device facts, re-read on every query (editing it changes the next answer)
  *   Media/        the media partition, the AFC root
  *   Domains/      the files of the backup domains
