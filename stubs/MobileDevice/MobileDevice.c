@@ -2,7 +2,7 @@
  * Stand-in for Apple's MobileDevice and CoreFoundation libraries (macOS), as far as the project's
  * P/Invoke declarations (003 AppleMobileDeviceAPI.cs, CFString.cs) call them. Written from those
  * callers, not from Apple's code. It emulates one iPhone kept in the folder named by the
- * environment variable DATAERASER_DEVICE (layout in README.md / PLAN.md):
+ * environment variable DATAERASER_DEVICE (layout in README.md):
  *   facts.plist   device facts, re-read on every query (editing it changes the next answer)
  *   Media/        the media partition, the AFC root
  *   Domains/      the files of the backup domains
@@ -591,11 +591,6 @@ static void handle_request(service_connection *c, plist_t request, int binary)
 			installation_browse(c, request, binary);
 		else if (string_equals(command, "Uninstall"))
 			installation_uninstall(c, request, binary);
-		else {
-			plist_t error = plist_new_dict();
-			plist_dict_set_item(error, "Error", plist_new_string("UnknownCommand"));
-			queue_reply(c, error, binary);
-		}
 		break;
 	case SVC_SPRINGBOARD:
 		if (string_equals(plist_dict_get_item(request, "command"), "getIconState")) {
@@ -606,20 +601,16 @@ static void handle_request(service_connection *c, plist_t request, int binary)
 				plist_free(facts);
 		}
 		break;
-	case SVC_DIAGNOSTICS: {
-		plist_t what = plist_dict_get_item(request, "Request");
-		if (string_equals(what, "Restart")) {
+	case SVC_DIAGNOSTICS:
+		if (string_equals(plist_dict_get_item(request, "Request"), "Restart")) {
 			char *restart = device_path(".restart");
 			int fd = restart ? open(restart, O_CREAT | O_WRONLY, 0644) : -1;
 			if (fd >= 0)
 				close(fd);
 			free(restart);
 			queue_reply(c, status_reply(fd >= 0 ? "Success" : "Failure"), binary);
-		} else {
-			queue_reply(c, status_reply("UnknownRequest"), binary);
 		}
 		break;
-	}
 	}
 }
 
@@ -733,19 +724,16 @@ int AFCConnectionClose(afc_connection *afc)
 	return 0;
 }
 
-/* mode 1: read only; 2: read/write, existing; 3: write, create or truncate; 4: read/write, create or
-   truncate; 5: append, create; 6: read/append, create. */
+/* mode 1: read only; 3: write, create or truncate. */
 int AFCFileRefOpen(afc_connection *afc, const char *path, int mode, int unused, int64_t *ref)
 {
-	static const int flags[] = { 0, O_RDONLY, O_RDWR, O_WRONLY | O_CREAT | O_TRUNC, O_RDWR | O_CREAT | O_TRUNC,
-		O_WRONLY | O_CREAT | O_APPEND, O_RDWR | O_CREAT | O_APPEND };
 	char *full = afc_path(afc, path);
 	(void)unused;
-	if (!full || !ref || mode < 1 || mode > 6) {
+	if (!full || !ref || (mode != 1 && mode != 3)) {
 		free(full);
 		return AFC_ERROR;
 	}
-	int fd = open(full, flags[mode], 0644);
+	int fd = open(full, mode == 1 ? O_RDONLY : O_WRONLY | O_CREAT | O_TRUNC, 0644);
 	free(full);
 	if (fd < 0)
 		return afc_error();
@@ -905,7 +893,7 @@ static void dictionary_add(afc_dictionary *d, const char *key, const char *forma
 	d->count++;
 }
 
-/* st_size, st_blocks, st_nlink, st_ifmt (S_IFREG, S_IFDIR, S_IFLNK), st_mtime and st_birthtime (ns). */
+/* st_size, st_ifmt (S_IFREG, S_IFDIR, S_IFLNK), st_mtime and st_birthtime (ns). */
 int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info)
 {
 	char *full = afc_path(afc, path);
@@ -918,8 +906,6 @@ int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info
 		return afc_error();
 	afc_dictionary *d = calloc(1, sizeof(afc_dictionary));
 	dictionary_add(d, "st_size", "%lld", (long long)st.st_size);
-	dictionary_add(d, "st_blocks", "%lld", (long long)st.st_blocks);
-	dictionary_add(d, "st_nlink", "%lld", (long long)st.st_nlink);
 	d->pairs = realloc(d->pairs, (d->count + 2) * sizeof(char *));
 	d->pairs[d->count++] = strdup("st_ifmt");
 	d->pairs[d->count++] = strdup(S_ISDIR(st.st_mode) ? "S_IFDIR" : S_ISLNK(st.st_mode) ? "S_IFLNK" : "S_IFREG");
@@ -931,16 +917,10 @@ int AFCFileInfoOpen(afc_connection *afc, const char *path, afc_dictionary **info
 
 int AFCDeviceInfoOpen(afc_connection *afc, afc_dictionary **info)
 {
-	plist_t facts;
 	if (!afc || !info)
 		return AFC_ERROR;
-	facts = read_facts();
 	afc_dictionary *d = calloc(1, sizeof(afc_dictionary));
-	dictionary_add(d, "FSTotalBytes", "%lld", (long long)facts_integer(facts, "TotalDiskCapacity"));
-	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes(facts));
-	dictionary_add(d, "FSBlockSize", "%lld", 4096);
-	if (facts)
-		plist_free(facts);
+	dictionary_add(d, "FSFreeBytes", "%lld", (long long)free_bytes(NULL));
 	*info = d;
 	return 0;
 }
