@@ -53,6 +53,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void WaitingForAParallelTaskWhileItCompletesWaitsForTheCompletion()
+		{
+			var completing = new ManualResetEvent(false);
+			var parallel = new ParallelAsyncTask(new IAsyncTask[] { Step("a", true) },
+				ParallelAsyncTask.ParallelResult.All, null, (s, e) => { completing.Set(); Thread.Sleep(300); }, null);
+			Assert.True(parallel.Start());
+			Assert.True(completing.WaitOne(10000));
+			Assert.True(parallel.WaitDone(5000));
+		}
+
+		[Fact]
 		public void TheSingleSchedulerRunsTasksOneAfterAnotherInOrder()
 		{
 			var scheduler = new SingleAsyncTaskScheduler();

@@ -239,13 +239,16 @@ namespace ZALRELIN.Device
 
         private void Complete()
         {
+            bool completingElsewhere;
             lock (invokeSyncObject)
             {
-                if (completing)
-                {
-                    return;
-                }
+                completingElsewhere = completing;
                 completing = true;
+            }
+            if (completingElsewhere)
+            {
+                AsyncWaitHandle.WaitOne();
+                return;
             }
             if (status == TaskCompletedStatus.Unknown)
             {
