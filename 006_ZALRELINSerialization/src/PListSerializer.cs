@@ -41,7 +41,7 @@ namespace ZALRELIN.Serialization
             foreach (System.Reflection.FieldInfo fi in fis)
             {
                 object[] attributes1 = fi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
-                if (attributes1 == null)
+                if (attributes1.Length == 0)
                 {
                     memInfo = fi;
                     break;
@@ -51,7 +51,7 @@ namespace ZALRELIN.Serialization
             foreach (System.Reflection.PropertyInfo pi in pis)
             {
                 object[] attributes1 = pi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
-                if (attributes1 == null)
+                if (attributes1.Length == 0)
                 {
                     memInfo = pi;
                     break;

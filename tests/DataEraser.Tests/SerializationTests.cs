@@ -37,6 +37,18 @@ namespace DataEraser.Tests
 		public SampleInner Inner;
 	}
 
+	public class SampleHolder
+	{
+		[XmlIgnore]
+		public string Note;
+		public SampleInner Inner;
+	}
+
+	public class SamplePropertyHolder
+	{
+		public SampleInner Inner { get; set; }
+	}
+
 	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
 	public class SerializationTests
 	{
@@ -62,6 +74,17 @@ namespace DataEraser.Tests
 			Assert.Equal(new[] { "camera", "roll" }, back.Tags);
 			Assert.Equal("DCIM/100APPLE", back.Inner.Path);
 			Assert.Equal(42, back.Inner.Size);
+		}
+
+		[Fact]
+		public void APropertyListFillsTheFirstMemberThatIsNotIgnored()
+		{
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleInner { Path = "DCIM", Size = 5 });
+			var plist = new NSPropertyList(dict);
+			Assert.Equal("DCIM", ((SampleHolder)serializer.Deserialize(plist, typeof(SampleHolder))).Inner.Path);
+			Assert.Equal(5, ((SamplePropertyHolder)serializer.Deserialize(plist, typeof(SamplePropertyHolder))).Inner.Size);
 		}
 
 		[Fact]
