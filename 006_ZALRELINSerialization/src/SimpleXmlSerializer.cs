@@ -62,7 +62,7 @@ namespace ZALRELIN.Serialization
 			foreach (MemberInfo memberInfo in memberInfos)
 			{
 				Type childType = GetMemberType(memberInfo);
-				if (childType.IsArray)
+				if (childType.IsArray && childType != typeof(byte[]))
 				{
 					DeserializeChildArrayNode(Node, obj, memberInfo, childType);
 				}
@@ -219,7 +219,7 @@ namespace ZALRELIN.Serialization
 				childObj = XmlValueToEnumValue(childType, childEle.InnerText);
 			else if (childType.IsValueType)
 				childObj = childEle.InnerText;
-			else if (childType.IsPrimitive || childType == typeof(string))
+			else if (childType.IsPrimitive || childType == typeof(string) || childType == typeof(byte[]))
 				childObj = childEle.InnerText;
 			else if (HasInterface(childType, typeof(IEnumerable)))
 				childObj = DeserializeEnumerable(childEle, memberInfo, childType);

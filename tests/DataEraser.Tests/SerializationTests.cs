@@ -126,5 +126,17 @@ namespace DataEraser.Tests
 			Assert.Equal("x/y", back.Inner.Path);
 			Assert.Equal(7, back.Inner.Size);
 		}
+
+		[Fact]
+		public void SimpleXmlSerializerReadsAByteArrayBackFromItsBase64()
+		{
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, new SampleRecord { Hash = new byte[] { 1, 2, 3 } });
+			Assert.Equal("AQID", XmlUtils.GetChildNodeInnerText(element, "Hash"));
+			Assert.Equal(new byte[] { 1, 2, 3 }, ((SampleRecord)serializer.Deserialize(element, typeof(SampleRecord))).Hash);
+		}
 	}
 }
