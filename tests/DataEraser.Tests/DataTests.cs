@@ -60,6 +60,18 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void UpdateDataListInsertsTheListsRows()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name text, Age integer)");
+				var people = new List<Person> { new Person { Id = 1, Name = "Ann", Age = 31 }, new Person { Id = 2, Name = "Bob", Age = 40 } };
+				Assert.Equal(2, helper.UpdateDataList("person", people));
+				Assert.Equal(new[] { "Ann", "Bob" }, helper.ExecuteDataList<Person>("select * from person order by Id").Select(p => p.Name));
+			}
+		}
+
+		[Fact]
 		public void AFileThatIsNotADatabaseFailsWithNotADb()
 		{
 			string path = Path.Combine(folder, "notes.db");

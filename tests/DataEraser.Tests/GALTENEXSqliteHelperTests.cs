@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using GALTENEX.Common.Data;
@@ -56,6 +57,19 @@ namespace DataEraser.Tests
 			bool exists;
 			Assert.False(SqliteHelper.IsEncryptedDB(path, out exists));
 			Assert.True(exists);
+		}
+
+		[Fact]
+		public void UpdateDataListInsertsTheListsRows()
+		{
+			string path = Path.Combine(folder, "notes.sqlite");
+			Assert.True(SqliteHelper.CreateNewDB(path));
+			using (var helper = new SqliteHelper(path))
+			{
+				helper.ExecuteNonQuery("CREATE TABLE ZNOTE (Id INTEGER PRIMARY KEY, Title TEXT)");
+				Assert.Equal(2, helper.UpdateDataList("ZNOTE", new List<Note> { new Note { Id = 1, Title = "a" }, new Note { Id = 2, Title = "b" } }));
+				Assert.Equal(2, helper.ExecuteDataList<Note>("SELECT Id, Title FROM ZNOTE").Count);
+			}
 		}
 
 		[Fact]

@@ -291,8 +291,8 @@ namespace ZALRELIN.Common.Data
         }
         private SQLiteDataAdapter CheckAddTableAdapter(string tableName, Type objType)
         {
-            DataTableSerializer serializer = this.GetSerializer(tableName, objType);
-            return serializer.dataAdapter;
+            DataTableSerializer serializer;
+            return this.tables.TryGetValue(tableName, out serializer) ? serializer.dataAdapter : this.GetSerializer(tableName, objType).dataAdapter;
         }
         private DataTableSerializer GetSerializer(string tableName, Type objType)
         {

@@ -526,7 +526,8 @@ namespace GALTENEX.Common.Data
 
         private SQLiteDataAdapter CheckAddTableAdapter(string tableName, Type objType)
         {
-            return GetSerializer(tableName,objType).dataAdapter;
+            DataTableSerializer ser;
+            return tables.TryGetValue(tableName, out ser) ? ser.dataAdapter : GetSerializer(tableName,objType).dataAdapter;
         }
 
         internal DataTableSerializer GetSerializer(string tableName, Type objType)
