@@ -72,6 +72,18 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void ADeletedItemDeletesItsRow()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name text, Age integer)");
+				helper.ExecuteNonQuery("insert into person (Id, Name, Age) values (1, 'Ann', 31)");
+				Assert.Equal(1, helper.UpdateTableByDataItem("person", DataItemState.Deleted, new Person { Id = 1, Name = "Ann", Age = 31 }));
+				Assert.Equal(0L, helper.ExecuteInt64Scalar("select count(*) from person"));
+			}
+		}
+
+		[Fact]
 		public void AFileThatIsNotADatabaseFailsWithNotADb()
 		{
 			string path = Path.Combine(folder, "notes.db");

@@ -170,6 +170,7 @@ namespace ZALRELIN.Serialization
                break;
             case DataItemState.Deleted:
                Serialize(objType, fieldInfos, propInfos, currentData, row);
+               row.AcceptChanges();
                row.Delete();
                break;
          }
