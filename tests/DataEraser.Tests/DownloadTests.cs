@@ -143,6 +143,15 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void ExistSkipKeepsAnExistingFileWithoutDownloading()
+		{
+			File.WriteAllBytes(Target("kept.bin"), new byte[] { 1, 2, 3 });
+			var task = new DownloadFileTask(folder, "kept.bin", url, null, DownloadFileExistBehavior.ExistSkip, null);
+			Assert.True(task.Run(), task.ErrorText);
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Target("kept.bin")));
+		}
+
+		[Fact]
 		public void AMissingFileFailsTheTask()
 		{
 			SyncCompletedEventArgs done = null;

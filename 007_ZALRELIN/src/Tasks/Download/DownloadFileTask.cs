@@ -312,6 +312,7 @@ namespace ZALRELIN.Tasks.Download
             if (skip)
             {
                 OnGotFile();
+                return;
             }
 
             if (!string.IsNullOrEmpty(sourceUrl))
