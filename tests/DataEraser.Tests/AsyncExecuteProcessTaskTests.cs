@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -24,6 +25,19 @@ namespace DataEraser.Tests
 			// the process may end before its last lines are read
 			for (int i = 0; i < 100 && lines.Count < 3; i++) Thread.Sleep(50);
 			lock (lines) { Assert.Equal(new[] { "one", "three", "two" }, lines.OrderBy(l => l)); }
+		}
+
+		[Fact]
+		public void TheCompletedHandlerGetsEveryLine()
+		{
+			string result = null;
+			var task = new AsyncExecuteProcessTask((s, e) => result = e.Result, null);
+			// a slow reader: the process ends long before its lines are read
+			task.NewOutputLine += (s, e) => Thread.Sleep(100);
+			task.Start(false, Shell("echo alpha; echo beta; echo gamma"));
+
+			Assert.True(task.WaitDone(20000));
+			Assert.Equal(new[] { "alpha", "beta", "gamma" }, result.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]

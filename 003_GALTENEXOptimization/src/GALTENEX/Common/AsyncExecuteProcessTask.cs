@@ -115,6 +115,7 @@ namespace GALTENEX.Common {
                         while (!IsCompleted && !IsCancelled && !isExited) {
                             isExited = process.WaitForExit(100);
                         }
+                        if (isExited) process.WaitForExit(); // the asynchronous readers deliver the last lines after the exit
                     }
                 }
             } catch(Exception ex) {
@@ -179,7 +180,7 @@ namespace GALTENEX.Common {
         private void OnProcessExited(object sender, EventArgs e) {
             isExited = true;
 
-            OnCompleted(null);
+            if (Synchronous) OnCompleted(null); // asynchronous: OnExecute completes once the output is read
         }
 
         private void process_ErrorDataReceived(object sender, DataReceivedEventArgs e) {
