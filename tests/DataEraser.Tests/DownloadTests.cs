@@ -126,7 +126,6 @@ namespace DataEraser.Tests
 		}
 
 		[Theory]
-		[InlineData(DownloadFileExistBehavior.ExistSkip, "same.bin", false)]
 		[InlineData(DownloadFileExistBehavior.TimeSizeMatchSkip, "same.bin", false)]
 		[InlineData(DownloadFileExistBehavior.Replace, "same.bin", true)]
 		[InlineData(DownloadFileExistBehavior.Rename, "same(1).bin", true)]

@@ -26,6 +26,7 @@ namespace ZALRELIN.Device
         private volatile bool isCancelled;
         private bool isStarted;
         private bool completing;
+        private Thread completingThread;
         private bool autoStart = true;
         private Thread workThread;
         private bool completeAfterWork;
@@ -243,11 +244,18 @@ namespace ZALRELIN.Device
             lock (invokeSyncObject)
             {
                 completingElsewhere = completing;
-                completing = true;
+                if (!completing)
+                {
+                    completing = true;
+                    completingThread = Thread.CurrentThread;
+                }
             }
             if (completingElsewhere)
             {
-                AsyncWaitHandle.WaitOne();
+                if (completingThread != Thread.CurrentThread) // a call from its own Completed handler cannot wait for itself
+                {
+                    AsyncWaitHandle.WaitOne();
+                }
                 return;
             }
             if (status == TaskCompletedStatus.Unknown)
