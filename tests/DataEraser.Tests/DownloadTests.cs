@@ -126,7 +126,6 @@ namespace DataEraser.Tests
 		}
 
 		[Theory]
-		[InlineData(DownloadFileExistBehavior.ExistSkip, "same.bin", false)]
 		[InlineData(DownloadFileExistBehavior.TimeSizeMatchSkip, "same.bin", false)]
 		[InlineData(DownloadFileExistBehavior.Replace, "same.bin", true)]
 		[InlineData(DownloadFileExistBehavior.Rename, "same(1).bin", true)]
@@ -140,6 +139,15 @@ namespace DataEraser.Tests
 			Assert.True(task.WaitDone(20000), task.ErrorText);
 			Assert.Equal(downloaded ? content : old, File.ReadAllBytes(Target(written)));
 			Assert.Equal(behavior != DownloadFileExistBehavior.Replace, File.ReadAllBytes(Target("same.bin")).SequenceEqual(old));
+		}
+
+		[Fact]
+		public void ExistSkipKeepsAnExistingFileWithoutDownloading()
+		{
+			File.WriteAllBytes(Target("kept.bin"), new byte[] { 1, 2, 3 });
+			var task = new DownloadFileTask(folder, "kept.bin", url, null, DownloadFileExistBehavior.ExistSkip, null);
+			Assert.True(task.Run(), task.ErrorText);
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Target("kept.bin")));
 		}
 
 		[Fact]

@@ -37,6 +37,18 @@ namespace DataEraser.Tests
 		public SampleInner Inner;
 	}
 
+	public class SampleHolder
+	{
+		[XmlIgnore]
+		public string Note;
+		public SampleInner Inner;
+	}
+
+	public class SamplePropertyHolder
+	{
+		public SampleInner Inner { get; set; }
+	}
+
 	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
 	public class SerializationTests
 	{
@@ -62,6 +74,17 @@ namespace DataEraser.Tests
 			Assert.Equal(new[] { "camera", "roll" }, back.Tags);
 			Assert.Equal("DCIM/100APPLE", back.Inner.Path);
 			Assert.Equal(42, back.Inner.Size);
+		}
+
+		[Fact]
+		public void APropertyListFillsTheFirstMemberThatIsNotIgnored()
+		{
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleInner { Path = "DCIM", Size = 5 });
+			var plist = new NSPropertyList(dict);
+			Assert.Equal("DCIM", ((SampleHolder)serializer.Deserialize(plist, typeof(SampleHolder))).Inner.Path);
+			Assert.Equal(5, ((SamplePropertyHolder)serializer.Deserialize(plist, typeof(SamplePropertyHolder))).Inner.Size);
 		}
 
 		[Fact]
@@ -102,6 +125,18 @@ namespace DataEraser.Tests
 			Assert.Equal(SampleMode.Wipe, back.Mode);
 			Assert.Equal("x/y", back.Inner.Path);
 			Assert.Equal(7, back.Inner.Size);
+		}
+
+		[Fact]
+		public void SimpleXmlSerializerReadsAByteArrayBackFromItsBase64()
+		{
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, new SampleRecord { Hash = new byte[] { 1, 2, 3 } });
+			Assert.Equal("AQID", XmlUtils.GetChildNodeInnerText(element, "Hash"));
+			Assert.Equal(new byte[] { 1, 2, 3 }, ((SampleRecord)serializer.Deserialize(element, typeof(SampleRecord))).Hash);
 		}
 	}
 }

@@ -26,6 +26,7 @@ namespace ZALRELIN.Device
         private volatile bool isCancelled;
         private bool isStarted;
         private bool completing;
+        private Thread completingThread;
         private bool autoStart = true;
         private Thread workThread;
         private bool completeAfterWork;
@@ -239,13 +240,23 @@ namespace ZALRELIN.Device
 
         private void Complete()
         {
+            bool completingElsewhere;
             lock (invokeSyncObject)
             {
-                if (completing)
+                completingElsewhere = completing;
+                if (!completing)
                 {
-                    return;
+                    completing = true;
+                    completingThread = Thread.CurrentThread;
                 }
-                completing = true;
+            }
+            if (completingElsewhere)
+            {
+                if (completingThread != Thread.CurrentThread) // a call from its own Completed handler cannot wait for itself
+                {
+                    AsyncWaitHandle.WaitOne();
+                }
+                return;
             }
             if (status == TaskCompletedStatus.Unknown)
             {
