@@ -72,6 +72,19 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void UpdateDataTableAsTheFirstUpdateInsertsTheCallersRow()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name text, Age integer)");
+				var table = helper.ExecuteDataTable("select * from person limit 0");
+				table.Rows.Add(1L, "Ann", 31L);
+				Assert.Equal(1, helper.UpdateDataTable("person", table));
+				Assert.Equal("Ann", helper.ExecuteDataList<Person>("select * from person").Single().Name);
+			}
+		}
+
+		[Fact]
 		public void ADeletedItemDeletesItsRow()
 		{
 			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))

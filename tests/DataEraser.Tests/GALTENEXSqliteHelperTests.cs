@@ -73,6 +73,21 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void UpdateDataTableAsTheFirstUpdateInsertsTheCallersRow()
+		{
+			string path = Path.Combine(folder, "notes.sqlite");
+			Assert.True(SqliteHelper.CreateNewDB(path));
+			using (var helper = new SqliteHelper(path))
+			{
+				helper.ExecuteNonQuery("CREATE TABLE ZNOTE (Id INTEGER PRIMARY KEY, Title TEXT)");
+				var table = helper.ExecuteDataTable("SELECT * FROM ZNOTE LIMIT 0");
+				table.Rows.Add(3L, "c");
+				Assert.Equal(1, helper.UpdateDataTable("ZNOTE", table));
+				Assert.Equal("c", helper.ExecuteDataItem<Note>("SELECT Id, Title FROM ZNOTE WHERE Id = 3").Title);
+			}
+		}
+
+		[Fact]
 		public void AFileThatIsNoDatabaseIsRefused()
 		{
 			string path = Path.Combine(folder, "text.sqlite");

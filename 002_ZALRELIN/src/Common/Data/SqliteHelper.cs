@@ -292,7 +292,7 @@ namespace ZALRELIN.Common.Data
         private SQLiteDataAdapter CheckAddTableAdapter(string tableName, Type objType)
         {
             DataTableSerializer serializer;
-            return this.tables.TryGetValue(tableName, out serializer) ? serializer.dataAdapter : this.GetSerializer(tableName, objType).dataAdapter;
+            return this.tables.TryGetValue(tableName, out serializer) ? serializer.dataAdapter : this.AddTableAdapter(tableName);
         }
         private DataTableSerializer GetSerializer(string tableName, Type objType)
         {

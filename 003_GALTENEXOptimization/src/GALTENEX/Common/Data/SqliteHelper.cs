@@ -527,7 +527,7 @@ namespace GALTENEX.Common.Data
         private SQLiteDataAdapter CheckAddTableAdapter(string tableName, Type objType)
         {
             DataTableSerializer ser;
-            return tables.TryGetValue(tableName, out ser) ? ser.dataAdapter : GetSerializer(tableName,objType).dataAdapter;
+            return tables.TryGetValue(tableName, out ser) ? ser.dataAdapter : AddTableAdapter(tableName);
         }
 
         internal DataTableSerializer GetSerializer(string tableName, Type objType)
