@@ -17,14 +17,18 @@ namespace DataEraser.Tests
 		{
 			var lines = new List<string>();
 			var task = new AsyncExecuteProcessTask(null, null);
-			task.NewOutputLine += (s, e) => { lock (lines) { lines.Add(e.Result); } };
-			task.Start(false, Shell("echo one; echo two 1>&2; echo three"));
+			var errorLineArrived = new ManualResetEvent(false);
+			// output lines wait for the first error line, so the two streams are read on two threads at once
+			task.NewOutputLine += (s, e) => { if (e.Result[0] == 'e') errorLineArrived.Set(); else errorLineArrived.WaitOne(5000); lock (lines) { lines.Add(e.Result); } };
+			task.Start(false, Shell("for i in $(seq 1000); do echo o$i; echo e$i 1>&2; done"));
 
 			Assert.True(task.WaitDone(20000));
 			Assert.True(task.IsSuccessCompleted);
+			var expected = Enumerable.Range(1, 1000).SelectMany(i => new[] { "o" + i, "e" + i }).OrderBy(l => l, StringComparer.Ordinal);
 			// the process may end before its last lines are read
-			for (int i = 0; i < 100 && lines.Count < 3; i++) Thread.Sleep(50);
-			lock (lines) { Assert.Equal(new[] { "one", "three", "two" }, lines.OrderBy(l => l)); }
+			for (int i = 0; i < 100 && lines.Count < 2000; i++) Thread.Sleep(50);
+			lock (lines) { Assert.Equal(expected, lines.OrderBy(l => l, StringComparer.Ordinal)); }
+			Assert.Equal(expected, task.ResultStr.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(l => l, StringComparer.Ordinal));
 		}
 
 		[Fact]

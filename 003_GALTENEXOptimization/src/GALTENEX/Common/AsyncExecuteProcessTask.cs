@@ -185,7 +185,7 @@ namespace GALTENEX.Common {
 
         private void process_ErrorDataReceived(object sender, DataReceivedEventArgs e) {
             if (!String.IsNullOrEmpty(e.Data)) {
-                outputResult.AppendLine(e.Data);
+                lock (outputResult) outputResult.AppendLine(e.Data);
                 errorOutput.Append(e.Data);
 
                 OnNewOutputLine(e.Data);
@@ -194,7 +194,7 @@ namespace GALTENEX.Common {
 
         private void process_OutputDataReceived(object sender, DataReceivedEventArgs e) {
             if (!String.IsNullOrEmpty(e.Data)) {
-                outputResult.AppendLine(e.Data);    
+                lock (outputResult) outputResult.AppendLine(e.Data);    
                 OnNewOutputLine(e.Data);
             }
         }
