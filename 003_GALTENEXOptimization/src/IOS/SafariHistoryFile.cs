@@ -23,9 +23,7 @@ namespace GALTENEX.Optimization.IOS
         public SafariHistoryFile(SmartDevice device)
         {
             this.backupPath = Path.Combine(device.BackupDir, device.UUID);
-            this.dbPath = device.OSVersion.Major >= 10
-                ? Path.Combine(Path.Combine(this.backupPath, HistoryDBName.Substring(0, 2)), HistoryDBName)
-                : Path.Combine(this.backupPath, HistoryDBName);
+            this.dbPath = BackupFilesManger.GetBackupFilePath(this.backupPath, HistoryDBName);
             this.dbCopyPath = this.dbPath + "_copy";
         }
 
