@@ -137,7 +137,7 @@ namespace GALTENEX.Optimization.IOS
                     string deviceDir = Path.Combine(backupDir, udid);
                     foreach (string name in checkFiles ?? new string[0])
                     {
-                        string file = osVerMajor >= 10 && name.Length > 2 ? Path.Combine(Path.Combine(deviceDir, name.Substring(0, 2)), name) : Path.Combine(deviceDir, name);
+                        string file = BackupFilesManger.GetBackupFilePath(deviceDir, name);
                         if (File.Exists(file))
                         {
                             whenBackupFiles(file, false);
