@@ -101,6 +101,26 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void ACommitStartedWhileTheLastOneRunsStaysTheTaskToWaitFor()
+		{
+			var transaction = new Transaction();
+			var gate = new ManualResetEvent(false);
+			IAsyncTask second = null;
+			transaction.Begin();
+			transaction.AddTask(new AsyncTask((t, s) =>
+			{
+				transaction.Begin();
+				transaction.AddTask(new AsyncTask((t2, s2) => gate.WaitOne(10000), null, null, null));
+				second = transaction.Commit(null, null);
+				return true;
+			}, null, null, null));
+			Assert.True(transaction.Commit(null, null).WaitDone(10000));
+			Assert.Same(second, transaction.WaitCommitTaskDone(null, null));
+			gate.Set();
+			Assert.True(second.WaitDone(10000));
+		}
+
+		[Fact]
 		public void ARolledBackOrRefusedTransactionRunsNothing()
 		{
 			var transaction = new Transaction();

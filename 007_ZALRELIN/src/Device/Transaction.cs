@@ -281,7 +281,8 @@ namespace ZALRELIN.Device
 
             lock (this.syncRoot)
             {
-                this.commitTask = null;
+                if (this.commitTask == task)
+                    this.commitTask = null;
             }
 
             return result;
