@@ -404,7 +404,8 @@ namespace ZALRELIN.Device
                         isRemoved = true;
                     }
                 }
-                this.queue = newQueue;
+                while (newQueue.Count > 0)
+                    this.queue.Enqueue(newQueue.Dequeue());
             }
             return isRemoved;
         }
