@@ -39,6 +39,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AMultiTaskFailsWhenASubTaskThrowsOutsideItsWork()
+		{
+			var throwing = Step("1", true);
+			throwing.StateChanged += (s, e) => { if (throwing.State == AsyncTaskState.Working) throw new InvalidOperationException("boom"); };
+			var multi = new MultiAsyncTask(null, null);
+			multi.Add(throwing);
+			Assert.False(multi.Run());
+			Assert.Equal("boom", multi.ErrorText);
+		}
+
+		[Fact]
 		public void AParallelTaskRunsItsTasksTogether()
 		{
 			var both = new CountdownEvent(2);

@@ -83,6 +83,8 @@ namespace ZALRELIN.Device
 				catch (Exception error)
 				{
 					Trace.WriteLine("MultiAsync Task Execute Error: " + error.ToString());
+					this.IsSuccess = false;
+					this.error = error;
 				}
 				procCount++;
 				if (procCount > taskCount)
