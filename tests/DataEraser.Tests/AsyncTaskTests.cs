@@ -64,6 +64,15 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AOneOfParallelTaskWithoutADesignatedTaskGivesTheFinishedTasksResult()
+		{
+			var parallel = new ParallelAsyncTask(new IAsyncTask[] { new DummyAsyncTask(TaskCompletedStatus.Success, "r", null, null, null) },
+				ParallelAsyncTask.ParallelResult.OneSuccess, null, null, null);
+			Assert.True(parallel.Run());
+			Assert.Equal("r", parallel.Result);
+		}
+
+		[Fact]
 		public void WaitingForAParallelTaskWhileItCompletesWaitsForTheCompletion()
 		{
 			var completing = new ManualResetEvent(false);

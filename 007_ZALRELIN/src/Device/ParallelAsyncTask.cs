@@ -89,23 +89,23 @@ namespace ZALRELIN.Device
 						}else{
 							success &= (object)relTask != (object)oneTask;
 						}
+					}
 
-						if (relTask != null)
+					if (relTask != null)
+					{
+						IAsyncTaskCompletedEventArgs args = relTask.WaitResult(-1);
+						if (!success)
 						{
-							IAsyncTaskCompletedEventArgs args = relTask.WaitResult(-1);
-							if (!success)
+							if (args != null)
 							{
-								if (args != null)
-								{
-									errorText = args.ErrorText;
-									errorCode = args.ErrorCode;
-									error = args.Error;
-								}
+								errorText = args.ErrorText;
+								errorCode = args.ErrorCode;
+								error = args.Error;
 							}
-							else if(!args.Cancelled)
-							{
-								taskResult = args.Result;
-							}
+						}
+						else if(!args.Cancelled)
+						{
+							taskResult = args.Result;
 						}
 					}
 					DoComplete(success);
