@@ -125,6 +125,26 @@ namespace DataEraser.Tests
 			Assert.Equal(content, File.ReadAllBytes(Target("b.bin")));
 		}
 
+		[Fact]
+		public void AResumeAfterTheTempFileLostItsTailAsksFromWhereTheFileEnds()
+		{
+			pauseResponses = 1;
+			bool cancel = true;
+			var task = new DownloadFileTask(Target("d.bin"), url, null, DownloadFileExistBehavior.Replace, null);
+			task.ProgressChanged += (s, e) => { e.Cancel = cancel; cancel = false; };
+			task.Start();
+			Assert.False(task.WaitDone(20000));
+			long kept = task.DownloadedLength / 2;
+			using (FileStream temp = File.OpenWrite(Target("d.bin.wafdl")))
+			{
+				temp.SetLength(kept);
+			}
+
+			task.Restart();
+			Assert.True(task.WaitDone(20000), task.ErrorText);
+			Assert.Equal(content, File.ReadAllBytes(Target("d.bin")));
+		}
+
 		[Theory]
 		[InlineData(DownloadFileExistBehavior.TimeSizeMatchSkip, "same.bin", false)]
 		[InlineData(DownloadFileExistBehavior.Replace, "same.bin", true)]

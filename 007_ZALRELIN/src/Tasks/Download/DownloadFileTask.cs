@@ -475,6 +475,12 @@ namespace ZALRELIN.Tasks.Download
                     request.Headers.Add(HttpRequestHeader.Cookie, cookie);
                 }
 
+                if (downloadedLength > 0)
+                {
+                    FileInfo tempFile = new FileInfo(tempDestFileName);
+                    downloadedLength = tempFile.Exists ? Math.Min(downloadedLength, tempFile.Length) : 0;
+                }
+
                 if (downloadedLength > 0 && totalLength > 0)
                 {
                     if (totalLength > int.MaxValue)
