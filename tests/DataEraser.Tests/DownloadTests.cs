@@ -41,7 +41,8 @@ namespace DataEraser.Tests
 			Directory.Delete(folder, true);
 		}
 
-		// Serves /file.bin (with Range), pauses the next pauseResponses answers halfway, 404 for anything else.
+		// Serves /file.bin (with Range; ?named adds a Content-Disposition name), redirects /moved to it,
+		// pauses the next pauseResponses answers halfway, 404 for anything else.
 		private void Serve()
 		{
 			while (listener.IsListening)
@@ -51,6 +52,12 @@ namespace DataEraser.Tests
 				HttpListenerResponse response = context.Response;
 				try
 				{
+					if (context.Request.Url.AbsolutePath == "/moved")
+					{
+						response.Redirect(url + context.Request.Url.Query);
+						response.Close();
+						continue;
+					}
 					if (context.Request.Url.AbsolutePath != "/file.bin")
 					{
 						response.StatusCode = 404;
@@ -65,6 +72,10 @@ namespace DataEraser.Tests
 						response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", from, content.Length - 1, content.Length));
 					}
 					response.ContentType = "application/octet-stream";
+					if (context.Request.Url.Query == "?named")
+					{
+						response.AddHeader("Content-Disposition", "attachment; filename=\"named.bin\"");
+					}
 					response.AddHeader("Last-Modified", lastModified.ToString("R"));
 					response.ContentLength64 = content.Length - from;
 					int half = pauseResponses > 0 ? (content.Length - from) / 2 : 0;
@@ -143,6 +154,19 @@ namespace DataEraser.Tests
 			task.Restart();
 			Assert.True(task.WaitDone(20000), task.ErrorText);
 			Assert.Equal(content, File.ReadAllBytes(Target("d.bin")));
+		}
+
+		[Fact]
+		public void ARedirectedDownloadKeepsTheCallersOrTheServersFileName()
+		{
+			var task = new DownloadFileTask(folder, "c.bin", url.Replace("file.bin", "moved"), null, DownloadFileExistBehavior.Replace, null);
+			Assert.True(task.Run(), task.ErrorText);
+			Assert.Equal(content, File.ReadAllBytes(Target("c.bin")));
+
+			task = new DownloadFileTask(folder, "c.bin", url.Replace("file.bin", "moved?named"), null, DownloadFileExistBehavior.Replace, null);
+			Assert.True(task.Run(), task.ErrorText);
+			Assert.Equal(content, File.ReadAllBytes(Target("named.bin")));
+			Assert.False(File.Exists(Target("file.bin")));
 		}
 
 		[Theory]

@@ -333,8 +333,9 @@ namespace ZALRELIN.Tasks.Download
                             if (responseUri != null && !string.IsNullOrEmpty(responseUri.ToString())
                                 && string.Compare(responseUri.ToString(), sourceUrl, true) != 0)
                             {
-                                string actualfileName = string.Empty;
+                                string actualfileName = inputFileName;
                                 actualfileName = InitDestFileName(responseUri, actualfileName);
+                                GetDispostionAttachmentFileName(response);
                             }
 
                             string exactFileName = GenerateDestFileName();
