@@ -432,7 +432,7 @@ namespace ZALRELIN.Tasks.Download
 
         protected HttpWebResponse SendRequest(string url)
         {
-            WebRequest request = WebRequest.Create(sourceUrl);
+            WebRequest request = WebRequest.Create(url);
 
             return SendRequest((HttpWebRequest)request);
         }
