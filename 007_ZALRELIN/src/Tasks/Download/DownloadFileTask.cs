@@ -569,6 +569,7 @@ namespace ZALRELIN.Tasks.Download
                             break;
                     }
 
+                    response.Close();
                     response = null;
                     return response;
                 }
