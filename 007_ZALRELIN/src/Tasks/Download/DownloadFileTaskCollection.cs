@@ -149,7 +149,10 @@ namespace ZALRELIN.Tasks.Download
 
         void IDownloadFileTaskCollection.Clear()
         {
-            this.Clear();
+            lock (this.SyncRoot)
+            {
+                this.Clear();
+            }
         }
 
         #endregion
