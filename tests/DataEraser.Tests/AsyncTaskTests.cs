@@ -39,6 +39,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AMultiTaskFailsWhenASubTaskThrowsOutsideItsWork()
+		{
+			var throwing = Step("1", true);
+			throwing.StateChanged += (s, e) => { if (throwing.State == AsyncTaskState.Working) throw new InvalidOperationException("boom"); };
+			var multi = new MultiAsyncTask(null, null);
+			multi.Add(throwing);
+			Assert.False(multi.Run());
+			Assert.Equal("boom", multi.ErrorText);
+		}
+
+		[Fact]
 		public void AParallelTaskRunsItsTasksTogether()
 		{
 			var both = new CountdownEvent(2);
@@ -50,6 +61,15 @@ namespace DataEraser.Tests
 			var failing = new ParallelAsyncTask(new IAsyncTask[] { Step("a", true), Step("b", false) },
 				ParallelAsyncTask.ParallelResult.All, null, null, null);
 			Assert.False(failing.Run());
+		}
+
+		[Fact]
+		public void AOneOfParallelTaskWithoutADesignatedTaskGivesTheFinishedTasksResult()
+		{
+			var parallel = new ParallelAsyncTask(new IAsyncTask[] { new DummyAsyncTask(TaskCompletedStatus.Success, "r", null, null, null) },
+				ParallelAsyncTask.ParallelResult.OneSuccess, null, null, null);
+			Assert.True(parallel.Run());
+			Assert.Equal("r", parallel.Result);
 		}
 
 		[Fact]
@@ -98,6 +118,26 @@ namespace DataEraser.Tests
 			Assert.True(innerCommit.IsSuccessCompleted);
 			Assert.Equal(SyncResult.Success, done.Result);
 			Assert.False(transaction.InTransaction);
+		}
+
+		[Fact]
+		public void ACommitStartedWhileTheLastOneRunsStaysTheTaskToWaitFor()
+		{
+			var transaction = new Transaction();
+			var gate = new ManualResetEvent(false);
+			IAsyncTask second = null;
+			transaction.Begin();
+			transaction.AddTask(new AsyncTask((t, s) =>
+			{
+				transaction.Begin();
+				transaction.AddTask(new AsyncTask((t2, s2) => gate.WaitOne(10000), null, null, null));
+				second = transaction.Commit(null, null);
+				return true;
+			}, null, null, null));
+			Assert.True(transaction.Commit(null, null).WaitDone(10000));
+			Assert.Same(second, transaction.WaitCommitTaskDone(null, null));
+			gate.Set();
+			Assert.True(second.WaitDone(10000));
 		}
 
 		[Fact]

@@ -281,7 +281,8 @@ namespace ZALRELIN.Device
 
             lock (this.syncRoot)
             {
-                this.commitTask = null;
+                if (this.commitTask == task)
+                    this.commitTask = null;
             }
 
             return result;
@@ -403,7 +404,8 @@ namespace ZALRELIN.Device
                         isRemoved = true;
                     }
                 }
-                this.queue = newQueue;
+                while (newQueue.Count > 0)
+                    this.queue.Enqueue(newQueue.Dequeue());
             }
             return isRemoved;
         }

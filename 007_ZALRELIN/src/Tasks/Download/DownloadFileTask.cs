@@ -333,8 +333,9 @@ namespace ZALRELIN.Tasks.Download
                             if (responseUri != null && !string.IsNullOrEmpty(responseUri.ToString())
                                 && string.Compare(responseUri.ToString(), sourceUrl, true) != 0)
                             {
-                                string actualfileName = string.Empty;
+                                string actualfileName = inputFileName;
                                 actualfileName = InitDestFileName(responseUri, actualfileName);
+                                GetDispostionAttachmentFileName(response);
                             }
 
                             string exactFileName = GenerateDestFileName();
@@ -431,7 +432,7 @@ namespace ZALRELIN.Tasks.Download
 
         protected HttpWebResponse SendRequest(string url)
         {
-            WebRequest request = WebRequest.Create(sourceUrl);
+            WebRequest request = WebRequest.Create(url);
 
             return SendRequest((HttpWebRequest)request);
         }
@@ -473,6 +474,12 @@ namespace ZALRELIN.Tasks.Download
                 if (!string.IsNullOrEmpty(cookie))
                 {
                     request.Headers.Add(HttpRequestHeader.Cookie, cookie);
+                }
+
+                if (downloadedLength > 0)
+                {
+                    FileInfo tempFile = new FileInfo(tempDestFileName);
+                    downloadedLength = tempFile.Exists ? Math.Min(downloadedLength, tempFile.Length) : 0;
                 }
 
                 if (downloadedLength > 0 && totalLength > 0)
@@ -562,6 +569,7 @@ namespace ZALRELIN.Tasks.Download
                             break;
                     }
 
+                    response.Close();
                     response = null;
                     return response;
                 }
