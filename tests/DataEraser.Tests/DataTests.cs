@@ -85,6 +85,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AFailingCommandInExecuteRollsBackTheCommandsBeforeIt()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name text, Age integer)");
+				Assert.Throws<SQLiteException>(() => helper.Execute(new[] { "insert into person (Id, Name) values (1, 'Ann')", "insert into nobody values (1)" }, null));
+				Assert.Equal(0L, helper.ExecuteInt64Scalar("select count(*) from person"));
+			}
+		}
+
+		[Fact]
 		public void ADeletedItemDeletesItsRow()
 		{
 			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))

@@ -88,6 +88,19 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AFailingCommandInExecuteRollsBackTheCommandsBeforeIt()
+		{
+			string path = Path.Combine(folder, "notes.sqlite");
+			Assert.True(SqliteHelper.CreateNewDB(path));
+			using (var helper = new SqliteHelper(path))
+			{
+				helper.ExecuteNonQuery("CREATE TABLE ZNOTE (Id INTEGER PRIMARY KEY, Title TEXT)");
+				Assert.Throws<SQLiteException>(() => helper.Execute(new[] { "INSERT INTO ZNOTE (Id, Title) VALUES (1, 'a')", "INSERT INTO ZNOBODY VALUES (1)" }, null));
+				Assert.Equal(0, helper.ExecuteDataList<Note>("SELECT Id, Title FROM ZNOTE").Count);
+			}
+		}
+
+		[Fact]
 		public void AFileThatIsNoDatabaseIsRefused()
 		{
 			string path = Path.Combine(folder, "text.sqlite");

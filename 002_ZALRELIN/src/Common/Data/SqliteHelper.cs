@@ -654,17 +654,26 @@ namespace ZALRELIN.Common.Data
                         }
                         SQLiteTransaction trans = this.connection.BeginTransaction();
                         cmd.Transaction = trans;
-                        for (int i = 0; i < cmdArray.Length; i++)
+                        try
                         {
-                            if (ps == null)
+                            for (int i = 0; i < cmdArray.Length; i++)
                             {
-                                this.PrepareCommand(cmd, cmdArray[i], null);
+                                if (ps == null)
+                                {
+                                    this.PrepareCommand(cmd, cmdArray[i], null);
+                                }
+                                else
+                                {
+                                    this.PrepareCommand(cmd, cmdArray[i], ps[i]);
+                                }
+                                cmd.ExecuteNonQuery();
                             }
-                            else
-                            {
-                                this.PrepareCommand(cmd, cmdArray[i], ps[i]);
-                            }
-                            cmd.ExecuteNonQuery();
+                        }
+                        catch
+                        {
+                            trans.Rollback();
+                            trans.Dispose();
+                            throw;
                         }
                         result = trans;
                     }

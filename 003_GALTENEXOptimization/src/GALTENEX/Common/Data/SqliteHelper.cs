@@ -768,14 +768,23 @@ namespace GALTENEX.Common.Data
             {
                 Open();
                 SQLiteTransaction transaction = connection.BeginTransaction();
-                for (int i = 0; i < cmdArray.Length; i++)
+                try
                 {
-                    SQLiteCommand cmd;
-                    if (ps == null)
-                        cmd = GetCommand(cmdArray[i]);
-                    else
-                        cmd = GetCommand(cmdArray[i], ps[i]);
-                    cmd.ExecuteNonQuery();
+                    for (int i = 0; i < cmdArray.Length; i++)
+                    {
+                        SQLiteCommand cmd;
+                        if (ps == null)
+                            cmd = GetCommand(cmdArray[i]);
+                        else
+                            cmd = GetCommand(cmdArray[i], ps[i]);
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+                catch
+                {
+                    transaction.Rollback();
+                    transaction.Dispose();
+                    throw;
                 }
                 return transaction;
             }
