@@ -85,6 +85,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AStringPropertyIsWrittenToABlobColumnAsText()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name blob, Age integer)");
+				Assert.Equal(1, helper.UpdateTableByDataItem("person", DataItemState.Added, new Person { Id = 1, Name = "Ann", Age = 31 }));
+				Assert.Equal("Ann", helper.ExecuteDataList<Person>("select * from person").Single().Name);
+			}
+		}
+
+		[Fact]
 		public void AFailingCommandInExecuteRollsBackTheCommandsBeforeIt()
 		{
 			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))

@@ -203,7 +203,18 @@ namespace ZALRELIN.Serialization
                PropertyInfo propertyInfo = pair.Key as PropertyInfo;
                if (propertyInfo != null)
                {
-                  row[pair.Value] = propertyInfo.GetValue(obj, null);
+                  if (pair.Value.DataType == typeof(byte[]) && propertyInfo.PropertyType == typeof(string))
+                  {
+                     string propValue = (string)propertyInfo.GetValue(obj, null);
+                     if (propValue != null)
+                     {
+                        row[pair.Value] = Encoding.UTF8.GetBytes(propValue);
+                     }
+                  }
+                  else
+                  {
+                     row[pair.Value] = propertyInfo.GetValue(obj, null);
+                  }
                }
             }
          }
