@@ -168,6 +168,20 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void CancelEditUndoesARecordAssignedDuringTheEdit()
+		{
+			var list = new DataItemList<Item, IDataItem>();
+			var item = new Item("old");
+			list.Add(item);
+			item.AcceptChanges();
+			item.BeginEdit();
+			item.Record = new Rec { Name = "new" };
+			item.CancelEdit();
+			Assert.Equal("old", item.Record.Name);
+			Assert.Equal(DataItemState.Unchanged, item.ItemState);
+		}
+
+		[Fact]
 		public void RejectingAnAddedItemOrAcceptingADeletedOneRemovesIt()
 		{
 			var list = new DataItemList<Item, IDataItem>();

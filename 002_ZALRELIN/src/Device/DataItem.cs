@@ -197,7 +197,8 @@ namespace ZALRELIN.Device
             {
                 if (tempRecord != null)
                     tempRecord = value;
-                newRecord = value;
+                else
+                    newRecord = value;
             }
         }
 
