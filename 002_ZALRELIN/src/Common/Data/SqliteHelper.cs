@@ -32,7 +32,7 @@ namespace ZALRELIN.Common.Data
                 try
                 {
                     bool encrypted = IsEncryptedDB(src, out this.exists);
-                    if (!encrypted || !this.exists)
+                    if (!this.exists)
                     {
                         password = string.Empty;
                     }

@@ -202,7 +202,7 @@ namespace GALTENEX.Common.Data
                 try
                 {
                     bool isEncrypt = IsEncryptedDB(src, out exists);
-                    if (!isEncrypt || !exists) password = string.Empty;//文件不存在（第一次安装）或文件没加密则不设置密码
+                    if (!exists) password = string.Empty;//文件不存在（第一次安装）则不设置密码
                     SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
                     builder.DataSource = src;
                     if (!string.IsNullOrEmpty(password)) builder.Password = password;
