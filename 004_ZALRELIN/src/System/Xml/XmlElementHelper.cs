@@ -21,7 +21,7 @@ namespace System.Xml
             foreach (XmlNode childNode in This.ChildNodes)
             {
                 if (childNode.NodeType == XmlNodeType.Element
-                    && string.Equals(childNode.Name, childNodeName, StringComparison.CurrentCultureIgnoreCase))
+                    && string.Equals(childNode.Name, childNodeName, StringComparison.OrdinalIgnoreCase))
                 {
                     return childNode.InnerText;
                 }
@@ -37,7 +37,7 @@ namespace System.Xml
             foreach (XmlNode childNode in This.ChildNodes)
             {
                 if (childNode.NodeType == XmlNodeType.Element
-                    && string.Equals(childNode.Name, childNodeName, StringComparison.CurrentCultureIgnoreCase))
+                    && string.Equals(childNode.Name, childNodeName, StringComparison.OrdinalIgnoreCase))
                 {
                     return childNode.InnerText;
                 }
@@ -101,7 +101,7 @@ namespace System.Xml
         {
             foreach (XmlNode childNode in This.ChildNodes)
             {
-                if (string.Equals(childNode.Name, childNodeName, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(childNode.Name, childNodeName, StringComparison.OrdinalIgnoreCase))
                 {
                     return childNode;
                 }

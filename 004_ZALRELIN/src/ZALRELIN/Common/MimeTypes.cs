@@ -186,7 +186,7 @@ namespace ZALRELIN.Common
                 MimeTypeDictionary.TryGetValue(fixedExtension, out mimeType);
             }
 
-            return mimeType;
+            return mimeType ?? string.Empty;
         }
 
         public static string ExtensionByMimeType(string mimeType)
@@ -195,7 +195,7 @@ namespace ZALRELIN.Common
 
             MimeTypeExtensionDictionary.TryGetValue(mimeType, out extension);
 
-            return extension;
+            return extension ?? string.Empty;
         }
 
         public static MediaType MediaTypeByMimeType(string mimeType)
