@@ -85,6 +85,28 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void AStringPropertyIsWrittenToABlobColumnAsText()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name blob, Age integer)");
+				Assert.Equal(1, helper.UpdateTableByDataItem("person", DataItemState.Added, new Person { Id = 1, Name = "Ann", Age = 31 }));
+				Assert.Equal("Ann", helper.ExecuteDataList<Person>("select * from person").Single().Name);
+			}
+		}
+
+		[Fact]
+		public void AFailingCommandInExecuteRollsBackTheCommandsBeforeIt()
+		{
+			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
+			{
+				helper.ExecuteNonQuery("create table person (Id integer primary key, Name text, Age integer)");
+				Assert.Throws<SQLiteException>(() => helper.Execute(new[] { "insert into person (Id, Name) values (1, 'Ann')", "insert into nobody values (1)" }, null));
+				Assert.Equal(0L, helper.ExecuteInt64Scalar("select count(*) from person"));
+			}
+		}
+
+		[Fact]
 		public void ADeletedItemDeletesItsRow()
 		{
 			using (var helper = new SqliteHelper(Path.Combine(folder, "people.db")))
@@ -143,6 +165,20 @@ namespace DataEraser.Tests
 			item.AcceptChanges();
 			Assert.Equal("newer", item.OriginalRecord.Name);
 			Assert.False(list.Modified);
+		}
+
+		[Fact]
+		public void CancelEditUndoesARecordAssignedDuringTheEdit()
+		{
+			var list = new DataItemList<Item, IDataItem>();
+			var item = new Item("old");
+			list.Add(item);
+			item.AcceptChanges();
+			item.BeginEdit();
+			item.Record = new Rec { Name = "new" };
+			item.CancelEdit();
+			Assert.Equal("old", item.Record.Name);
+			Assert.Equal(DataItemState.Unchanged, item.ItemState);
 		}
 
 		[Fact]

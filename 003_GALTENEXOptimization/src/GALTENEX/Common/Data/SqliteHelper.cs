@@ -202,7 +202,7 @@ namespace GALTENEX.Common.Data
                 try
                 {
                     bool isEncrypt = IsEncryptedDB(src, out exists);
-                    if (!isEncrypt || !exists) password = string.Empty;//文件不存在（第一次安装）或文件没加密则不设置密码
+                    if (!exists) password = string.Empty;//文件不存在（第一次安装）则不设置密码
                     SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
                     builder.DataSource = src;
                     if (!string.IsNullOrEmpty(password)) builder.Password = password;
@@ -768,14 +768,23 @@ namespace GALTENEX.Common.Data
             {
                 Open();
                 SQLiteTransaction transaction = connection.BeginTransaction();
-                for (int i = 0; i < cmdArray.Length; i++)
+                try
                 {
-                    SQLiteCommand cmd;
-                    if (ps == null)
-                        cmd = GetCommand(cmdArray[i]);
-                    else
-                        cmd = GetCommand(cmdArray[i], ps[i]);
-                    cmd.ExecuteNonQuery();
+                    for (int i = 0; i < cmdArray.Length; i++)
+                    {
+                        SQLiteCommand cmd;
+                        if (ps == null)
+                            cmd = GetCommand(cmdArray[i]);
+                        else
+                            cmd = GetCommand(cmdArray[i], ps[i]);
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+                catch
+                {
+                    transaction.Rollback();
+                    transaction.Dispose();
+                    throw;
                 }
                 return transaction;
             }
