@@ -67,6 +67,15 @@ namespace DataEraser.Tests
             return process;
         }
 
+        /// <summary>A stand-in for the front end's AppleMobileBackup, running for the given seconds: the erase waits while it runs.</summary>
+        public Process StartAppleMobileBackup(int seconds)
+        {
+            string backupExe = Path.Combine(this.Work, "AppleMobileBackup");
+            File.Copy("/bin/sleep", backupExe);
+            Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
+            return this.StartProcess(backupExe, seconds.ToString());
+        }
+
         public Process Start(string cmd)
         {
             string[] args = { "x", "10.3.3", Path.Combine(this.Work, "Backup"), Path.Combine(this.Work, "Photos"), cmd, this.CmdPlist, SampleDevice.Udid };
@@ -222,10 +231,7 @@ namespace DataEraser.Tests
             using (PartEraseRun run = new PartEraseRun())
             {
                 // the erase waits while the front end's AppleMobileBackup runs
-                string backupExe = Path.Combine(run.Work, "AppleMobileBackup");
-                File.Copy("/bin/sleep", backupExe);
-                Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
-                Process backup = run.StartProcess(backupExe, "60");
+                Process backup = run.StartAppleMobileBackup(60);
                 run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
                 Process program = run.Start("2000");
                 Thread.Sleep(10000);
@@ -235,6 +241,27 @@ namespace DataEraser.Tests
                 Thread.Sleep(8000);
                 Assert.False(program.HasExited);
                 Assert.Empty(run.Output);
+            }
+        }
+
+        [Fact]
+        public void Command2222StopsTheFindMyiPhoneStepRetrying()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // Find My iPhone goes on while the erase waits for the backup: the step prints -37 and retries every 5 s
+                Process backup = run.StartAppleMobileBackup(60);
+                run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
+                run.Start("2000");
+                Thread.Sleep(10000);
+                SampleDevice.SetFact(run.Device, "FindMyiPhone", true);
+                backup.Kill();
+                Assert.True(run.WaitFor("-37", 30));
+                File.WriteAllText(run.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>2222</integer></dict></plist>");
+                Thread.Sleep(8000);
+                int printed = run.Output.Count(l => l == "-37");
+                Thread.Sleep(12000);
+                Assert.Equal(printed, run.Output.Count(l => l == "-37"));
             }
         }
     }

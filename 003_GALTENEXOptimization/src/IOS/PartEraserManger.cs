@@ -131,6 +131,8 @@ namespace GALTENEX.Optimization.IOS
                     case SESyncResult.Failed:
                         Console.WriteLine(-37);
                         System.Threading.Thread.Sleep(5000);
+                        if (bCancel)
+                        { return; }
                         wipeTask = devicemanger.WipeManager.PartWipe(WipeSomeCategory.OpenFindMyiPhone, FindiPhoneCompleted, null, null,false);
                         break;
                     case SESyncResult.Success:
