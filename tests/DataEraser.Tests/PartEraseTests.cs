@@ -76,6 +76,17 @@ namespace DataEraser.Tests
             return this.StartProcess(backupExe, seconds.ToString());
         }
 
+        /// <summary>Runs SQL on a database; database is a path in the device folder.</summary>
+        public void Execute(string database, string sql)
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(this.Device, database)))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+
         public Process Start(string cmd)
         {
             string[] args = { "x", "10.3.3", Path.Combine(this.Work, "Backup"), Path.Combine(this.Work, "Photos"), cmd, this.CmdPlist, SampleDevice.Udid };
@@ -191,6 +202,25 @@ namespace DataEraser.Tests
                     Assert.DoesNotContain(gone, text);
                 foreach (string kept in new[] { "Eva", "photo of the boat", "Trip ideas", "maps.example.net" })
                     Assert.Contains(kept, text);
+            }
+        }
+
+        [Fact]
+        public void Command2000DeletesAThreadWithAllItsAttachments()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // thread 2 holds a second attachment, on message 4
+                run.Execute(Sms, "insert into attachment (ROWID, guid, filename) values (2, 'ATT-0002', '~/Library/SMS/Attachments/4a/10/IMG_0102.png');"
+                    + "insert into message_attachment_join values (4, 2)");
+                run.Backup();
+                run.WriteCommand(2000, "<key>sms</key><array><dict><key>ThreadId</key><integer>2</integer></dict></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+
+                Assert.Equal(new long[] { 1 }, run.Ids(Sms, "select ROWID from chat"));
+                Assert.Empty(run.Ids(Sms, "select ROWID from attachment"));
             }
         }
 

@@ -289,10 +289,10 @@ namespace GALTENEX.Optimization.IOS
             try
             {
                 Loger.WriteLine("DelIOS67Thread del first:" + chat_id.ToString(), LogerLevel.Error);
-                sqlcmd = "delete from attachment where ROWID = (select message_attachment_join.attachment_id from message_attachment_join, chat_message_join  where message_attachment_join.[message_id] = chat_message_join.[message_id] and chat_message_join.[chat_id] = " + chat_id.ToString() + ")";
+                sqlcmd = "delete from attachment where ROWID in (select message_attachment_join.attachment_id from message_attachment_join, chat_message_join  where message_attachment_join.[message_id] = chat_message_join.[message_id] and chat_message_join.[chat_id] = " + chat_id.ToString() + ")";
                 SQLiteHelper.ExceSQLite(sqlconn, sqlcmd);
                 Loger.WriteLine("DelIOS67Thread del second:" + chat_id.ToString(), LogerLevel.Error);
-                sqlcmd = "delete from message where ROWID = (select message_id from chat_message_join where chat_id = " + chat_id.ToString() + ")";
+                sqlcmd = "delete from message where ROWID in (select message_id from chat_message_join where chat_id = " + chat_id.ToString() + ")";
                 SQLiteHelper.ExceSQLite(sqlconn, sqlcmd);
             }
             catch(Exception ex)
