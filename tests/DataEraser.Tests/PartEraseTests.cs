@@ -156,6 +156,7 @@ namespace DataEraser.Tests
         private const string Notes = "Domains/AppDomainGroup-group.com.apple.notes/NoteStore.sqlite";
         private const string History = "Domains/AppDomain-com.apple.mobilesafari/Library/Safari/History.db";
         private const string Photos = "Media/PhotoData/Photos.sqlite";
+        private const string OldNotes = "Domains/HomeDomain/Library/Notes/notes.sqlite";
         private const string Attachment = "Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
 
         /// <summary>Whether the attachment is gone from the device, the backup folder and its Manifest.db.</summary>
@@ -221,6 +222,28 @@ namespace DataEraser.Tests
 
                 Assert.Equal(new long[] { 1 }, run.Ids(Sms, "select ROWID from chat"));
                 Assert.Empty(run.Ids(Sms, "select ROWID from attachment"));
+            }
+        }
+
+        [Fact]
+        public void Command2000ScrubsTheBodiesOfDeletedNotesInAnOldFormatNoteDatabase()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // erasing deleted notes; notes.sqlite of older iOS in the backup: note 1 is deleted, its body is row 2; note 2's body is row 1
+                Directory.CreateDirectory(Path.Combine(run.Device, Path.GetDirectoryName(OldNotes)));
+                run.Execute(OldNotes, "create table ZNOTE (Z_PK INTEGER PRIMARY KEY, ZDELETEDFLAG INTEGER, ZBODY INTEGER);"
+                    + "create table ZNOTEBODY (Z_PK INTEGER PRIMARY KEY, ZOWNER INTEGER, ZCONTENT TEXT);"
+                    + "insert into ZNOTE values (1, 1, 2); insert into ZNOTE values (2, 0, 1);"
+                    + "insert into ZNOTEBODY values (1, 2, 'kept'); insert into ZNOTEBODY values (2, 1, 'deleted')");
+                run.Backup();
+                run.WriteCommand(2000, string.Empty, "<key>EraserDataType</key><array><string>note</string></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+
+                Assert.Equal(new long[] { 2 }, run.Ids(OldNotes, "select Z_PK from ZNOTE"));
+                Assert.Equal(new long[] { 1 }, run.Ids(OldNotes, "select Z_PK from ZNOTEBODY"));
             }
         }
 

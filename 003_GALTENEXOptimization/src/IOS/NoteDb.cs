@@ -459,7 +459,7 @@ namespace GALTENEX.Optimization.IOS
         {
             bool bRet = true;
             SQLiteConnection conn = null;
-            string getnoteid = @"select a.Z_PK as id from ZNOTE as a, ZNOTEBODY as b where a.Z_PK = b.Z_PK  and a.ZDELETEDFLAG = 1";
+            string getnoteid = @"select a.Z_PK as id from ZNOTE as a, ZNOTEBODY as b where a.Z_PK = b.ZOWNER  and a.ZDELETEDFLAG = 1";
             string deletenoteSql = string.Empty;
 
             try
@@ -476,7 +476,7 @@ namespace GALTENEX.Optimization.IOS
                             {
                                 if (!reader.IsDBNull(0))
                                 {
-                                    deletenoteSql = string.Format("delete from ZNOTEBODY where ZNOTEBODY.Z_PK = {0}", reader.GetInt32(0));
+                                    deletenoteSql = string.Format("delete from ZNOTEBODY where ZNOTEBODY.ZOWNER = {0}", reader.GetInt32(0));
                                     SQLiteHelper.DeleteSQLite(deletenoteSql, conn);
                                 }
                             }
