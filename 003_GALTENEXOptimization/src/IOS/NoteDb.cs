@@ -165,7 +165,7 @@ namespace GALTENEX.Optimization.IOS
 
                 if (File.Exists(sqlitePath))
                 {
-                    File.Copy(sqlitePath, sqliteCopyPath);
+                    File.Copy(sqlitePath, sqliteCopyPath, true);
                 }
             }
 
@@ -910,11 +910,11 @@ namespace GALTENEX.Optimization.IOS
 
                     if (nFirst > 0)
                     {
-                        nLen = nSecond * 255 + byFirst;
+                        nLen = nSecond * 256 + byFirst;
                     }
                     else
                     {
-                        nLen = nSecond * 255 + (byFirst - 0x80);
+                        nLen = nSecond * 256 + (byFirst - 0x80);
                     }
 
                     nStartIndex = nTempIndex + 3;
