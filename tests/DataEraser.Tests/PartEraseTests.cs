@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using GALTENEX.Common.Data;
 using GALTENEX.Optimization.IOS;
 using Xunit;
 
@@ -244,6 +245,24 @@ namespace DataEraser.Tests
 
                 Assert.Equal(new long[] { 2 }, run.Ids(OldNotes, "select Z_PK from ZNOTE"));
                 Assert.Equal(new long[] { 1 }, run.Ids(OldNotes, "select Z_PK from ZNOTEBODY"));
+            }
+        }
+
+        [Fact]
+        public void PhotoDaoLinksAPhotoToAnAlbumAndDeletesAnAlbumWithItsOwnLinks()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // album 1 holds photos 1 and 2 (Z_23ASSETS); album 2 gets photo 1
+                string db = Path.Combine(run.Device, Photos);
+                run.Execute(Photos, "insert into ZGENERICALBUM (Z_PK, Z_ENT, ZKIND, ZTITLE) values (2, 24, 2, 'Boats')");
+                PhotoDao dao = new PhotoDao(db, db, new Version(10, 3, 3), AlbumCategory.Library);
+                using (SqliteHelper helper = dao.GetSqliteHelper(false))
+                    Assert.True(dao.AddPhotoToAlbum(1, 2, helper));
+                Assert.True(dao.DeleteAlbum(1));
+
+                Assert.Equal(new long[] { 2 }, run.Ids(Photos, "select Z_23ALBUMS from Z_23ASSETS"));
+                Assert.Equal(new long[] { 1 }, run.Ids(Photos, "select Z_30ASSETS from Z_23ASSETS"));
             }
         }
 

@@ -71,6 +71,10 @@ namespace GALTENEX.Optimization.IOS
         // 插入相册 - 照片关系7.x
         private const string insertAlbumPhoto7xSql =
             @"insert into [Z_11ASSETS] ([Z_11ALBUMS],[Z_17ASSETS]) values (@albumid, @photoid)";
+
+        // 插入相册 - 照片关系8.x
+        private const string insertAlbumPhoto8xSql =
+            @"insert into [Z_{0}ASSETS] ([Z_{0}ALBUMS],[Z_{1}ASSETS]) values (@albumid, @photoid)";
         
         // 通过ID删除照片
         private const string deletePhotoSql =
@@ -78,19 +82,19 @@ namespace GALTENEX.Optimization.IOS
 
         // 从相册中清除照片 - 5.x
         private const string clearPhotoFromAlbum5xSql =
-            @"delete from [Z_6ASSETS] where [Z_6ASSETS].[Z_11ASSETS] = @id";
+            @"delete from [Z_6ASSETS] where [Z_6ASSETS].[Z_6ALBUMS] = @id";
 
         // 从相册中清除照片 - 6.x
         private const string clearPhotoFromAlbum6xSql =
-            @"delete from [Z_8ASSETS] where [Z_8ASSETS].[Z_14ASSETS] = @id";
+            @"delete from [Z_8ASSETS] where [Z_8ASSETS].[Z_8ALBUMS] = @id";
 
         // 从相册中清除照片 - 7.x
         private const string clearPhotoFromAlbum7xSql =
-            @"delete from [Z_11ASSETS] where [Z_11ASSETS].[Z_17ASSETS] = @id";
+            @"delete from [Z_11ASSETS] where [Z_11ASSETS].[Z_11ALBUMS] = @id";
 
         // 从相册中清除照片 - 8.x
         private const string clearPhotoFromAlbum8xSql =
-            @"delete from [Z_{0}ASSETS] where [Z_{0}ASSETS].[Z_{1}ASSETS] = @id";
+            @"delete from [Z_{0}ASSETS] where [Z_{0}ASSETS].[Z_{0}ALBUMS] = @id";
 
         // 从相册中移除照片 - 5.x
         private const string removePhotoFromAlbum5xSql =
@@ -884,9 +888,13 @@ namespace GALTENEX.Optimization.IOS
             {
                 cmdText = new string[] { insertAlbumPhoto6xSql };
             }
-            else
+            else if (osVersion.Major == 7)
             {
                 cmdText = new string[] { insertAlbumPhoto7xSql };
+            }
+            else
+            {
+                cmdText = new string[] { string.Format(insertAlbumPhoto8xSql, facealbumsuper, assetsuper) };
             }
 
             SQLiteParameter[][] pars = new SQLiteParameter[][]{
