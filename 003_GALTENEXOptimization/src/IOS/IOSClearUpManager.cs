@@ -296,9 +296,7 @@ namespace GALTENEX.Optimization.IOS
                             }
                             break;
                     }
-                    if (manager.smsDB.EndWrite())
-                        this.syncResult = SESyncResult.Success;
-                    else
+                    if (!manager.smsDB.EndWrite())
                         this.syncResult = SESyncResult.Failed;
                 }
             }
