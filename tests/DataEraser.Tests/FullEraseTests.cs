@@ -88,6 +88,8 @@ namespace DataEraser.Tests
         public void ResumedFullEraseRunsOnlyTheFillStep()
         {
             string device = this.NewDevice();
+            Directory.CreateDirectory(Path.Combine(device, "Media/iTunes_Control/iTunes"));
+            File.WriteAllText(Path.Combine(device, "Media/iTunes_Control/iTunes/iTunesDB"), "library");
             Process process = this.Start(device, SampleDevice.Udid, cmd: "1007");
             try
             {
@@ -97,6 +99,7 @@ namespace DataEraser.Tests
                 Assert.True(filled, "no fill files were written");
                 Assert.Empty(Directory.GetFiles(Path.Combine(device, "Media/ws_wipedata")));
                 Assert.Empty(Directory.GetFiles(Path.Combine(device, "Media/DCIM"), "*", SearchOption.AllDirectories));
+                Assert.False(Directory.Exists(Path.Combine(device, "Media/iTunes_Control")));
                 Assert.Contains("com.example.traveldiary", AppIds(device));
                 Assert.True(File.Exists(Path.Combine(device, "Domains/HomeDomain/Library/SMS/sms.db")));
             }

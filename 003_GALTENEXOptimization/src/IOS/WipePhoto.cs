@@ -24,15 +24,12 @@ namespace GALTENEX.Optimization.IOS
                 string PhotosDir = "/Photos";
                 string DCIMDir = "/DCIM";
 
-                if (progress != null)
-                {
-                    string iTunesCDB = "/iTunes_Control/iTunes/iTunesCDB";
-                    string iTunesDB = "/iTunes_Control/iTunes/iTunesDB";
-                    string iTunesMetadataDBDir = "/iTunes_Control";
-                    filesystem.DeleteFile(iTunesCDB, false);
-                    filesystem.DeleteFile(iTunesDB, false);
-                    filesystem.DeleteDirectory(iTunesMetadataDBDir, true);
-                }
+                string iTunesCDB = "/iTunes_Control/iTunes/iTunesCDB";
+                string iTunesDB = "/iTunes_Control/iTunes/iTunesDB";
+                string iTunesMetadataDBDir = "/iTunes_Control";
+                filesystem.DeleteFile(iTunesCDB, false);
+                filesystem.DeleteFile(iTunesDB, false);
+                filesystem.DeleteDirectory(iTunesMetadataDBDir, true);
                 filesystem.DeleteDirectory(PhotoDataDir, true);
                 if (filesystem.DirectoryExists(PhotoDataDir))
                 {
@@ -40,6 +37,10 @@ namespace GALTENEX.Optimization.IOS
                     {
                         filesystem = new FileSystemManger(this.iPhoneDev);
                         filesystem.DeleteDirectory(PhotoDataDir, true);
+                        if (filesystem.GetFiles(PhotoDataDir, FileType.File).Length > 0)
+                        {
+                            ret = false;
+                        }
                     }
                     else    // 空目录删除成功
                     {
@@ -61,6 +62,10 @@ namespace GALTENEX.Optimization.IOS
                     {
                         filesystem = new FileSystemManger(this.iPhoneDev);
                         filesystem.DeleteDirectory(PhotosDir, true);
+                        if (filesystem.GetFiles(PhotosDir, FileType.File).Length > 0)
+                        {
+                            ret = false;
+                        }
                     }                    
                     else    // 空目录删除成功
                     {
@@ -82,6 +87,10 @@ namespace GALTENEX.Optimization.IOS
                     {
                         filesystem = new FileSystemManger(this.iPhoneDev);
                         filesystem.DeleteDirectory(DCIMDir, true);
+                        if (filesystem.GetFiles(DCIMDir, FileType.File).Length > 0)
+                        {
+                            ret = false;
+                        }
                     }                    
                     else    // 空目录删除成功
                     {
