@@ -372,6 +372,7 @@ namespace GALTENEX.Optimization.IOS
             {
                 Loger.WriteLine("WriteFiles " + wipefile + " failed: " +
                     e.Message + ", file len is :" + PerWipelen.ToString(), LogerLevel.Error);
+                nWriteState = -1;
             }
             return nWriteState;
         }

@@ -88,7 +88,7 @@ namespace GALTENEX.Optimization.IOS
             catch (Exception ex)
             {
                 Loger.WriteLine("ClearPasswordByiTunes failed: " + ex.Message, LogerLevel.Error);
-                nret = 0;
+                nret = -1;
             }
 
             return nret;
