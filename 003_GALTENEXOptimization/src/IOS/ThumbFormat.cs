@@ -20,7 +20,7 @@ namespace GALTENEX.Optimization.IOS
 		{
 			get 
 			{
-				return string.Format("/PhotoData/Thumbnails/{0}x{1}.ithmb", width + inset.Vertical, height + inset.Horizontal);
+				return string.Format("/PhotoData/Thumbnails/{0}x{1}.ithmb", width + inset.Horizontal, height + inset.Vertical);
 			}
 		}
 

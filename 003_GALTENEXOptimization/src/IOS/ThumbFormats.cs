@@ -573,7 +573,7 @@ namespace GALTENEX.Optimization.IOS
             foreach (ThumbFormat format in thumbFormats)
             {
                 ThumbFormat f = format;
-                int sizeDist = Math.Abs((f.width + f.inset.Vertical) * (f.height + f.inset.Horizontal) - sourceImageSize);
+                int sizeDist = Math.Abs((f.width + f.inset.Horizontal) * (f.height + f.inset.Vertical) - sourceImageSize);
                 string resolutionPath = ThumbFormats.GetResolutionPath(format);
                 string formatPath = ThumbFormats.GetFormatPath(format);
 
@@ -765,7 +765,7 @@ namespace GALTENEX.Optimization.IOS
 
         private static string GetResolutionPath(ThumbFormat format)
         {
-            return string.Format("/PhotoData/Thumbnails/{0}x{1}.ithmb", format.width + format.inset.Vertical, format.height + format.inset.Horizontal);
+            return string.Format("/PhotoData/Thumbnails/{0}x{1}.ithmb", format.width + format.inset.Horizontal, format.height + format.inset.Vertical);
         }
 
         private static string GetFormatPath(ThumbFormat format)
@@ -972,7 +972,12 @@ namespace GALTENEX.Optimization.IOS
 		private static Bitmap ClipBitmap(Bitmap sourceBmp, Rectangle clip)
 		{
 			BitmapData bmpData = sourceBmp.LockBits(clip, ImageLockMode.ReadOnly, sourceBmp.PixelFormat);
-			Bitmap target = new Bitmap(clip.Width, clip.Height, bmpData.Stride, bmpData.PixelFormat, bmpData.Scan0);
+			Bitmap target;
+			using (Bitmap locked = new Bitmap(clip.Width, clip.Height, bmpData.Stride, bmpData.PixelFormat, bmpData.Scan0))
+			{
+				// a copy: the locked bits are no longer valid after UnlockBits
+				target = locked.Clone(new Rectangle(0, 0, clip.Width, clip.Height), locked.PixelFormat);
+			}
 			sourceBmp.UnlockBits(bmpData);
 
 			return target;
