@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using GALTENEX.Common.Data;
 using GALTENEX.Optimization.IOS;
 using Xunit;
 
@@ -65,6 +66,26 @@ namespace DataEraser.Tests
             Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
             this.processes.Add(process);
             return process;
+        }
+
+        /// <summary>A stand-in for the front end's AppleMobileBackup, running for the given seconds: the erase waits while it runs.</summary>
+        public Process StartAppleMobileBackup(int seconds)
+        {
+            string backupExe = Path.Combine(this.Work, "AppleMobileBackup");
+            File.Copy("/bin/sleep", backupExe);
+            Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
+            return this.StartProcess(backupExe, seconds.ToString());
+        }
+
+        /// <summary>Runs SQL on a database; database is a path in the device folder.</summary>
+        public void Execute(string database, string sql)
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(this.Device, database)))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
         }
 
         public Process Start(string cmd)
@@ -136,6 +157,7 @@ namespace DataEraser.Tests
         private const string Notes = "Domains/AppDomainGroup-group.com.apple.notes/NoteStore.sqlite";
         private const string History = "Domains/AppDomain-com.apple.mobilesafari/Library/Safari/History.db";
         private const string Photos = "Media/PhotoData/Photos.sqlite";
+        private const string OldNotes = "Domains/HomeDomain/Library/Notes/notes.sqlite";
         private const string Attachment = "Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
 
         /// <summary>Whether the attachment is gone from the device, the backup folder and its Manifest.db.</summary>
@@ -186,6 +208,65 @@ namespace DataEraser.Tests
         }
 
         [Fact]
+        public void Command2000DeletesAThreadWithAllItsAttachments()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // thread 2 holds a second attachment, on message 4
+                run.Execute(Sms, "insert into attachment (ROWID, guid, filename) values (2, 'ATT-0002', '~/Library/SMS/Attachments/4a/10/IMG_0102.png');"
+                    + "insert into message_attachment_join values (4, 2)");
+                run.Backup();
+                run.WriteCommand(2000, "<key>sms</key><array><dict><key>ThreadId</key><integer>2</integer></dict></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+
+                Assert.Equal(new long[] { 1 }, run.Ids(Sms, "select ROWID from chat"));
+                Assert.Empty(run.Ids(Sms, "select ROWID from attachment"));
+            }
+        }
+
+        [Fact]
+        public void Command2000ScrubsTheBodiesOfDeletedNotesInAnOldFormatNoteDatabase()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // erasing deleted notes; notes.sqlite of older iOS in the backup: note 1 is deleted, its body is row 2; note 2's body is row 1
+                Directory.CreateDirectory(Path.Combine(run.Device, Path.GetDirectoryName(OldNotes)));
+                run.Execute(OldNotes, "create table ZNOTE (Z_PK INTEGER PRIMARY KEY, ZDELETEDFLAG INTEGER, ZBODY INTEGER);"
+                    + "create table ZNOTEBODY (Z_PK INTEGER PRIMARY KEY, ZOWNER INTEGER, ZCONTENT TEXT);"
+                    + "insert into ZNOTE values (1, 1, 2); insert into ZNOTE values (2, 0, 1);"
+                    + "insert into ZNOTEBODY values (1, 2, 'kept'); insert into ZNOTEBODY values (2, 1, 'deleted')");
+                run.Backup();
+                run.WriteCommand(2000, string.Empty, "<key>EraserDataType</key><array><string>note</string></array>");
+                run.Start("2000");
+                Assert.Equal("0", run.After("2009", 120));
+                run.Stop();
+
+                Assert.Equal(new long[] { 2 }, run.Ids(OldNotes, "select Z_PK from ZNOTE"));
+                Assert.Equal(new long[] { 1 }, run.Ids(OldNotes, "select Z_PK from ZNOTEBODY"));
+            }
+        }
+
+        [Fact]
+        public void PhotoDaoLinksAPhotoToAnAlbumAndDeletesAnAlbumWithItsOwnLinks()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // album 1 holds photos 1 and 2 (Z_23ASSETS); album 2 gets photo 1
+                string db = Path.Combine(run.Device, Photos);
+                run.Execute(Photos, "insert into ZGENERICALBUM (Z_PK, Z_ENT, ZKIND, ZTITLE) values (2, 24, 2, 'Boats')");
+                PhotoDao dao = new PhotoDao(db, db, new Version(10, 3, 3), AlbumCategory.Library);
+                using (SqliteHelper helper = dao.GetSqliteHelper(false))
+                    Assert.True(dao.AddPhotoToAlbum(1, 2, helper));
+                Assert.True(dao.DeleteAlbum(1));
+
+                Assert.Equal(new long[] { 2 }, run.Ids(Photos, "select Z_23ALBUMS from Z_23ASSETS"));
+                Assert.Equal(new long[] { 1 }, run.Ids(Photos, "select Z_30ASSETS from Z_23ASSETS"));
+            }
+        }
+
+        [Fact]
         public void ClearTypeClearsAllMessagesWithTheirAttachmentsAndAllPhotos()
         {
             using (PartEraseRun run = new PartEraseRun())
@@ -222,10 +303,7 @@ namespace DataEraser.Tests
             using (PartEraseRun run = new PartEraseRun())
             {
                 // the erase waits while the front end's AppleMobileBackup runs
-                string backupExe = Path.Combine(run.Work, "AppleMobileBackup");
-                File.Copy("/bin/sleep", backupExe);
-                Process.Start("chmod", "+x \"" + backupExe + "\"").WaitForExit();
-                Process backup = run.StartProcess(backupExe, "60");
+                Process backup = run.StartAppleMobileBackup(60);
                 run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
                 Process program = run.Start("2000");
                 Thread.Sleep(10000);
@@ -235,6 +313,27 @@ namespace DataEraser.Tests
                 Thread.Sleep(8000);
                 Assert.False(program.HasExited);
                 Assert.Empty(run.Output);
+            }
+        }
+
+        [Fact]
+        public void Command2222StopsTheFindMyiPhoneStepRetrying()
+        {
+            using (PartEraseRun run = new PartEraseRun())
+            {
+                // Find My iPhone goes on while the erase waits for the backup: the step prints -37 and retries every 5 s
+                Process backup = run.StartAppleMobileBackup(60);
+                run.WriteCommand(2000, "<key>contact</key><array><integer>1</integer></array>");
+                run.Start("2000");
+                Thread.Sleep(10000);
+                SampleDevice.SetFact(run.Device, "FindMyiPhone", true);
+                backup.Kill();
+                Assert.True(run.WaitFor("-37", 30));
+                File.WriteAllText(run.CmdPlist, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>OperationType</key><integer>2222</integer></dict></plist>");
+                Thread.Sleep(8000);
+                int printed = run.Output.Count(l => l == "-37");
+                Thread.Sleep(12000);
+                Assert.Equal(printed, run.Output.Count(l => l == "-37"));
             }
         }
     }
