@@ -261,7 +261,7 @@ namespace ZALRELIN.Serialization
             {
                 if (value is string)
                 {
-                    value = Enum.Parse(memberType, (string)value, true);
+                    value = Enum.Parse(memberType, XmlValueToEnumValue(memberType, value).ToString(), true);
                 }
                 else
                 {
@@ -741,7 +741,7 @@ namespace ZALRELIN.Serialization
                 return;
             }
 
-            if (childType.IsNested || !(childType.IsPrimitive || childObj is string || childType.IsValueType))
+            if ((childType.IsNested && !childType.IsEnum) || !(childType.IsPrimitive || childObj is string || childType.IsValueType))
             {
                 if (childObj is IEnumerable)
                 {
@@ -1127,7 +1127,7 @@ namespace ZALRELIN.Serialization
                     {
                         object value = propertyInfo.GetValue(obj, null);
                         if (propertyInfo.PropertyType.IsEnum)
-                            return GetEnumValue(propertyInfo.PropertyType, (Int32)value);
+                            return GetEnumValue(propertyInfo.PropertyType, value);
                         else if (propertyInfo.PropertyType.IsGenericType)
                             return value;
                         else if (value is byte[])
@@ -1324,7 +1324,7 @@ namespace ZALRELIN.Serialization
             object oldChildObj)
         {
 
-            if (childType.IsNested || !(childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
+            if ((childType.IsNested && !childType.IsEnum) || !(childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
             {
                 if (newChildObj is IEnumerable)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
@@ -49,6 +50,44 @@ namespace DataEraser.Tests
 		public SampleInner Inner { get; set; }
 	}
 
+	public enum SampleSize : byte { Small, Large }
+
+	public class SampleAlbum : SampleInner
+	{
+		public string Album;
+	}
+
+	public class SampleSettings
+	{
+		public enum Kind { None, Full, [XmlEnum("part")] Partial }
+		public Kind Erase;
+		public Kind Step { get; set; }
+		public SampleSize Size { get; set; }
+		[XmlAttribute("mode")]
+		public SampleMode Mode;
+		public SampleInner Inner;
+		[XmlElement("inner")]
+		public SampleInner Element;
+	}
+
+	public class SampleNote
+	{
+		[XmlText]
+		public string Text;
+	}
+
+	public class SampleLists
+	{
+		public int[] Counts;
+		public SampleMode[] Modes;
+		public List<string> Tags;
+		public List<long> Sizes;
+		[XmlElement]
+		public SampleInner[] Inners;
+		[XmlArrayItem("inner")]
+		public ArrayList Items;
+	}
+
 	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
 	public class SerializationTests
 	{
@@ -74,6 +113,23 @@ namespace DataEraser.Tests
 			Assert.Equal(new[] { "camera", "roll" }, back.Tags);
 			Assert.Equal("DCIM/100APPLE", back.Inner.Path);
 			Assert.Equal(42, back.Inner.Size);
+		}
+
+		[Fact]
+		public void PListSerializerWritesEnumsByName()
+		{
+			var settings = new SampleSettings { Erase = SampleSettings.Kind.Full, Step = SampleSettings.Kind.Partial, Size = SampleSize.Large };
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, settings);
+			Assert.Equal("Full", dict["Erase"]);
+			Assert.Equal("part", dict["Step"]);
+			Assert.Equal("Large", dict["Size"]);
+
+			var back = (SampleSettings)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleSettings));
+			Assert.Equal(SampleSettings.Kind.Full, back.Erase);
+			Assert.Equal(SampleSettings.Kind.Partial, back.Step);
+			Assert.Equal(SampleSize.Large, back.Size);
 		}
 
 		[Fact]
