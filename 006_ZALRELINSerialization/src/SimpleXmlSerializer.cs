@@ -119,7 +119,7 @@ namespace ZALRELIN.Serialization
 					return enumType.InvokeMember(memberInfo.Name, BindingFlags.GetField, null, value, null);
 				}
 			}
-			return value;
+			return Enum.Parse(enumType, value.ToString(), true);
 		}
 		void SetMemberValue(MemberInfo memberInfo, object obj, object value)
 		{
@@ -130,6 +130,8 @@ namespace ZALRELIN.Serialization
 				{
 					if (value is string && fieldInfo.FieldType.IsArray && fieldInfo.FieldType == typeof(byte[]))
 						value = Convert.FromBase64String((string)value);
+					if (value is string && fieldInfo.FieldType.IsEnum)
+						value = XmlValueToEnumValue(fieldInfo.FieldType, value);
 					if (!fieldInfo.FieldType.IsGenericType)
 						value = Convert.ChangeType(value, fieldInfo.FieldType);
 					fieldInfo.SetValue(obj, value);
@@ -147,6 +149,8 @@ namespace ZALRELIN.Serialization
 				{
 					if (value is string && propertyInfo.PropertyType.IsArray && propertyInfo.PropertyType == typeof(byte[]))
 						value = Convert.FromBase64String((string)value);
+					if (value is string && propertyInfo.PropertyType.IsEnum)
+						value = XmlValueToEnumValue(propertyInfo.PropertyType, value);
 					if (!propertyInfo.PropertyType.IsGenericType)
 						value = Convert.ChangeType(value, propertyInfo.PropertyType);
 					propertyInfo.SetValue(obj, value, null);
@@ -213,7 +217,7 @@ namespace ZALRELIN.Serialization
 		object DeserializeChildObject(XmlElement childEle, MemberInfo memberInfo, Type childType)
 		{
 			object childObj = null;
-			if (childType.IsNested)
+			if (childType.IsNested && !childType.IsEnum)
 				childObj = Deserialize(childEle, childType);
 			else if (childType.IsEnum)
 				childObj = XmlValueToEnumValue(childType, childEle.InnerText);
@@ -371,7 +375,7 @@ namespace ZALRELIN.Serialization
 		}
 		void SerializeObject(XmlElement childEle, MemberInfo memberInfo, Type childType, object childObj)
 		{
-			if (!childType.IsNested && (childType.IsPrimitive || childObj is string || childType.IsValueType))
+			if ((!childType.IsNested || childType.IsEnum) && (childType.IsPrimitive || childObj is string || childType.IsValueType))
 				childEle.InnerText = childObj.ToString();
 			else if (childObj is IEnumerable)
 				SerializeEnumerable(childEle, memberInfo, (IEnumerable)childObj);
@@ -567,7 +571,7 @@ namespace ZALRELIN.Serialization
 				{
 					object value = propertyInfo.GetValue(obj, null);
 					if (propertyInfo.PropertyType.IsEnum)
-						return GetEnumValue(propertyInfo.PropertyType, (int)value);
+						return GetEnumValue(propertyInfo.PropertyType, value);
 					if (propertyInfo.PropertyType.IsGenericType)
 						return value;
 					if (value is byte[])
@@ -703,7 +707,7 @@ namespace ZALRELIN.Serialization
 		}
 		void SerializeObject(XmlElement childEle, MemberInfo memberInfo, Type childType, object newChildObj, object oldChildObj)
 		{
-			if (!childType.IsNested && (childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
+			if ((!childType.IsNested || childType.IsEnum) && (childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
 				childEle.InnerText = newChildObj.ToString();
 			else if (newChildObj is IEnumerable)
 				SerializeEnumerable(childEle, memberInfo, (IEnumerable)newChildObj);

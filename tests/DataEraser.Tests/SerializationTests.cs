@@ -184,6 +184,29 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void SimpleXmlSerializerWritesEnumAndObjectMembersAndReadsThemBack()
+		{
+			var settings = new SampleSettings
+			{
+				Erase = SampleSettings.Kind.Full, Step = SampleSettings.Kind.Partial, Size = SampleSize.Large, Mode = SampleMode.Fill,
+			};
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, settings);
+			Assert.Equal("Full", XmlUtils.GetChildNodeInnerText(element, "Erase"));
+			Assert.Equal("part", XmlUtils.GetChildNodeInnerText(element, "Step"));
+			Assert.Equal("Large", XmlUtils.GetChildNodeInnerText(element, "Size"));
+
+			var back = (SampleSettings)serializer.Deserialize(element, typeof(SampleSettings));
+			Assert.Equal(SampleSettings.Kind.Full, back.Erase);
+			Assert.Equal(SampleSettings.Kind.Partial, back.Step);
+			Assert.Equal(SampleSize.Large, back.Size);
+			Assert.Equal(SampleMode.Fill, back.Mode);
+		}
+
+		[Fact]
 		public void SimpleXmlSerializerReadsAByteArrayBackFromItsBase64()
 		{
 			var doc = new XmlDocument();
