@@ -1110,7 +1110,7 @@ namespace ZALRELIN.Serialization
                     else if (value is byte[])
                         return value;
                     else
-                        return Convert.ChangeType(value, fieldInfo.FieldType);
+                        return value;
                 }
                 catch (Exception ex)
                 {
@@ -1133,7 +1133,7 @@ namespace ZALRELIN.Serialization
                         else if (value is byte[])
                             return value;
                         else
-                            return Convert.ChangeType(value, propertyInfo.PropertyType);
+                            return value;
 
                     }catch(Exception ex)
                     {

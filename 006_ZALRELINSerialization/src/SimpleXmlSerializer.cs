@@ -556,7 +556,7 @@ namespace ZALRELIN.Serialization
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return Convert.ChangeType(value, fieldInfo.FieldType);
+					return value;
 				}
 				catch (Exception ex)
 				{
@@ -576,7 +576,7 @@ namespace ZALRELIN.Serialization
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return Convert.ChangeType(value, propertyInfo.PropertyType);
+					return value;
 				}
 				catch (Exception ex)
 				{

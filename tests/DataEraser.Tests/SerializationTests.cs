@@ -133,6 +133,17 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void PListSerializerKeepsObjectAndTextMembersThroughAFile()
+		{
+			var settings = new SampleSettings { Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" } };
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, settings);
+			var back = (SampleSettings)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleSettings));
+			Assert.Equal("DCIM", back.Inner.Path);
+		}
+
+		[Fact]
 		public void APropertyListFillsTheFirstMemberThatIsNotIgnored()
 		{
 			var serializer = new PListSerializer();
@@ -189,6 +200,7 @@ namespace DataEraser.Tests
 			var settings = new SampleSettings
 			{
 				Erase = SampleSettings.Kind.Full, Step = SampleSettings.Kind.Partial, Size = SampleSize.Large, Mode = SampleMode.Fill,
+				Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" },
 			};
 			var doc = new XmlDocument();
 			XmlElement root = doc.CreateElement("root");
@@ -204,6 +216,7 @@ namespace DataEraser.Tests
 			Assert.Equal(SampleSettings.Kind.Partial, back.Step);
 			Assert.Equal(SampleSize.Large, back.Size);
 			Assert.Equal(SampleMode.Fill, back.Mode);
+			Assert.Equal("DCIM", back.Inner.Path);
 		}
 
 		[Fact]
