@@ -206,6 +206,8 @@ namespace ZALRELIN.Serialization
                                 object node;
                                 if (Node.TryGetValue(elementName, out node))
                                 {
+                                    if (node is NSDictionary || node is NSArray)
+                                        node = this.DeserializeChildObject(node, memberInfo, childType);
                                     this.SetMemberValue(memberInfo, obj, node);
                                 }
                                 isAttrValue = false;
@@ -213,6 +215,11 @@ namespace ZALRELIN.Serialization
                             }
                             else if (attr is XmlTextAttribute)
                             {
+                                object node;
+                                if (Node.TryGetValue(memberInfo.Name, out node))
+                                {
+                                    this.SetMemberValue(memberInfo, obj, node);
+                                }
                                 isAttrValue = false;
                                 break;
                             }
@@ -982,7 +989,7 @@ namespace ZALRELIN.Serialization
                                 }
                                 if (!IsDefaultValue(memberInfo, childType, childObj))
                                 {
-                                    Node[elementName] = childObj;
+                                    this.SerializeObject(Node, memberInfo, elementName, childType, childObj);
                                 }
                                 isAttrValue = false;
                                 break;

@@ -135,12 +135,17 @@ namespace DataEraser.Tests
 		[Fact]
 		public void PListSerializerKeepsObjectAndTextMembersThroughAFile()
 		{
-			var settings = new SampleSettings { Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" } };
+			var settings = new SampleSettings { Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" }, Element = new SampleInner { Path = "x", Size = 2 } };
 			var serializer = new PListSerializer();
 			var dict = new NSDictionary();
 			serializer.Serialize(dict, settings);
 			var back = (SampleSettings)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleSettings));
 			Assert.Equal("DCIM", back.Inner.Path);
+			Assert.Equal(2, back.Element.Size);
+
+			dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleNote { Text = "hello" });
+			Assert.Equal("hello", ((SampleNote)serializer.Deserialize(dict, typeof(SampleNote))).Text);
 		}
 
 		[Fact]
