@@ -601,7 +601,7 @@ namespace ZALRELIN.Serialization
                 }
                 else
                 {
-                    object value = Convert.ChangeType(childNode, elementChildType);
+                    object value = this.GetMemberValue(elementChildType, childNode);
                         arrayList.Add(value);
                 }
 
@@ -622,7 +622,7 @@ namespace ZALRELIN.Serialization
             XmlArrayItemAttribute itemArrt = (XmlArrayItemAttribute)Attribute.GetCustomAttribute(
                     memberInfo, typeof(XmlArrayItemAttribute), true);
 
-            if (itemArrt != null && methodInfo != null)
+            if (itemArrt != null && itemArrt.Type != null && methodInfo != null)
             {
                 string elementName = itemArrt.ElementName;
 
@@ -670,7 +670,7 @@ namespace ZALRELIN.Serialization
                         }
                         else
                         {
-                            list.Add(item);
+                            list.Add(itemPropertyType.IsValueType ? this.GetMemberValue(itemPropertyType, item) : item);
                         }
                     }
                 }

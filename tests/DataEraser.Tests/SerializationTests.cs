@@ -149,6 +149,22 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void PListSerializerReadsEnumArraysAndUntypedItems()
+		{
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleLists { Modes = new[] { SampleMode.Fill, SampleMode.Wipe }, Sizes = new List<long> { 5 }, Items = new ArrayList { "a", new SampleInner() } });
+			var back = (SampleLists)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleLists));
+			Assert.Equal(new[] { SampleMode.Fill, SampleMode.Wipe }, back.Modes);
+			Assert.Equal(new[] { 5L }, back.Sizes);
+			Assert.Equal("a", back.Items[0]);
+			Assert.Equal(2, back.Items.Count);
+
+			back = (SampleLists)serializer.Deserialize(new NSDictionary { { "Modes", new NSArray { "Wipe", "Fill" } } }, typeof(SampleLists));
+			Assert.Equal(new[] { SampleMode.Wipe, SampleMode.Fill }, back.Modes);
+		}
+
+		[Fact]
 		public void APropertyListFillsTheFirstMemberThatIsNotIgnored()
 		{
 			var serializer = new PListSerializer();
