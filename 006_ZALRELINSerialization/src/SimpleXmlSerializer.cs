@@ -238,7 +238,7 @@ namespace ZALRELIN.Serialization
 			if (childType.IsEnum)
 				childObj = XmlValueToEnumValue(childType, childEle.InnerText);
 			else if (!childType.IsNested && childType.IsValueType)
-				childObj = childEle.InnerText;
+				childObj = Convert.ChangeType(childEle.InnerText, childType);
 			else if (childType.IsPrimitive || childType == typeof(string))
 				childObj = childEle.InnerText;
 			else
@@ -311,7 +311,7 @@ namespace ZALRELIN.Serialization
 			MethodInfo methodInfo = childType.GetMethod("Add", new Type[] { typeof(object) });
 
 			XmlArrayItemAttribute xmlItem = (XmlArrayItemAttribute)Attribute.GetCustomAttribute(memberInfo, typeof(XmlArrayItemAttribute), true);
-			if (xmlItem != null && methodInfo != null)
+			if (xmlItem != null && xmlItem.Type != null && methodInfo != null)
 			{
 				string itemEleName = xmlItem.ElementName;
 				Type itemType = xmlItem.Type;
@@ -362,7 +362,7 @@ namespace ZALRELIN.Serialization
 			if (childType.IsArray && xmlElement != null)
 			{
 				if (string.IsNullOrEmpty(xmlElement.ElementName))
-					SerializeObject(Node, memberInfo, childType, childObj);
+					SerializeArray(Node, memberInfo, (Array)childObj, memberInfo.Name);
 				else
 					SerializeArray(Node, memberInfo, (Array)childObj, elementName);
 			}
@@ -429,7 +429,7 @@ namespace ZALRELIN.Serialization
 
 				XmlElement childEle = Node.OwnerDocument.CreateElement(enumEleName);
 				Node.AppendChild(childEle);
-				Serialize(childEle, childObj);
+				SerializeObject(childEle, memberInfo, enumType, childObj);
 			}
 		}
 		bool IsDefaultValue(MemberInfo memberInfo, Type childType, object childObj)

@@ -241,6 +241,28 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void SimpleXmlSerializerRoundTripsArraysAndLists()
+		{
+			var lists = new SampleLists
+			{
+				Counts = new[] { 1, 2 }, Modes = new[] { SampleMode.Fill }, Tags = new List<string> { "camera" },
+				Inners = new[] { new SampleInner { Path = "a" } }, Items = new ArrayList { new SampleInner() },
+			};
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, lists);
+			Assert.Equal("<Int32>1</Int32><Int32>2</Int32>", element["Counts"].InnerXml);
+			Assert.Equal("<String>camera</String>", element["Tags"].InnerXml);
+
+			var back = (SampleLists)serializer.Deserialize(element, typeof(SampleLists));
+			Assert.Equal(new[] { 1, 2 }, back.Counts);
+			Assert.Equal(new[] { SampleMode.Fill }, back.Modes);
+			Assert.Equal("a", back.Inners[0].Path);
+		}
+
+		[Fact]
 		public void SimpleXmlSerializerReadsAByteArrayBackFromItsBase64()
 		{
 			var doc = new XmlDocument();
