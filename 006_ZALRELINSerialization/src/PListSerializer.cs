@@ -206,6 +206,8 @@ namespace ZALRELIN.Serialization
                                 object node;
                                 if (Node.TryGetValue(elementName, out node))
                                 {
+                                    if (node is NSDictionary || node is NSArray)
+                                        node = this.DeserializeChildObject(node, memberInfo, childType);
                                     this.SetMemberValue(memberInfo, obj, node);
                                 }
                                 isAttrValue = false;
@@ -213,6 +215,11 @@ namespace ZALRELIN.Serialization
                             }
                             else if (attr is XmlTextAttribute)
                             {
+                                object node;
+                                if (Node.TryGetValue(memberInfo.Name, out node))
+                                {
+                                    this.SetMemberValue(memberInfo, obj, node);
+                                }
                                 isAttrValue = false;
                                 break;
                             }
@@ -261,7 +268,7 @@ namespace ZALRELIN.Serialization
             {
                 if (value is string)
                 {
-                    value = Enum.Parse(memberType, (string)value, true);
+                    value = Enum.Parse(memberType, XmlValueToEnumValue(memberType, value).ToString(), true);
                 }
                 else
                 {
@@ -594,7 +601,7 @@ namespace ZALRELIN.Serialization
                 }
                 else
                 {
-                    object value = Convert.ChangeType(childNode, elementChildType);
+                    object value = this.GetMemberValue(elementChildType, childNode);
                         arrayList.Add(value);
                 }
 
@@ -615,7 +622,7 @@ namespace ZALRELIN.Serialization
             XmlArrayItemAttribute itemArrt = (XmlArrayItemAttribute)Attribute.GetCustomAttribute(
                     memberInfo, typeof(XmlArrayItemAttribute), true);
 
-            if (itemArrt != null && methodInfo != null)
+            if (itemArrt != null && itemArrt.Type != null && methodInfo != null)
             {
                 string elementName = itemArrt.ElementName;
 
@@ -663,7 +670,7 @@ namespace ZALRELIN.Serialization
                         }
                         else
                         {
-                            list.Add(item);
+                            list.Add(itemPropertyType.IsValueType ? this.GetMemberValue(itemPropertyType, item) : item);
                         }
                     }
                 }
@@ -741,7 +748,7 @@ namespace ZALRELIN.Serialization
                 return;
             }
 
-            if (childType.IsNested || !(childType.IsPrimitive || childObj is string || childType.IsValueType))
+            if ((childType.IsNested && !childType.IsEnum) || !(childType.IsPrimitive || childObj is string || childType.IsValueType))
             {
                 if (childObj is IEnumerable)
                 {
@@ -982,7 +989,7 @@ namespace ZALRELIN.Serialization
                                 }
                                 if (!IsDefaultValue(memberInfo, childType, childObj))
                                 {
-                                    Node[elementName] = childObj;
+                                    this.SerializeObject(Node, memberInfo, elementName, childType, childObj);
                                 }
                                 isAttrValue = false;
                                 break;
@@ -1110,7 +1117,7 @@ namespace ZALRELIN.Serialization
                     else if (value is byte[])
                         return value;
                     else
-                        return Convert.ChangeType(value, fieldInfo.FieldType);
+                        return value;
                 }
                 catch (Exception ex)
                 {
@@ -1127,13 +1134,13 @@ namespace ZALRELIN.Serialization
                     {
                         object value = propertyInfo.GetValue(obj, null);
                         if (propertyInfo.PropertyType.IsEnum)
-                            return GetEnumValue(propertyInfo.PropertyType, (Int32)value);
+                            return GetEnumValue(propertyInfo.PropertyType, value);
                         else if (propertyInfo.PropertyType.IsGenericType)
                             return value;
                         else if (value is byte[])
                             return value;
                         else
-                            return Convert.ChangeType(value, propertyInfo.PropertyType);
+                            return value;
 
                     }catch(Exception ex)
                     {
@@ -1324,7 +1331,7 @@ namespace ZALRELIN.Serialization
             object oldChildObj)
         {
 
-            if (childType.IsNested || !(childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
+            if ((childType.IsNested && !childType.IsEnum) || !(childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
             {
                 if (newChildObj is IEnumerable)
                 {

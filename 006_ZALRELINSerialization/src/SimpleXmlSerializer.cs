@@ -119,7 +119,7 @@ namespace ZALRELIN.Serialization
 					return enumType.InvokeMember(memberInfo.Name, BindingFlags.GetField, null, value, null);
 				}
 			}
-			return value;
+			return Enum.Parse(enumType, value.ToString(), true);
 		}
 		void SetMemberValue(MemberInfo memberInfo, object obj, object value)
 		{
@@ -130,6 +130,8 @@ namespace ZALRELIN.Serialization
 				{
 					if (value is string && fieldInfo.FieldType.IsArray && fieldInfo.FieldType == typeof(byte[]))
 						value = Convert.FromBase64String((string)value);
+					if (value is string && fieldInfo.FieldType.IsEnum)
+						value = XmlValueToEnumValue(fieldInfo.FieldType, value);
 					if (!fieldInfo.FieldType.IsGenericType)
 						value = Convert.ChangeType(value, fieldInfo.FieldType);
 					fieldInfo.SetValue(obj, value);
@@ -147,6 +149,8 @@ namespace ZALRELIN.Serialization
 				{
 					if (value is string && propertyInfo.PropertyType.IsArray && propertyInfo.PropertyType == typeof(byte[]))
 						value = Convert.FromBase64String((string)value);
+					if (value is string && propertyInfo.PropertyType.IsEnum)
+						value = XmlValueToEnumValue(propertyInfo.PropertyType, value);
 					if (!propertyInfo.PropertyType.IsGenericType)
 						value = Convert.ChangeType(value, propertyInfo.PropertyType);
 					propertyInfo.SetValue(obj, value, null);
@@ -213,7 +217,7 @@ namespace ZALRELIN.Serialization
 		object DeserializeChildObject(XmlElement childEle, MemberInfo memberInfo, Type childType)
 		{
 			object childObj = null;
-			if (childType.IsNested)
+			if (childType.IsNested && !childType.IsEnum)
 				childObj = Deserialize(childEle, childType);
 			else if (childType.IsEnum)
 				childObj = XmlValueToEnumValue(childType, childEle.InnerText);
@@ -234,7 +238,7 @@ namespace ZALRELIN.Serialization
 			if (childType.IsEnum)
 				childObj = XmlValueToEnumValue(childType, childEle.InnerText);
 			else if (!childType.IsNested && childType.IsValueType)
-				childObj = childEle.InnerText;
+				childObj = Convert.ChangeType(childEle.InnerText, childType);
 			else if (childType.IsPrimitive || childType == typeof(string))
 				childObj = childEle.InnerText;
 			else
@@ -307,7 +311,7 @@ namespace ZALRELIN.Serialization
 			MethodInfo methodInfo = childType.GetMethod("Add", new Type[] { typeof(object) });
 
 			XmlArrayItemAttribute xmlItem = (XmlArrayItemAttribute)Attribute.GetCustomAttribute(memberInfo, typeof(XmlArrayItemAttribute), true);
-			if (xmlItem != null && methodInfo != null)
+			if (xmlItem != null && xmlItem.Type != null && methodInfo != null)
 			{
 				string itemEleName = xmlItem.ElementName;
 				Type itemType = xmlItem.Type;
@@ -358,7 +362,7 @@ namespace ZALRELIN.Serialization
 			if (childType.IsArray && xmlElement != null)
 			{
 				if (string.IsNullOrEmpty(xmlElement.ElementName))
-					SerializeObject(Node, memberInfo, childType, childObj);
+					SerializeArray(Node, memberInfo, (Array)childObj, memberInfo.Name);
 				else
 					SerializeArray(Node, memberInfo, (Array)childObj, elementName);
 			}
@@ -371,7 +375,7 @@ namespace ZALRELIN.Serialization
 		}
 		void SerializeObject(XmlElement childEle, MemberInfo memberInfo, Type childType, object childObj)
 		{
-			if (!childType.IsNested && (childType.IsPrimitive || childObj is string || childType.IsValueType))
+			if ((!childType.IsNested || childType.IsEnum) && (childType.IsPrimitive || childObj is string || childType.IsValueType))
 				childEle.InnerText = childObj.ToString();
 			else if (childObj is IEnumerable)
 				SerializeEnumerable(childEle, memberInfo, (IEnumerable)childObj);
@@ -425,7 +429,7 @@ namespace ZALRELIN.Serialization
 
 				XmlElement childEle = Node.OwnerDocument.CreateElement(enumEleName);
 				Node.AppendChild(childEle);
-				Serialize(childEle, childObj);
+				SerializeObject(childEle, memberInfo, enumType, childObj);
 			}
 		}
 		bool IsDefaultValue(MemberInfo memberInfo, Type childType, object childObj)
@@ -552,7 +556,7 @@ namespace ZALRELIN.Serialization
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return Convert.ChangeType(value, fieldInfo.FieldType);
+					return value;
 				}
 				catch (Exception ex)
 				{
@@ -567,12 +571,12 @@ namespace ZALRELIN.Serialization
 				{
 					object value = propertyInfo.GetValue(obj, null);
 					if (propertyInfo.PropertyType.IsEnum)
-						return GetEnumValue(propertyInfo.PropertyType, (int)value);
+						return GetEnumValue(propertyInfo.PropertyType, value);
 					if (propertyInfo.PropertyType.IsGenericType)
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return Convert.ChangeType(value, propertyInfo.PropertyType);
+					return value;
 				}
 				catch (Exception ex)
 				{
@@ -703,7 +707,7 @@ namespace ZALRELIN.Serialization
 		}
 		void SerializeObject(XmlElement childEle, MemberInfo memberInfo, Type childType, object newChildObj, object oldChildObj)
 		{
-			if (!childType.IsNested && (childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
+			if ((!childType.IsNested || childType.IsEnum) && (childType.IsPrimitive || childType == typeof(string) || childType.IsValueType))
 				childEle.InnerText = newChildObj.ToString();
 			else if (newChildObj is IEnumerable)
 				SerializeEnumerable(childEle, memberInfo, (IEnumerable)newChildObj);

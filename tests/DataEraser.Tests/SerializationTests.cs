@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
@@ -49,6 +50,44 @@ namespace DataEraser.Tests
 		public SampleInner Inner { get; set; }
 	}
 
+	public enum SampleSize : byte { Small, Large }
+
+	public class SampleAlbum : SampleInner
+	{
+		public string Album;
+	}
+
+	public class SampleSettings
+	{
+		public enum Kind { None, Full, [XmlEnum("part")] Partial }
+		public Kind Erase;
+		public Kind Step { get; set; }
+		public SampleSize Size { get; set; }
+		[XmlAttribute("mode")]
+		public SampleMode Mode;
+		public SampleInner Inner;
+		[XmlElement("inner")]
+		public SampleInner Element;
+	}
+
+	public class SampleNote
+	{
+		[XmlText]
+		public string Text;
+	}
+
+	public class SampleLists
+	{
+		public int[] Counts;
+		public SampleMode[] Modes;
+		public List<string> Tags;
+		public List<long> Sizes;
+		[XmlElement]
+		public SampleInner[] Inners;
+		[XmlArrayItem("inner")]
+		public ArrayList Items;
+	}
+
 	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
 	public class SerializationTests
 	{
@@ -74,6 +113,55 @@ namespace DataEraser.Tests
 			Assert.Equal(new[] { "camera", "roll" }, back.Tags);
 			Assert.Equal("DCIM/100APPLE", back.Inner.Path);
 			Assert.Equal(42, back.Inner.Size);
+		}
+
+		[Fact]
+		public void PListSerializerWritesEnumsByName()
+		{
+			var settings = new SampleSettings { Erase = SampleSettings.Kind.Full, Step = SampleSettings.Kind.Partial, Size = SampleSize.Large };
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, settings);
+			Assert.Equal("Full", dict["Erase"]);
+			Assert.Equal("part", dict["Step"]);
+			Assert.Equal("Large", dict["Size"]);
+
+			var back = (SampleSettings)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleSettings));
+			Assert.Equal(SampleSettings.Kind.Full, back.Erase);
+			Assert.Equal(SampleSettings.Kind.Partial, back.Step);
+			Assert.Equal(SampleSize.Large, back.Size);
+		}
+
+		[Fact]
+		public void PListSerializerKeepsObjectAndTextMembersThroughAFile()
+		{
+			var settings = new SampleSettings { Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" }, Element = new SampleInner { Path = "x", Size = 2 } };
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, settings);
+			var back = (SampleSettings)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleSettings));
+			Assert.Equal("DCIM", back.Inner.Path);
+			Assert.Equal(2, back.Element.Size);
+
+			dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleNote { Text = "hello" });
+			Assert.Equal("hello", ((SampleNote)serializer.Deserialize(dict, typeof(SampleNote))).Text);
+		}
+
+		[Fact]
+		public void PListSerializerReadsEnumArraysAndUntypedItems()
+		{
+			var serializer = new PListSerializer();
+			var dict = new NSDictionary();
+			serializer.Serialize(dict, new SampleLists { Modes = new[] { SampleMode.Fill, SampleMode.Wipe }, Sizes = new List<long> { 5 }, Items = new ArrayList { "a", new SampleInner() } });
+			var back = (SampleLists)serializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleLists));
+			Assert.Equal(new[] { SampleMode.Fill, SampleMode.Wipe }, back.Modes);
+			Assert.Equal(new[] { 5L }, back.Sizes);
+			Assert.Equal("a", back.Items[0]);
+			Assert.Equal(2, back.Items.Count);
+
+			back = (SampleLists)serializer.Deserialize(new NSDictionary { { "Modes", new NSArray { "Wipe", "Fill" } } }, typeof(SampleLists));
+			Assert.Equal(new[] { SampleMode.Wipe, SampleMode.Fill }, back.Modes);
 		}
 
 		[Fact]
@@ -125,6 +213,53 @@ namespace DataEraser.Tests
 			Assert.Equal(SampleMode.Wipe, back.Mode);
 			Assert.Equal("x/y", back.Inner.Path);
 			Assert.Equal(7, back.Inner.Size);
+		}
+
+		[Fact]
+		public void SimpleXmlSerializerWritesEnumAndObjectMembersAndReadsThemBack()
+		{
+			var settings = new SampleSettings
+			{
+				Erase = SampleSettings.Kind.Full, Step = SampleSettings.Kind.Partial, Size = SampleSize.Large, Mode = SampleMode.Fill,
+				Inner = new SampleAlbum { Path = "DCIM", Album = "Camera" },
+			};
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, settings);
+			Assert.Equal("Full", XmlUtils.GetChildNodeInnerText(element, "Erase"));
+			Assert.Equal("part", XmlUtils.GetChildNodeInnerText(element, "Step"));
+			Assert.Equal("Large", XmlUtils.GetChildNodeInnerText(element, "Size"));
+
+			var back = (SampleSettings)serializer.Deserialize(element, typeof(SampleSettings));
+			Assert.Equal(SampleSettings.Kind.Full, back.Erase);
+			Assert.Equal(SampleSettings.Kind.Partial, back.Step);
+			Assert.Equal(SampleSize.Large, back.Size);
+			Assert.Equal(SampleMode.Fill, back.Mode);
+			Assert.Equal("DCIM", back.Inner.Path);
+		}
+
+		[Fact]
+		public void SimpleXmlSerializerRoundTripsArraysAndLists()
+		{
+			var lists = new SampleLists
+			{
+				Counts = new[] { 1, 2 }, Modes = new[] { SampleMode.Fill }, Tags = new List<string> { "camera" },
+				Inners = new[] { new SampleInner { Path = "a" } }, Items = new ArrayList { new SampleInner() },
+			};
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, lists);
+			Assert.Equal("<Int32>1</Int32><Int32>2</Int32>", element["Counts"].InnerXml);
+			Assert.Equal("<String>camera</String>", element["Tags"].InnerXml);
+
+			var back = (SampleLists)serializer.Deserialize(element, typeof(SampleLists));
+			Assert.Equal(new[] { 1, 2 }, back.Counts);
+			Assert.Equal(new[] { SampleMode.Fill }, back.Modes);
+			Assert.Equal("a", back.Inners[0].Path);
 		}
 
 		[Fact]
