@@ -57,11 +57,27 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
-		public void AProgramThatCannotStartFailsTheTask()
+		public void ASynchronousStartReadsALongOutputAndHandsItToTheCompletedHandler()
+		{
+			string result = null;
+			var task = new AsyncExecuteProcessTask((s, e) => result = e.Result, null);
+			// more than the pipe holds: the program ends only when its output is read
+			task.Start(true, Shell("seq 100000"));
+
+			Assert.True(task.AsyncWaitHandle.WaitOne(20000));
+			Assert.Equal(Enumerable.Range(1, 100000).Select(i => i.ToString()), result.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+			Assert.True(task.WaitDone(20000));
+			Assert.Equal(result, task.ResultStr);
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AProgramThatCannotStartFailsTheTask(bool synchronous)
 		{
 			AsyncExecuteCompletedEventArgs executed = null;
 			var task = new AsyncExecuteProcessTask((s, e) => executed = e, null);
-			task.Start(false, new ProcessStartInfo("/nonexistent/program"));
+			task.Start(synchronous, new ProcessStartInfo("/nonexistent/program"));
 
 			Assert.True(task.WaitDone(20000));
 			Assert.False(task.IsSuccessCompleted);

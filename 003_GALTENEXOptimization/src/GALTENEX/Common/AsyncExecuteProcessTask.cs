@@ -105,11 +105,10 @@ namespace GALTENEX.Common {
 
                 if (process.Start()) {
                     processName = Path.GetFileName(startInfo.FileName);
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
 
                     if (!Synchronous) {
-                        process.BeginOutputReadLine();
-                        process.BeginErrorReadLine();
-
                         OnExecuted();
 
                         while (!IsCompleted && !IsCancelled && !isExited) {
@@ -123,7 +122,7 @@ namespace GALTENEX.Common {
                 Trace.WriteLine(ex);
             }
 
-            if (!Synchronous) {
+            if (!Synchronous || exception != null) {
                 try {
                     OnProgress(100);
                     OnCompleted(exception);
@@ -145,7 +144,7 @@ namespace GALTENEX.Common {
         }
 
         public override bool WaitDone(int millisecondsTimeout) {
-            if (!Synchronous){
+            if (!Synchronous || IsCompleted){
                 return base.WaitDone(millisecondsTimeout);
             }
 
@@ -155,12 +154,7 @@ namespace GALTENEX.Common {
                 isExited = process.WaitForExit(100);
             } while (!IsCompleted && !isExited && !IsCancelled && (millisecondsTimeout < 0 || Environment.TickCount - startTicks < millisecondsTimeout));
 
-            if (isExited) {
-                outputResult.Append(process.StandardOutput.ReadToEnd());
-                var ersrTxt = process.StandardError.ReadToEnd();
-                errorOutput.Append(ersrTxt);
-                outputResult.Append(ersrTxt);
-            }
+            if (isExited) process.WaitForExit(); // the output readers deliver the last lines after the exit
 
             return isExited;
         }
@@ -180,7 +174,10 @@ namespace GALTENEX.Common {
         private void OnProcessExited(object sender, EventArgs e) {
             isExited = true;
 
-            if (Synchronous) OnCompleted(null); // asynchronous: OnExecute completes once the output is read
+            if (Synchronous) {
+                process.WaitForExit(); // the output readers deliver the last lines after the exit
+                OnCompleted(null); // asynchronous: OnExecute completes once the output is read
+            }
         }
 
         private void process_ErrorDataReceived(object sender, DataReceivedEventArgs e) {
