@@ -64,6 +64,20 @@ namespace DataEraser.Tests
         }
 
         [Fact]
+        public void EraserDelDataScrubsEveryListedDatabaseAndReportsAFailure()
+        {
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
+            string text = Path.Combine(backupDir, "text");
+            File.WriteAllText(text, "not a database");
+
+            MethodInfo erase = typeof(ITunesBackup).Assembly.GetType("GALTENEX.Optimization.IOS.COM.EraserHelper").GetMethod("EraserDelData");
+            string[] dbs = { Path.Combine(backupDir, "missing"), text, sms };
+            Assert.False((bool)erase.Invoke(null, new object[] { dbs, Path.Combine(backupDir, "ws_se_tmp"), 10 }));
+            Assert.DoesNotContain("deleted message remnant", Encoding.UTF8.GetString(File.ReadAllBytes(sms)));
+            Assert.Equal("not a database", File.ReadAllText(text));
+        }
+
+        [Fact]
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));

@@ -54,13 +54,14 @@ namespace GALTENEX.Optimization.IOS.COM
             {
                 Directory.CreateDirectory(saveDir);
             }
+            bool bResult = true;
             foreach (string dbpath in dbs)
             {
                 try
                 {
                     if (!File.Exists(dbpath))
                     {
-                        return true;
+                        continue;
                     }
                     byte[] hash = BackupFilesManger.GetBackupFileHash(dbpath);
                     if (!Directory.Exists(saveDir))
@@ -81,13 +82,13 @@ namespace GALTENEX.Optimization.IOS.COM
                     }
                     else
                     {
-                        if (File.Exists(dbpath))
-                        {
-                            File.Delete(dbpath);
-                        }
                         string destPathtmp = destPath + "_tmp";
                         if (File.Exists(destPathtmp))
                         {
+                            if (File.Exists(dbpath))
+                            {
+                                File.Delete(dbpath);
+                            }
                             File.Copy(destPathtmp, dbpath);
                             if (bRet && !dbpath.ToLower().Contains("4f98687d8ab0d6d1a371110e6b7300f6e465bef2") &&
                                 !dbpath.ToLower().Contains("303e04f2a5b473c5ca2127d65365db4c3e055c05") && !dbpath.ToLower().Contains("12b144c0bd44f2b3dffd9186d3f9c05b917cee25"))
@@ -115,9 +116,10 @@ namespace GALTENEX.Optimization.IOS.COM
                     Loger.WriteLine("EraserDelData failed: " + e.Message, LogerLevel.Error);
                     bRet = false;
                 }
+                bResult = bResult && bRet;
             }
 
-            return bRet;
+            return bResult;
         }
         public static bool ParseEraseriMobile(out IEraserSqlitedb Eraserptr)
         {
