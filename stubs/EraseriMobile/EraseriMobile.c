@@ -4,8 +4,7 @@
  * The device is the folder named by DATAERASER_DEVICE (facts.plist, Media/, Domains/; README.md).
  *   CreateMobileDevMgr  makes an object for either class id that IOSFactory names (0), refuses any
  *                   other (-1); the functions below take it as their handle and do not read it
- *   ReleaseObj      frees that object; Mono cannot marshal IOSFactory's LPStruct string, so the call
- *                   throws (MarshalDirectiveException) before it gets here, and cid is not read
+ *   ReleaseObj      frees that object; cid, the class id (WSTRMarshaler), is not read
  *   EraserSqlistDB  writes <dumpDir>/<dbName>_tmp: the database rebuilt without deleted rows' remnants
  *   ResetiOSDevice  writes the reset-settings backup skeleton (Manifest.db or .mbdb, Manifest/Status.plist)
  *   Backup          writes the device's domains as an iTunes backup in <path>/<udid>; -19 while the

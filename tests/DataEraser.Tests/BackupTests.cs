@@ -78,6 +78,13 @@ namespace DataEraser.Tests
         }
 
         [Fact]
+        public void TheNativeObjectsAreReleased()
+        {
+            new ITunesBackup().Release();
+            new IEraserSqlitedb().Release();
+        }
+
+        [Fact]
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));

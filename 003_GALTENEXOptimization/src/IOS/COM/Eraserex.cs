@@ -97,7 +97,7 @@ namespace GALTENEX.Optimization.IOS.COM
         [DllImport("@executable_path/libEraseriMobile.dylib", EntryPoint = "CreateMobileDevMgr", CallingConvention = CallingConvention.Cdecl)]
         public static extern int CreateMobileDevMgr([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.WSTRMarshaler, COM.Net, Version=3.0.0.0, Culture=neutral, PublicKeyToken=a0a98582c8d3e9fb")] string cid, out IntPtr ppObj);
         [DllImport("@executable_path/libEraseriMobile.dylib", EntryPoint = "ReleaseObj", ExactSpelling = true)]
-        public static extern void ReleaseObj([MarshalAs(UnmanagedType.LPStruct)] string cid, IntPtr handle);
+        public static extern void ReleaseObj([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.WSTRMarshaler, COM.Net, Version=3.0.0.0, Culture=neutral, PublicKeyToken=a0a98582c8d3e9fb")] string cid, IntPtr handle);
 
         static IOSFactory()
         {
