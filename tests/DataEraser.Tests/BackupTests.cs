@@ -88,6 +88,7 @@ namespace DataEraser.Tests
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));
+            Assert.Equal(SmsKey.Substring(2, 4), ByteArrayHelper.ToHexString(ByteArrayHelper.FromHex(SmsKey), 1, 2, false));
             string backup = SampleDevice.Backup(backupDir);
             string attachment = "~/Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
             MBFileRecord record = BackupFilesManger.GetDelPathInMbdb(backup, new[] { attachment }).Single();

@@ -56,7 +56,7 @@ namespace GALTENEX.Optimization.IOS
                 format = "x2";
             }
 
-            for (Int32 i = offset; i < count; i++)
+            for (Int32 i = offset; i < offset + count; i++)
             {
                 builder.Append(This[i].ToString(format));
             }
@@ -115,7 +115,7 @@ namespace GALTENEX.Optimization.IOS
         }
         public static unsafe void Fill(Byte* p, Int32 start, Int32 count, Byte value)
         {
-            for (Int32 i = start; i < count; i++)
+            for (Int32 i = start; i < start + count; i++)
             {
                 p[i] = value;
             }
