@@ -68,5 +68,17 @@ namespace DataEraser.Tests
                 cmd.Cancel();
             }
         }
+
+        [Fact]
+        public void TheCommandIsReadWhileItsWriterStillHoldsTheFile()
+        {
+            Write(2000, "<key>EraserDataType</key><array><string>callhistory</string></array>");
+            CmdAnalyze cmd = new CmdAnalyze(path);
+            using (new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.Read))
+            {
+                cmd.GetCheckCmd();
+            }
+            Assert.Equal(new[] { "callhistory" }, cmd.eraserlist);
+        }
     }
 }

@@ -129,7 +129,7 @@ namespace GALTENEX.Optimization.IOS
             {
                 NSPropertyList obj = null;
                 using (FileStream fsSource = new FileStream(this.cmdplistpath,
-                    FileMode.Open))
+                    FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     obj = PListHelper.LoadPropertyList(fsSource);
                     fsSource.Close();
