@@ -73,6 +73,22 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void CachedQueriesAndTablesWorkAgainAfterDisConnect()
+		{
+			string path = Path.Combine(folder, "notes.sqlite");
+			Assert.True(SqliteHelper.CreateNewDB(path));
+			using (var helper = new SqliteHelper(path))
+			{
+				helper.ExecuteNonQuery("CREATE TABLE ZNOTE (Id INTEGER PRIMARY KEY, Title TEXT)");
+				Assert.Equal(1, helper.UpdateDataList("ZNOTE", new List<Note> { new Note { Id = 1, Title = "a" } }));
+				Assert.Single(helper.ExecuteDataList<Note>("SELECT Id, Title FROM ZNOTE"));
+				helper.DisConnect();
+				Assert.Equal(1, helper.UpdateDataList("ZNOTE", new List<Note> { new Note { Id = 2, Title = "b" } }));
+				Assert.Equal(2, helper.ExecuteDataList<Note>("SELECT Id, Title FROM ZNOTE").Count);
+			}
+		}
+
+		[Fact]
 		public void UpdateDataTableAsTheFirstUpdateInsertsTheCallersRow()
 		{
 			string path = Path.Combine(folder, "notes.sqlite");

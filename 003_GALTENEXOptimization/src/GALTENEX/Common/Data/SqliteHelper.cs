@@ -306,6 +306,7 @@ namespace GALTENEX.Common.Data
                     {
                         text.Value.Dispose();
                     }
+                    tables2.Clear();
                 }
 
                 var dataAdapters2 = dataAdapters;
@@ -315,6 +316,7 @@ namespace GALTENEX.Common.Data
                     {
                         text.Value.Dispose();
                     }
+                    dataAdapters2.Clear();
                 }
 
                 var connection2 = connection;
