@@ -121,6 +121,16 @@ namespace DataEraser.Tests
 			string path = Path.Combine(folder, "unzipped", "data.bin");
 			Assert.True(GZipHelper.UnZipFile(packed, path, null));
 			Assert.Equal(data, File.ReadAllBytes(path));
+			string bare = "unzipped" + Guid.NewGuid().ToString("N") + ".bin"; // in the current folder
+			try
+			{
+				Assert.True(GZipHelper.UnZipFile(new MemoryStream(packed.ToArray()), bare, null));
+				Assert.Equal(data, File.ReadAllBytes(bare));
+			}
+			finally
+			{
+				File.Delete(bare);
+			}
 			Assert.False(GZipHelper.UnZipStream(null, path, null));
 			Assert.False(GZipHelper.UnZipStream(new MemoryStream(), "", null));
 		}

@@ -38,7 +38,7 @@ namespace GALTENEX.Optimization.IOS
             {
                 byte[] buffer = new byte[bufferSize];
                 string fullDirPath = Path.GetDirectoryName(UnZipPath);
-                if (!Directory.Exists(fullDirPath))
+                if (!string.IsNullOrEmpty(fullDirPath) && !Directory.Exists(fullDirPath))
                     Directory.CreateDirectory(fullDirPath);
                 if (!string.IsNullOrEmpty(UnZipPath))
                 {
