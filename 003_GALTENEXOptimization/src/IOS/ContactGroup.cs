@@ -26,6 +26,7 @@ namespace GALTENEX.Optimization.IOS
         }
         internal ContactGroup(String name)
         {
+            contacts = new List<int>();
             this.name = name;
         }
         #endregion
