@@ -432,7 +432,7 @@ namespace GALTENEX.Optimization.IOS.COM
                     new SQLiteParameter("@url",url),
                     new SQLiteParameter("@title", title)
                 };
-                bret = SQLiteHelper.ExsitRecodeinTable(filepath, strsql, parameters);
+                bret = SQLiteHelper.ExsitRecodeinTable(filepathget, strsql, parameters);
             }
             catch (Exception ex)
             {
