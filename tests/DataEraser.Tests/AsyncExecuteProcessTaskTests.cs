@@ -70,6 +70,17 @@ namespace DataEraser.Tests
 			Assert.Equal(result, task.ResultStr);
 		}
 
+		[Fact]
+		public void WaitResultEndsWhenTheProgramEndsWithoutOutput()
+		{
+			var task = new AsyncExecuteProcessTask(null, null);
+			task.Start(true, Shell("true"));
+			var wait = System.Threading.Tasks.Task.Run(() => task.WaitResult(-1));
+
+			Assert.True(wait.Wait(20000));
+			Assert.False(wait.Result);
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]

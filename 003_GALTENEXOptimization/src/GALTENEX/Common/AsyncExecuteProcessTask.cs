@@ -164,7 +164,8 @@ namespace GALTENEX.Common {
                 var startTicks = Environment.TickCount;
                 do {
                     isExited = process.WaitForExit(100);
-                    if (IsCancelled || (millisecondsTimeout >= 0 && Environment.TickCount - startTicks >= millisecondsTimeout)) break;
+                    if (isExited) process.WaitForExit(); // the output readers deliver the last lines after the exit
+                    if (isExited || IsCancelled || (millisecondsTimeout >= 0 && Environment.TickCount - startTicks >= millisecondsTimeout)) break;
                 } while (outputResult.Length == 0);
             }
 
