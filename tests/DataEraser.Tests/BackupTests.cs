@@ -64,9 +64,31 @@ namespace DataEraser.Tests
         }
 
         [Fact]
+        public void EraserDelDataScrubsEveryListedDatabaseAndReportsAFailure()
+        {
+            string sms = Path.Combine(SampleDevice.Backup(backupDir), "3d", SmsKey);
+            string text = Path.Combine(backupDir, "text");
+            File.WriteAllText(text, "not a database");
+
+            MethodInfo erase = typeof(ITunesBackup).Assembly.GetType("GALTENEX.Optimization.IOS.COM.EraserHelper").GetMethod("EraserDelData");
+            string[] dbs = { Path.Combine(backupDir, "missing"), text, sms };
+            Assert.False((bool)erase.Invoke(null, new object[] { dbs, Path.Combine(backupDir, "ws_se_tmp"), 10 }));
+            Assert.DoesNotContain("deleted message remnant", Encoding.UTF8.GetString(File.ReadAllBytes(sms)));
+            Assert.Equal("not a database", File.ReadAllText(text));
+        }
+
+        [Fact]
+        public void TheNativeObjectsAreReleased()
+        {
+            new ITunesBackup().Release();
+            new IEraserSqlitedb().Release();
+        }
+
+        [Fact]
         public void BackupFilesMangerNamesAndRemovesFiles()
         {
             Assert.Equal(SmsKey, BackupFilesManger.GetBackupFileName("HomeDomain", "Library/SMS/sms.db"));
+            Assert.Equal(SmsKey.Substring(2, 4), ByteArrayHelper.ToHexString(ByteArrayHelper.FromHex(SmsKey), 1, 2, false));
             string backup = SampleDevice.Backup(backupDir);
             string attachment = "~/Library/SMS/Attachments/4a/10/5D2F6C1E-7A1B-4C2D-9E3F-0A1B2C3D4E5F/IMG_0101.png";
             MBFileRecord record = BackupFilesManger.GetDelPathInMbdb(backup, new[] { attachment }).Single();
