@@ -180,5 +180,42 @@ namespace DataEraser.Tests
             Assert.False(fs.ExportFileToPC("/Test/Sub/a.bin", local + ".missing"));
             fs.Dispose();
         }
+
+        [Fact]
+        public void OSVersionAndDeviceClassReadWhileTheDeviceRestartsAreReadAgainWhenItIsBack()
+        {
+            SmartDevice device = null;
+            Version versionWhileDown = null;
+            string classWhileDown = null;
+            ManualResetEvent back = new ManualResetEvent(false);
+            DeviceConnectEventHandler restart = (s, e) =>
+            {
+                if (e.ConnectionAction == DeviceConnectAction.Disconnect && device == null)
+                {
+                    // the stand-in is down while it reports the disconnection
+                    device = new SmartDevice(e.Device.Handle);
+                    versionWhileDown = device.OSVersion;
+                    classWhileDown = device.DeviceClass;
+                }
+                else if (e.ConnectionAction == DeviceConnectAction.Connect && device != null)
+                {
+                    back.Set();
+                }
+            };
+            this.fixture.Listener.Connect += restart;
+            try
+            {
+                File.WriteAllText(Path.Combine(this.fixture.Folder, ".restart"), string.Empty);
+                Assert.True(back.WaitOne(30000), "the device did not come back");
+            }
+            finally
+            {
+                this.fixture.Listener.Connect -= restart;
+            }
+            Assert.Equal(new Version(0, 0), versionWhileDown);
+            Assert.Equal(string.Empty, classWhileDown);
+            Assert.Equal(new Version(10, 3, 3), device.OSVersion);
+            Assert.Equal("iPhone", device.DeviceClass);
+        }
     }
 }

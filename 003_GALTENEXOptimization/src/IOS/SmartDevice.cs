@@ -115,12 +115,12 @@ namespace GALTENEX.Optimization.IOS
         {
             get
             {
-                if (this.osVersion == null)
+                Version version;
+                if (this.osVersion == null && Version.TryParse(this.GetValue(null, "ProductVersion") as string, out version))
                 {
-                    Version version;
-                    this.osVersion = Version.TryParse(this.GetValue(null, "ProductVersion") as string, out version) ? version : new Version(0, 0);
+                    this.osVersion = version;
                 }
-                return this.osVersion;
+                return this.osVersion ?? new Version(0, 0);
             }
         }
 
@@ -138,9 +138,9 @@ namespace GALTENEX.Optimization.IOS
             {
                 if (this.deviceClass == null)
                 {
-                    this.deviceClass = this.GetValue(null, "DeviceClass") as string ?? string.Empty;
+                    this.deviceClass = this.GetValue(null, "DeviceClass") as string;
                 }
-                return this.deviceClass;
+                return this.deviceClass ?? string.Empty;
             }
         }
 
