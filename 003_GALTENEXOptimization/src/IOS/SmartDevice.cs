@@ -76,10 +76,15 @@ namespace GALTENEX.Optimization.IOS
                     this.sessions++;
                     return true;
                 }
-                if (AppleMobileDeviceAPI.AMDeviceConnect(this.handle) != 0 ||
+                bool connected = AppleMobileDeviceAPI.AMDeviceConnect(this.handle) == 0;
+                if (!connected ||
                     AppleMobileDeviceAPI.AMDeviceValidatePairing(this.handle) != 0 ||
                     AppleMobileDeviceAPI.AMDeviceStartSession(this.handle) != 0)
                 {
+                    if (connected)
+                    {
+                        AppleMobileDeviceAPI.AMDeviceDisconnect(this.handle);
+                    }
                     Loger.WriteLine("SmartDevice StartSession failed", LogerLevel.Error);
                     return false;
                 }
