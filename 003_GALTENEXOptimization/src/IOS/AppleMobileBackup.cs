@@ -157,13 +157,14 @@ namespace GALTENEX.Optimization.IOS
         /// <summary>
         /// Tries a backup of the device into a scratch folder: 0 when it can be backed up,
         /// -19 / -2 when the locked device refuses, -31 when its backups are encrypted.
+        /// iBackup: the backup object to run it with (a task's, so that Cancel stops it); null makes one.
         /// </summary>
-        public static int IsEncry_BeforeBackup(string udid)
+        public static int IsEncry_BeforeBackup(string udid, ITunesBackup iBackup = null)
         {
             string scratch = Path.Combine(Path.GetTempPath(), "ws_backup_check_" + Guid.NewGuid().ToString("N"));
             try
             {
-                return Run(iTunesBackupHelper.CreateiTunesBackup(), b => b.Backup(udid, scratch, null));
+                return Run(iBackup ?? iTunesBackupHelper.CreateiTunesBackup(), b => b.Backup(udid, scratch, null));
             }
             finally
             {
@@ -183,7 +184,7 @@ namespace GALTENEX.Optimization.IOS
 
         public static ISEAsyncTask2 IsEncry_BeforeBackup(string udid, SESyncCompletedHandler completed, object userState)
         {
-            return Start(task => IsEncry_BeforeBackup(udid), completed, userState);
+            return Start(task => IsEncry_BeforeBackup(udid, task.CreateBackup()), completed, userState);
         }
 
         /// <summary>
