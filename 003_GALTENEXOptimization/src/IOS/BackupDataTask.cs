@@ -68,6 +68,10 @@ namespace GALTENEX.Optimization.IOS
                 catch (Exception ex)
                 {
                     Loger.WriteLine(ex, true, "BackupDataTask_Cancel");
+                    if (!this.IsCompleted)
+                    {
+                        this.FireComplete(false);
+                    }
                 }
             });
         }
@@ -562,7 +566,7 @@ namespace GALTENEX.Optimization.IOS
                         Thread.Sleep(500);
                         ProgressPercentage++;
                     }
-                    bool success = true;
+                    bool success = (this.taskBackup != null) && (this.taskBackup.ErrorCode == 0);
                     if (success && !this.isCancel)
                     {
                         this.ModifyBackup();
@@ -839,6 +843,8 @@ namespace GALTENEX.Optimization.IOS
             catch (Exception exception)
             {
                 Loger.WriteLine("BackupThread failed: " + exception.Message, LogerLevel.Error);
+                this.bBackupOK = true;
+                this.bCompleteBackup = true;
             }
             watcher.Dispose();
         }
