@@ -14,6 +14,7 @@ namespace GALTENEX.Optimization.Tasks
         private readonly object userState;
         private bool completed;
         private bool cancelled;
+        private bool disposed;
         private int progressPercentage;
         private Exception error;
 
@@ -209,6 +210,11 @@ namespace GALTENEX.Optimization.Tasks
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing && !disposed && done.WaitOne(0))
+            {
+                disposed = true;
+                done.Close();
+            }
         }
     }
 }
