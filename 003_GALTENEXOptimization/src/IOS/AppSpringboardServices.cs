@@ -320,7 +320,11 @@ namespace GALTENEX.Optimization.IOS
                 byte[] bt = Convert.FromBase64String(strEleRet[1]);               
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(bt, 0, bt.Length);                
                 ms.Write(bt, 0, bt.Length);                
-                bmpRet = new Bitmap(ms);                
+                ms.Position = 0;
+                using (Bitmap png = new Bitmap(ms))
+                {
+                    bmpRet = new Bitmap(png);
+                }
                 ms.Close();                              
             }
             catch (Exception e)
