@@ -72,6 +72,9 @@ namespace DataEraser.Tests
                 Assert.Equal("100", fillProgress.Last());
                 Assert.True(filled, "no fill files were written");
                 Assert.Empty(Directory.GetFiles(media, "*", SearchOption.AllDirectories));
+                // the App step empties Downloads and PublicStaging and makes them where they are missing
+                Assert.True(Directory.Exists(Path.Combine(media, "Downloads")), "no Media/Downloads");
+                Assert.True(Directory.Exists(Path.Combine(media, "PublicStaging")), "no Media/PublicStaging");
                 Assert.Equal(new[] { "com.apple.mobilesafari", "com.apple.mobilenotes", "com.apple.MobileSMS" }, AppIds(device));
                 Assert.Equal("iPhone", Facts(device)["DeviceName"]);
                 string domains = Path.Combine(device, "Domains");

@@ -135,7 +135,10 @@ namespace GALTENEX.Optimization.IOS
                         progress.SyncResult = SESyncResult.Failed;
                     }
                 }
-                progress.OnProgress(100);
+                if (progress != null)
+                {
+                    progress.OnProgress(100);
+                }
             }
             catch (Exception e)
             {
@@ -185,14 +188,14 @@ namespace GALTENEX.Optimization.IOS
 
                 string pathDown2 = "/Downloads";
                 ret = iphonedev.FileSystem.DeleteDirectory(pathDown2, false);
-                if (iphonedev.FileSystem.DirectoryExists(pathDown2))
+                if (!iphonedev.FileSystem.DirectoryExists(pathDown2))
                 {
                     iphonedev.FileSystem.CreateDirectory(pathDown2);
                 }
 
                 pathDown = "/PublicStaging";
                 ret = iphonedev.FileSystem.DeleteDirectory(pathDown, false);
-                if (iphonedev.FileSystem.DirectoryExists(pathDown))
+                if (!iphonedev.FileSystem.DirectoryExists(pathDown))
                 {
                     iphonedev.FileSystem.CreateDirectory(pathDown);
                 }
