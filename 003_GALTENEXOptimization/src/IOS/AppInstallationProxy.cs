@@ -106,6 +106,7 @@ namespace GALTENEX.Optimization.IOS
         public bool UninstallApps(AppItemInfo[] appids, ISEProgress progress, int nProgress)
         {
             bool ret = true;
+            bool bDelFailed = false;
 
             ret = StartInstallationProxyServices();
             try
@@ -129,6 +130,7 @@ namespace GALTENEX.Optimization.IOS
                         if (!DelOneApp(appid.Identifier, null))
                         {
                             Loger.WriteLine("DelOneApp failed: " + appid.DisplayName, LogerLevel.Error);
+                            bDelFailed = true;
                         }
                         else
                         {
@@ -138,6 +140,7 @@ namespace GALTENEX.Optimization.IOS
                         progress.OnProgress(nCurroPos);
                         nCurroPos += nTmp;
                     }
+                    ret = !bDelFailed;
                 }
             }
             catch (Exception e)
@@ -236,6 +239,10 @@ namespace GALTENEX.Optimization.IOS
                         {
                             break;
                         }
+                    }
+                    else
+                    {
+                        break;
                     }
                     if (progress != null)
                     {
