@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using GALTENEX.Optimization.IOS;
 using GALTENEX.Optimization.IOS.COM;
+using GALTENEX.Serialization;
 using Xunit;
 
 namespace DataEraser.Tests
@@ -83,15 +84,48 @@ namespace DataEraser.Tests
             Assert.NotNull(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/PhotoData/Photos.sqlite")));
         }
 
+        [Fact]
+        public void ManifestRecordsKeepTheirDigestsAndReferences()
+        {
+            string backup = SampleDevice.Backup(backupDir);
+            string sms = Path.Combine(backup, "3d", SmsKey);
+            byte[] hash = BackupFilesManger.GetBackupFileHash(sms);
+            // no file to take the new digest from: the record stays as it was
+            Assert.False(BackupFilesManger.ModifyBackupManifest(backup, SmsKey, Path.Combine(backup, "missing"), hash));
+            Assert.NotNull(ManifestRecord(SmsKey));
+
+            // a digest kept in NS.data that is not the source's is not replaced
+            NSPropertyList plist = PListHelper.PropFromPlist(ManifestRecord(SmsKey));
+            byte[] other = Enumerable.Repeat((byte)7, 20).ToArray();
+            ((NSArray)plist.ContentDict["$objects"])[3] = new NSDictionary { { "NS.data", other } };
+            Manifest("update Files set file = @file where fileID = @key", "@file", PListHelper.ToPlist(plist), SmsKey);
+            BackupFilesManger.ModifyBackupManifest(backup, SmsKey, sms, hash);
+            Assert.True(Contains(ManifestRecord(SmsKey), other));
+
+            // a folder has no digest; its Digest would name the class descriptor
+            MBFileRecord folder = new MBFileRecord { Domain = "HomeDomain", Path = "Library/Notes", Fileytype = MbdbFileType.Folder, Mode = 0x41ed };
+            folder.key = BackupFilesManger.GetBackupFileName(folder.Domain, folder.Path);
+            folder.TimeCreated = folder.TimeModify = folder.TimeAccess = DateTime.Now;
+            Assert.True(ManifestDBManger.AddNode(Path.Combine(backup, "Manifest.db"), folder, null, false));
+            NSDictionary file = (NSDictionary)((NSArray)PListHelper.PropFromPlist(ManifestRecord(folder.key)).ContentDict["$objects"])[1];
+            Assert.False(file.ContainsKey("Digest"));
+        }
+
         private byte[] ManifestRecord(string key)
+        {
+            return Manifest("select file from Files where fileID = @key", "@key", key, key) as byte[];
+        }
+
+        private object Manifest(string sql, string name, object value, string key)
         {
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(backupDir, SampleDevice.Udid, "Manifest.db")))
             {
                 connection.Open();
-                using (SQLiteCommand command = new SQLiteCommand("select file from Files where fileID = @key", connection))
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
                 {
+                    command.Parameters.AddWithValue(name, value);
                     command.Parameters.AddWithValue("@key", key);
-                    return command.ExecuteScalar() as byte[];
+                    return command.ExecuteScalar();
                 }
             }
         }

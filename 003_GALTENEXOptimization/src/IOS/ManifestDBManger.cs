@@ -95,7 +95,8 @@ namespace GALTENEX.Optimization.IOS
             bool bret = true;
             using (SqliteHelper helper = new SqliteHelper(manifestdbpath))
             {
-                bret = helper.ExecuteNonQuery(ManifestDBManger.updateManifestNode, new SQLiteParameter("@property", ManifestDBManger.SetNodeNewProperty(helper, key, destpath, srcHash)),
+                byte[] property = ManifestDBManger.SetNodeNewProperty(helper, key, destpath, srcHash);
+                bret = property != null && helper.ExecuteNonQuery(ManifestDBManger.updateManifestNode, new SQLiteParameter("@property", property),
                     new SQLiteParameter("@keyname", key)) > 0;
             }
             return bret;
@@ -150,7 +151,7 @@ namespace GALTENEX.Optimization.IOS
                                     if(dic.ContainsKey("NS.data"))
                                     {
                                         byte[] array = dic.TryGetValue("NS.data", new byte[1]) as byte[];
-                                        if(array != null && array.Length == 20)
+                                        if(array != null && array.Length == 20 && IOSUtils.FindIndex(array, srcHash, 0) == 0)
                                         {
                                             dic.Remove("NS.data");
                                             dic.Add("NS.data", destHash);
@@ -215,7 +216,10 @@ namespace GALTENEX.Optimization.IOS
             NSDictionary dicS4 = new NSDictionary();
             dicS4.Add("$class", dic);
             dicS4.Add("Birth", IOSUtils.DateTimeTo1970(record.TimeCreated));
-            dicS4.Add("Digest", dicS2);
+            if (bHash)
+            {
+                dicS4.Add("Digest", dicS2);
+            }
             dicS4.Add("GroupID", (int)501);
             dicS4.Add("InodeNumber", record.inode);
             dicS4.Add("LastModified", IOSUtils.DateTimeTo1970(record.TimeModify));
