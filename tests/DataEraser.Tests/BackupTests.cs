@@ -82,6 +82,8 @@ namespace DataEraser.Tests
             Assert.True(BackupFilesManger.DelFilesInMbdb(backup, new[] { "/Recordings" }));
             Assert.Null(ManifestRecord(BackupFilesManger.GetBackupFileName("MediaDomain", "Media/Recordings/Recordings.db")));
             Assert.NotNull(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/PhotoData/Photos.sqlite")));
+            Assert.True(BackupFilesManger.DelFilesInMbdb(backup, new[] { "/var/mobile/Media/PhotoData/Photos.sqlite" }));
+            Assert.Null(ManifestRecord(BackupFilesManger.GetBackupFileName("CameraRollDomain", "Media/PhotoData/Photos.sqlite")));
         }
 
         [Fact]

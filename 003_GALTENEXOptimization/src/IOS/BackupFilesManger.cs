@@ -113,11 +113,13 @@ namespace GALTENEX.Optimization.IOS
 
         /// <summary>
         /// Whether relativePath is the device path item (a file or folder, with or without its leading
-        /// folders) or lies under it.
+        /// folders, up to /var/mobile/) or lies under it.
         /// </summary>
         private static bool IsPathIn(string relativePath, string item)
         {
             string name = item.Replace('\\', '/').Trim('/');
+            int home = ("/" + name).IndexOf("/var/mobile/");
+            name = home >= 0 ? name.Substring(home + "var/mobile/".Length) : name;
             return name.Length > 0 && ("/" + relativePath + "/").Contains("/" + name + "/");
         }
 
