@@ -171,9 +171,10 @@ namespace DataEraser.Tests
                 Assert.Equal(new long[] { 3 }, run.Ids(Sms, "select message_id from chat_message_join"));
                 Assert.Equal(new long[] { 4 }, run.Ids(Notes, "select Z_PK from ZICCLOUDSYNCINGOBJECT where Z_ENT = 7"));
                 Assert.Equal(new long[] { 1, 3 }, run.Ids(History, "select id from history_items"));
-                // the photo leaves the device and the library copy that 2011 imports
+                // the photo leaves the device and the library copy that 2011 imports, which is scrubbed too
                 Assert.Equal(new long[] { 2 }, run.Ids(Photos, "select Z_PK from ZGENERICASSET"));
                 Assert.Equal(new long[] { 2 }, run.Ids(Path.Combine(run.Work, "Photos/PhotoData/Photos.sqlite"), "select Z_PK from ZGENERICASSET"));
+                Assert.DoesNotContain("deleted_remnant", Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(run.Work, "Photos/PhotoData/Photos.sqlite"))));
                 Assert.False(File.Exists(Path.Combine(run.Device, "Media/DCIM/100APPLE/IMG_0001.JPG")));
                 Assert.True(File.Exists(Path.Combine(run.Device, "Media/DCIM/100APPLE/IMG_0002.JPG")));
                 Assert.True(AttachmentGone(run));

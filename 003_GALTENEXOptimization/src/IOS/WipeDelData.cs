@@ -74,16 +74,6 @@ namespace GALTENEX.Optimization.IOS
 
                     srcdbs.Add(srcdb);
                     progress.OnProgress(90);
-                    // 拷贝upload回照片库
-                    if (ret && iPhonedev.OSVersion.Major >= 6 && dataType == RecoverDataType.SE_Photos)
-                    {
-                        try
-                        {
-                            string RecorveryHashFilePath = Path.Combine(iPhonedev.PhotoLibraryPath, "PhotoData/Photos.sqlite");
-                            System.IO.File.Copy(srcdb, RecorveryHashFilePath, true);
-                        }
-                        catch { }
-                    }
 
                 }
                 if (srcdbs.Count > 0)
@@ -92,6 +82,19 @@ namespace GALTENEX.Optimization.IOS
                     if (!ret)
                     {
                         Loger.WriteLine("EraserDelData failed: ", LogerLevel.Error);
+                    }
+                }
+                // 拷贝upload回照片库
+                foreach (string db in srcdbs)
+                {
+                    if (iPhonedev.OSVersion.Major >= 6 && dataType == RecoverDataType.SE_Photos)
+                    {
+                        try
+                        {
+                            string RecorveryHashFilePath = Path.Combine(iPhonedev.PhotoLibraryPath, "PhotoData/Photos.sqlite");
+                            System.IO.File.Copy(db, RecorveryHashFilePath, true);
+                        }
+                        catch { }
                     }
                 }
 
