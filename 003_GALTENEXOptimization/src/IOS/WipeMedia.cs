@@ -85,7 +85,7 @@ namespace GALTENEX.Optimization.IOS
                     if (filesystem.GetFiles(PodcastsDir, FileType.File).Length > 0)
                     {
                         filesystem = new FileSystemManger(this.iPhoneDev);
-                        filesystem.DeleteDirectory(PodcastsDir, true);
+                        ret = filesystem.DeleteDirectory(PodcastsDir, true) && ret;
                     }
                     else
                     {  // 空目录删除成功
@@ -109,7 +109,7 @@ namespace GALTENEX.Optimization.IOS
                     if (filesystem.GetFiles(PurchasesDir, FileType.File).Length > 0)
                     {
                         filesystem = new FileSystemManger(this.iPhoneDev);
-                        filesystem.DeleteDirectory(PurchasesDir, true);
+                        ret = filesystem.DeleteDirectory(PurchasesDir, true) && ret;
                     }
                     else
                     {  // 空目录删除成功
