@@ -501,7 +501,7 @@ namespace GALTENEX.Optimization.IOS
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
                 WriteToStream(ms);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 
