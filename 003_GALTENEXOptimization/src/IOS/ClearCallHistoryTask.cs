@@ -28,7 +28,10 @@ namespace GALTENEX.Optimization.IOS
                     OnProgress(50);
                     if (db.BeginWrite() && db.Clear())
                     {
-                        db.EndWrite(true);
+                        if (!db.EndWrite(true))
+                        {
+                            SyncResult = SESyncResult.Failed;
+                        }
                     }
                     else
                     {
