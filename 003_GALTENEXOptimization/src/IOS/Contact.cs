@@ -32,13 +32,13 @@ namespace GALTENEX.Optimization.IOS
             public string guid;
             public ContactRecord()
             {
-                Random r = new Random();
-                id = r.Next();
+                id = random.Next();
             }
          }
         #endregion
 
         #region members
+        private static readonly Random random = new Random();
         private IOSClearUpManager owner;
         private ContactGroupPropertyList groups;
         private ContactNormalPropertyList emails;
@@ -702,8 +702,7 @@ namespace GALTENEX.Optimization.IOS
                 public String extendedData;
                 public AddressRecord()
                 {
-                    Random r = new Random();
-                    id = r.Next();
+                    id = random.Next();
                 }
             }
 
@@ -871,8 +870,7 @@ namespace GALTENEX.Optimization.IOS
                 public String officelocation;
                 public OrganizationRecord()
                 {
-                    Random r = new Random(); ;
-                    id = r.Next();
+                    id = random.Next();
                 }
             }
 

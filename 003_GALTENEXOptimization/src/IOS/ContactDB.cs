@@ -1145,7 +1145,7 @@ namespace GALTENEX.Optimization.IOS
                     {
                         if (!(row["value"] is System.DBNull))
                         {
-                            DateTime date = IOSUtils.DateTimeFrom2001((long)Convert.ToSingle(row["value"]));
+                            DateTime date = IOSUtils.DateTimeFrom2001((long)Convert.ToDouble(row["value"]));
                             string tmpLabel = IOSUtils.SafeGetStr(row, "label");
                             var property = new Contact.ContactDateProperty(SetLabel(tmpLabel), date);
                             contact.Dates.Add(property);
@@ -1394,7 +1394,7 @@ namespace GALTENEX.Optimization.IOS
 
             if (!(row["Birthday"] is System.DBNull))
             {
-                DateTime birthDay = IOSUtils.DateTimeFrom2001((long)(Convert.ToSingle(row["Birthday"])));
+                DateTime birthDay = IOSUtils.DateTimeFrom2001((long)(Convert.ToDouble(row["Birthday"])));
                 item.Dates.Add(ML.GetText(@"INF_Birthday", @"Birthday"), birthDay);
                 item.Record.hasBirthday = true;
             }

@@ -252,7 +252,7 @@ namespace GALTENEX.Optimization.IOS
             catch (Exception e)
             {
                 Loger.WriteLine("ExsitTable failed: " + e.Message, LogerLevel.Error);
-                ret = true;
+                ret = false;
             }
             return ret;
         }

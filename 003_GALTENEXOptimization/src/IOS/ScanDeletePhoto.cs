@@ -40,7 +40,7 @@ namespace GALTENEX.Optimization.IOS
                 photoPcThumbDir = System.IO.Path.Combine(device.PhotoLibraryPath, "PhotoData/Thumbnails");
             }
             photoDbPath = System.IO.Path.Combine(dev.PhotoLibraryPath, "Photos.sqlite");
-            if (!System.IO.File.Exists(photoDbDevPath))
+            if (!System.IO.File.Exists(photoDbPath))
             {
                 photoDbPath = System.IO.Path.Combine(dev.PhotoLibraryPath, "PhotoData/Photos.sqlite");
             }

@@ -40,7 +40,7 @@ namespace GALTENEX.Common
         {
             using (var destination = File.Create(destinationPath))
             {
-                CopyTo(This, destination);
+                CopyTo(This, destination, bufferSize);
             }
         }
 
