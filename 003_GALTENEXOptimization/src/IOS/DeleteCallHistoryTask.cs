@@ -39,7 +39,10 @@ namespace GALTENEX.Optimization.IOS
                                 return;
                             }
                         }
-                        db.EndWrite(true);
+                        if (!db.EndWrite(true))
+                        {
+                            SyncResult = SESyncResult.Failed;
+                        }
                     }
                     else
                     {
