@@ -79,7 +79,7 @@ namespace ZALRELIN.Common.Data
         public SqliteHelper(string src) : this(src, string.Empty, false)
         {
         }
-        public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind) : this(src, dateTimeFormat, dateTimeKind, unchecked((SQLiteJournalModeEnum)(-1)))
+        public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind) : this(src, dateTimeFormat, dateTimeKind, SQLiteJournalModeEnum.Default)
         {
         }
         public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind, SQLiteJournalModeEnum journalMode)
