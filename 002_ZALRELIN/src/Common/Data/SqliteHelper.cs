@@ -27,7 +27,7 @@ namespace ZALRELIN.Common.Data
         }
         public SqliteHelper(string src, string password, bool pooling)
         {
-            for (int num = 2, i = 0; i < num; i++)
+            for (int attempts = 2, i = 0; i < attempts; i++)
             {
                 try
                 {
@@ -66,7 +66,7 @@ namespace ZALRELIN.Common.Data
                 }
                 catch (System.Exception)
                 {
-                    if (i >= num - 1)
+                    if (i >= attempts - 1)
                     {
                         throw;
                     }
@@ -122,11 +122,11 @@ namespace ZALRELIN.Common.Data
                     }
                     this.tables = null;
                 }
-                SQLiteConnection sQLiteConnection = this.connection;
-                if (sQLiteConnection != null)
+                SQLiteConnection conn = this.connection;
+                if (conn != null)
                 {
-                    sQLiteConnection.Close();
-                    sQLiteConnection.Dispose();
+                    conn.Close();
+                    conn.Dispose();
                     this.connection = null;
                 }
             }
