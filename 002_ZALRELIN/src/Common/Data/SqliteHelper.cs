@@ -218,8 +218,7 @@ namespace ZALRELIN.Common.Data
                 if (table != null)
                 {
                     ZALRELIN.Serialization.DataSerializer dtSerializer = new ZALRELIN.Serialization.DataSerializer(typeof(T), table);
-                    List<T> list = dtSerializer.Deserialize<T>();
-                    result = list;
+                    result = dtSerializer.Deserialize<T>();
                 }
                 else
                 {
@@ -259,7 +258,7 @@ namespace ZALRELIN.Common.Data
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
-                        list.Add((T)((object)row[0]));
+                        list.Add((T)row[0]);
                     }
                 }
             }
@@ -490,8 +489,7 @@ namespace ZALRELIN.Common.Data
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     this.PrepareCommand(cmd, cmdText, p);
-                    SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-                    return myReader;
+                    return cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 }
             }
         }
