@@ -68,10 +68,10 @@ namespace ZALRELIN.Serialization
                SetMemberValue(pair.Key, obj, cell);
             }
          }
-         IDeserializationCallback obj2 = obj as IDeserializationCallback;
-         if (obj2 != null)
+         IDeserializationCallback callback = obj as IDeserializationCallback;
+         if (callback != null)
          {
-            obj2.OnDeserialization(row);
+            callback.OnDeserialization(row);
          }
       }
 
