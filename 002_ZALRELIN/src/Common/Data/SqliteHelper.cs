@@ -27,7 +27,7 @@ namespace ZALRELIN.Common.Data
         }
         public SqliteHelper(string src, string password, bool pooling)
         {
-            for (int num = 2, i = 0; i < num; i++)
+            for (int attempts = 2, i = 0; i < attempts; i++)
             {
                 try
                 {
@@ -66,7 +66,7 @@ namespace ZALRELIN.Common.Data
                 }
                 catch (System.Exception)
                 {
-                    if (i >= num - 1)
+                    if (i >= attempts - 1)
                     {
                         throw;
                     }
@@ -79,7 +79,7 @@ namespace ZALRELIN.Common.Data
         public SqliteHelper(string src) : this(src, string.Empty, false)
         {
         }
-        public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind) : this(src, dateTimeFormat, dateTimeKind, unchecked((SQLiteJournalModeEnum)(-1)))
+        public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind) : this(src, dateTimeFormat, dateTimeKind, SQLiteJournalModeEnum.Default)
         {
         }
         public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind, SQLiteJournalModeEnum journalMode)
@@ -122,11 +122,11 @@ namespace ZALRELIN.Common.Data
                     }
                     this.tables = null;
                 }
-                SQLiteConnection sQLiteConnection = this.connection;
-                if (sQLiteConnection != null)
+                SQLiteConnection conn = this.connection;
+                if (conn != null)
                 {
-                    sQLiteConnection.Close();
-                    sQLiteConnection.Dispose();
+                    conn.Close();
+                    conn.Dispose();
                     this.connection = null;
                 }
             }
@@ -218,8 +218,7 @@ namespace ZALRELIN.Common.Data
                 if (table != null)
                 {
                     ZALRELIN.Serialization.DataSerializer dtSerializer = new ZALRELIN.Serialization.DataSerializer(typeof(T), table);
-                    List<T> list = dtSerializer.Deserialize<T>();
-                    result = list;
+                    result = dtSerializer.Deserialize<T>();
                 }
                 else
                 {
@@ -259,7 +258,7 @@ namespace ZALRELIN.Common.Data
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
-                        list.Add((T)((object)row[0]));
+                        list.Add((T)row[0]);
                     }
                 }
             }
@@ -490,8 +489,7 @@ namespace ZALRELIN.Common.Data
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     this.PrepareCommand(cmd, cmdText, p);
-                    SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-                    return myReader;
+                    return cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 }
             }
         }
