@@ -741,7 +741,7 @@ namespace GALTENEX.Optimization.IOS
                 return false;
 
             // Transact: Update Album
-            string[] dels = new string[] { updateAlbumTitleSql };
+            string[] cmdText = new string[] { updateAlbumTitleSql };
             SQLiteParameter[][] pars = new SQLiteParameter[][]{
                 new SQLiteParameter[]{
                     new SQLiteParameter("@id", albumId),
@@ -751,7 +751,7 @@ namespace GALTENEX.Optimization.IOS
 
             try
             {
-                return sqliteHelper.ExecuteTransaction(dels, pars);
+                return sqliteHelper.ExecuteTransaction(cmdText, pars);
             }
             catch
             {
@@ -1078,11 +1078,11 @@ namespace GALTENEX.Optimization.IOS
                         List<int> albumIdList = new List<int>();
 
                         // 查询照片所对应的相册Id
-                        DataTable ddto = con.ExecuteDataTable(selectAlbumByPhotoIdSql, pars);
+                        DataTable albumTable = con.ExecuteDataTable(selectAlbumByPhotoIdSql, pars);
 
-                        if (ddto != null && ddto.Rows.Count > 0)
+                        if (albumTable != null && albumTable.Rows.Count > 0)
                         {
-                            foreach (DataRow dr in ddto.Rows)
+                            foreach (DataRow dr in albumTable.Rows)
                             {
                                 albumIdList.Add(Convert.ToInt32(dr["albumId"]));
                             }
@@ -1092,45 +1092,45 @@ namespace GALTENEX.Optimization.IOS
                         SqliteMethods.ExcuteSql(con, deleteFromRelationTableSql, pars, true);
 
                         // 有照片属于某个相册
-                        foreach (int i in albumIdList)
+                        foreach (int albumId in albumIdList)
                         {
-                            SQLiteParameter[] pars2 = new SQLiteParameter[] { new SQLiteParameter("@albumId", i) };
+                            SQLiteParameter[] albumPars = new SQLiteParameter[] { new SQLiteParameter("@albumId", albumId) };
 
                             // 更新Album图片 -- photo = 1, video = 0
                             if (photo.Type == PhotoType.Photo)
                             {
-                                SqliteMethods.ExcuteSql(con, UpdateAlbumByAlbumId1, pars2, true);
+                                SqliteMethods.ExcuteSql(con, UpdateAlbumByAlbumId1, albumPars, true);
                             }
                             else
                             {
-                                SqliteMethods.ExcuteSql(con, UpdateAlbumByAlbumId2, pars2, true);
+                                SqliteMethods.ExcuteSql(con, UpdateAlbumByAlbumId2, albumPars, true);
                             }
 
                             // update cover
                             if (SqliteMethods.GetIntValue(
                                     con,
                                     SelectCover,
-                                    pars2,
+                                    albumPars,
                                     "coverId",
                                     false) == id)
                             {
                                 int coverId = SqliteMethods.GetIntValue(
                                     con,
                                     selectCoverIdSql,
-                                    pars2,
+                                    albumPars,
                                     "coverId",
                                     true);
 
                                 // UPDATE ZGENERICALBUM SET ZKEYASSET = @coverId WHERE Z_PK = @albumId
-                                SQLiteParameter[] pars3 = new SQLiteParameter[] {
-                                    new SQLiteParameter("@albumId", i),
+                                SQLiteParameter[] coverPars = new SQLiteParameter[] {
+                                    new SQLiteParameter("@albumId", albumId),
                                     new SQLiteParameter("@coverId", coverId)
                                 };
 
                                 SqliteMethods.ExcuteSql(
                                     con,
                                     UpdateCover,
-                                    pars3,
+                                    coverPars,
                                     false);
                             }
                         }
@@ -1154,26 +1154,26 @@ namespace GALTENEX.Optimization.IOS
 
         public bool ClearPhotos()
         {
-            string cb = string.Empty;
+            string clearPhotoAlbumSql = string.Empty;
             switch (osVersion.Major)
             {
                 case 5:
-                    cb = ClearPhotoAlbum5;
+                    clearPhotoAlbumSql = ClearPhotoAlbum5;
                     break;
                 case 6:
-                    cb = ClearPhotoAlbum6;
+                    clearPhotoAlbumSql = ClearPhotoAlbum6;
                     break;
                 case 7:
-                    cb = ClearPhotoAlbum7;
+                    clearPhotoAlbumSql = ClearPhotoAlbum7;
                     break;
                 default:
-                    cb = string.Format(ClearPhotoAlbum8, facealbumsuper);
+                    clearPhotoAlbumSql = string.Format(ClearPhotoAlbum8, facealbumsuper);
                     break;
             }
 
             try
             {
-                string[] delSqls = new string[] { ClearPhotos1, ClearPhotos2, cb, UpdateAlbum };
+                string[] delSqls = new string[] { ClearPhotos1, ClearPhotos2, clearPhotoAlbumSql, UpdateAlbum };
 
                 ClearPhotos(delSqls);
 
@@ -1453,9 +1453,9 @@ namespace GALTENEX.Optimization.IOS
             }
         }
 
-        public void SetCancel(bool bRet)
+        public void SetCancel(bool cancel)
         {
-            this.bCancel = bRet;
+            this.bCancel = cancel;
         }
 
         private PhotoInfo5[] GetPhotos(bool isCamera)
