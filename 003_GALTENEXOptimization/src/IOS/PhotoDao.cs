@@ -612,13 +612,13 @@ namespace GALTENEX.Optimization.IOS
                     switch (album.Category)
                     {
                         case AlbumCategory.Camera: // cameraroll
-                            if ((int)album.Kind != 0) // 排除重复
+                            if (album.Kind != AlbumKind.Real) // 排除重复
                                 continue;
                             album.Title = ML.GetText("INF_PhotoCamera", "Camera Roll");
                             cameraRoll = album;
                             break;
                         case AlbumCategory.Stream: // photostream
-                            if ((int)album.Kind != 0) // 排除重复
+                            if (album.Kind != AlbumKind.Real) // 排除重复
                                 continue;
                             album.Title = ML.GetText("INF_PhotoStream", "Photo Stream");
                             photoStream = album;
@@ -837,7 +837,7 @@ namespace GALTENEX.Optimization.IOS
                 index = 1;
             }
 
-            const int LibAlbumKind = 1550;
+            const int LibAlbumKind = (int)AlbumInfo5.AlbumKindTypes.kLibAlbumKindType;
 
             album = new AlbumInfo5(index, AlbumCategory.Library, AlbumKind.Virtual,
                 title, 0, PHOTOLIB_ID, uid.ToByteArray());
@@ -1740,7 +1740,7 @@ namespace GALTENEX.Optimization.IOS
                     albumKind = AlbumKind.Real;
                     break;
             case 15: // photolib?
-            case 1550: // checked this is Lib Album
+            case (int)AlbumInfo5.AlbumKindTypes.kLibAlbumKindType: // checked this is Lib Album
             case 1551:
                     albumType = AlbumCategory.Library;
                     albumKind = AlbumKind.Virtual;
@@ -1894,9 +1894,9 @@ namespace GALTENEX.Optimization.IOS
                 switch (assetType)// IOS Enum -- wsAssetType
                 {
                     case 0:
-                    case 3:
+                    case (int)AssetType.Camera:
                         category = MediaCategoryType.Camera; break;
-                    case 256:
+                    case (int)AssetType.Library:
                         category = MediaCategoryType.Lib; break;
                     default:
                         category = MediaCategoryType.Stream;
