@@ -18,11 +18,11 @@ namespace GALTENEX.Optimization.IOS
         private string Dbpath;
         private int devVer;
         private byte[] DbHash;
-        private string DbTmpPath;
+        private string DbSrcPath;
         private List<ContactItem> Contactlist;
         private List<SESmsThread> Smsthreadlist;
         private int CurMaxGroupId;
-        private const string dbHash = "3d0d7e5fb2ce288813306e4d4636395e047a3d28";
+        private const string SmsDBName = "3d0d7e5fb2ce288813306e4d4636395e047a3d28";
         public MessageDB(SmartDevice dev)
         {
             InitRegisterSqlFun();
@@ -31,12 +31,12 @@ namespace GALTENEX.Optimization.IOS
             devVer = dev.OSVersion.Major;
             if (devVer >= 10)
             {
-                DbTmpPath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+                DbSrcPath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28");
                 Dbpath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28_clear");
             }
             else
             {
-                DbTmpPath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+                DbSrcPath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28");
                 Dbpath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28_clear");
             }
             Contactlist = new List<ContactItem>();
@@ -52,10 +52,10 @@ namespace GALTENEX.Optimization.IOS
         public bool BeginWrite()
         {
             //拷贝短信数据库 计算hash值
-            if (File.Exists(DbTmpPath))
+            if (File.Exists(DbSrcPath))
             {
-                DbHash = BackupFilesManger.GetBackupFileHash(DbTmpPath);
-                File.Copy(DbTmpPath, Dbpath, true);
+                DbHash = BackupFilesManger.GetBackupFileHash(DbSrcPath);
+                File.Copy(DbSrcPath, Dbpath, true);
             }
             return true;
         }
@@ -69,7 +69,7 @@ namespace GALTENEX.Optimization.IOS
             if (File.Exists(Dbpath)
                 && DbHash != null)
             {
-                File.Copy(Dbpath, DbTmpPath, true);
+                File.Copy(Dbpath, DbSrcPath, true);
                 UpdateMbDbFile(Dbpath, DbHash);
                 File.Delete(Dbpath);
             }
@@ -83,7 +83,7 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private bool UpdateMbDbFile(string filepath, byte[] filehash)
         {
-              bool bret = BackupFilesManger.ModifyBackupManifest(Backuppath, dbHash, filepath, filehash);
+              bool bret = BackupFilesManger.ModifyBackupManifest(Backuppath, SmsDBName, filepath, filehash);
             if (bret == false)
             {
                 Loger.WriteLine("DeleteSms ModifyMbdbFileForDB Failed ", LogerLevel.Error);
@@ -269,9 +269,9 @@ namespace GALTENEX.Optimization.IOS
         }
         private bool WipeSmsDb(ISEProgress progress)
         {
-            //拷贝短信数据库到临时位置
+            //拷贝短信数据库到原位置
             bool bret = false;
-            bret = IOSUtils.TransFile(Dbpath, DbTmpPath, true);
+            bret = IOSUtils.TransFile(Dbpath, DbSrcPath, true);
             if (bret)
             {
                 bret = ModifyMbdbSmsDB();
@@ -624,7 +624,7 @@ namespace GALTENEX.Optimization.IOS
         }
         private bool ModifyMbdbSmsDB()
         {
-            return BackupFilesManger.ModifyBackupManifest(Backuppath, dbHash, DbTmpPath, DbHash);
+            return BackupFilesManger.ModifyBackupManifest(Backuppath, SmsDBName, DbSrcPath, DbHash);
         }
         private SESmsThread GetSmsThreadInfo(SQLiteConnection sqlconn, int chatid)
         {
