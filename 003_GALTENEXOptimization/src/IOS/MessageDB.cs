@@ -985,7 +985,6 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private string GetContryFromSQLTable(SQLiteConnection sqlconn)
         {
-            string strret = string.Empty;
             string strsql = string.Empty;
             if (devVer >= 6)
             {
@@ -995,8 +994,7 @@ namespace GALTENEX.Optimization.IOS
             {
                 strsql = "select country from group_member";
             }
-            strret = GetExceSqlString(sqlconn, strsql);
-            return strret;
+            return GetExceSqlString(sqlconn, strsql);
         }
         private DateTime GetSmsThreadModifyTime(SQLiteConnection sqlconn, int chatid,MessageType type)
         {
@@ -1135,7 +1133,6 @@ namespace GALTENEX.Optimization.IOS
         }
         private string GetBackupAttchmentName(string devpath)
         {
-            string strRet = string.Empty;
             return BackupFilesManger.GetBackupFileName("MediaDomain", devpath);
         }
         /// <summary>
@@ -1244,21 +1241,21 @@ namespace GALTENEX.Optimization.IOS
             //array
             NSArray objarryArray = new NSArray();
             dicplist.Add("$objects", objarryArray);
-            NSDictionary t1list = new NSDictionary();
-            NSDictionary t2list = new NSDictionary();
+            NSDictionary arrayObject = new NSDictionary();
+            NSDictionary classObject = new NSDictionary();
             NSDictionary clsdatalist = new NSDictionary();
             objarryArray.Add("$null");
-            objarryArray.Add(t1list);
-            t1list.Add("$class", clsdatalist);
+            objarryArray.Add(arrayObject);
+            arrayObject.Add("$class", clsdatalist);
             clsdatalist.Add("CF$UID", 2);
-            t1list.Add("NS.objects", new NSArray());
-            objarryArray.Add(t2list);
-            NSArray t3list = new NSArray();
-            t2list.Add("$classes", t3list);
-            t3list.Add("NSMutableArray");
-            t3list.Add("NSArray");
-            t3list.Add("NSObject");
-            t2list.Add("$classname", "NSMutableArray");
+            arrayObject.Add("NS.objects", new NSArray());
+            objarryArray.Add(classObject);
+            NSArray classNames = new NSArray();
+            classObject.Add("$classes", classNames);
+            classNames.Add("NSMutableArray");
+            classNames.Add("NSArray");
+            classNames.Add("NSObject");
+            classObject.Add("$classname", "NSMutableArray");
             //top
             NSDictionary topdata = new NSDictionary();
             dicplist.Add("$top", topdata);
