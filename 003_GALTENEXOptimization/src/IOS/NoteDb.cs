@@ -795,7 +795,7 @@ namespace GALTENEX.Optimization.IOS
                     }
                     else
                     {
-                        note.Content = DeEncryContent(note.BodyId, gunzpcontent);
+                        note.Content = UnzipContent(note.BodyId, gunzpcontent);
                     }
                 }
 
@@ -809,7 +809,7 @@ namespace GALTENEX.Optimization.IOS
             }
         }
 
-        private string DeEncryContent(int dataid, byte[] gzipcontent)
+        private string UnzipContent(int dataid, byte[] gzipcontent)
         {
             string notecontent = string.Empty;
             try
@@ -828,7 +828,7 @@ namespace GALTENEX.Optimization.IOS
 
                     if (bres)
                     {
-                        notecontent = ReadDeErcryContent(fileToStore);
+                        notecontent = ReadUnzippedContent(fileToStore);
                     }
                 }
             }
@@ -840,7 +840,7 @@ namespace GALTENEX.Optimization.IOS
             return notecontent;
         }
 
-        private string ReadDeErcryContent(string filepath)
+        private string ReadUnzippedContent(string filepath)
         {
             string nodecontent = string.Empty;
             using (FileStream stream = new FileStream(filepath, FileMode.Open))
@@ -853,9 +853,9 @@ namespace GALTENEX.Optimization.IOS
                 int nlen = GetContentLen(buffer, out nIndex);
                 if (nlen > 0)
                 {
-                    byte[] b = new byte[nlen];
-                    Array.Copy(buffer, nIndex, b, 0, nlen);
-                    nodecontent = Encoding.UTF8.GetString(b);
+                    byte[] textBytes = new byte[nlen];
+                    Array.Copy(buffer, nIndex, textBytes, 0, nlen);
+                    nodecontent = Encoding.UTF8.GetString(textBytes);
                 }
                 else
                 {
@@ -944,7 +944,7 @@ namespace GALTENEX.Optimization.IOS
 
             if (File.Exists(sqliteOldCopyPath) && device.OSVersion.Major > 8)
             {
-                int nCountOld = 0;
+                int nDidMigrate = 0;
                 int nCountAccout = 0;
                 int nCountNoteOld = 0;
 
@@ -971,7 +971,7 @@ namespace GALTENEX.Optimization.IOS
                         {
                             try
                             {
-                                nCountOld = helper.ExecuteIntScalar(NoteSql.HaveMove, null);
+                                nDidMigrate = helper.ExecuteIntScalar(NoteSql.HaveMove, null);
                                 nCountStore = helper.ExecuteIntScalar(NoteSql.UseNoteStore, null);
                             }
                             finally
@@ -983,7 +983,7 @@ namespace GALTENEX.Optimization.IOS
                 }
                 catch { }
 
-                if ((nCountOld <= 0 && nCountAccout > 0) || (nCountNoteOld > 0 && nCountStore <= 0))
+                if ((nDidMigrate <= 0 && nCountAccout > 0) || (nCountNoteOld > 0 && nCountStore <= 0))
                 {
                     bNeedUse = true;
                 }
