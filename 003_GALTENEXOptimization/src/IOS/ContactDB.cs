@@ -18,7 +18,7 @@ namespace GALTENEX.Optimization.IOS
         private List<ContactAccount> allAccounts;
         private List<string> accountNameList;
         private SmartDevice device;
-        private int otherAccountCount;
+        private int localAccountCount;
         private string dbDir;
         private const string AddressDBName = "31bb7ba8914766d4ba40d6dfb6113c8b614be442";
         private const string AddressImageDBName = "cd6702cea29fe89cf280a76794405adb17f9a0ee";
@@ -208,7 +208,7 @@ namespace GALTENEX.Optimization.IOS
             public static string GetGroupsByMemberId_ABGroupMembers = @"SELECT UID, group_id as id FROM ABGroupMembers WHERE member_id = {0}";
 
 
-            public static string GetDates_ABMultiValue = @"SELECT UID, a.value as value, a.identifier as identifier, b.value as label FROM ABMultiValue a LEFT JOIN ABMultiValueLabel b ON a.label = b.rowid WHERE a.record_id = @recordId AND a.property = @property ";
+            public static string GetMultiValues_ABMultiValue = @"SELECT UID, a.value as value, a.identifier as identifier, b.value as label FROM ABMultiValue a LEFT JOIN ABMultiValueLabel b ON a.label = b.rowid WHERE a.record_id = @recordId AND a.property = @property ";
             public static string GetALLSubProperties_ABMultiValueEntry = @"SELECT b.value as label, a.value as value FROM ABMultiValueEntry a LEFT JOIN ABMultiValueEntryKey b ON a.key = b.rowid ";
             public static string GetSubPropertiesByUID_ABMultiValueEntry = GetALLSubProperties_ABMultiValueEntry + " WHERE a.parent_id = {0}";
 
@@ -419,7 +419,7 @@ namespace GALTENEX.Optimization.IOS
         private List<ContactAccount> SelectAccounts(SelectDataKind kind)
         {
             this.accountNameList.Clear();
-            this.otherAccountCount = 0;
+            this.localAccountCount = 0;
 
             string sql = string.Empty;
             switch (kind)
@@ -454,11 +454,11 @@ namespace GALTENEX.Optimization.IOS
                         if (account.Kind == AccountKind.Local)
                         {
                             accounts.Add(account);
-                            otherAccountCount++;
+                            localAccountCount++;
                         }
                         else
                         {
-                            accounts.Insert(accounts.Count - otherAccountCount, account);
+                            accounts.Insert(accounts.Count - localAccountCount, account);
                         }
                     }
                     catch (Exception ex)
@@ -595,10 +595,10 @@ namespace GALTENEX.Optimization.IOS
                     foreach (DataRow row in dt.Rows)
                     {
                         uid = IOSUtils.SafeGetInt(row, "uid");
-                        SQLiteParameter[] sqlParams2 = {
+                        SQLiteParameter[] uidParams = {
 							new SQLiteParameter("@uid", uid)
 						};
-                        SqliteMethods.ExcuteSql(this.addressHelper, ContactSql.DeleteSbuItems, sqlParams2, true);
+                        SqliteMethods.ExcuteSql(this.addressHelper, ContactSql.DeleteSbuItems, uidParams, true);
                     }
                 }
 
@@ -1079,7 +1079,7 @@ namespace GALTENEX.Optimization.IOS
                 List<SQLiteParameter> sqlListPara = new List<SQLiteParameter>();
                 sqlListPara.Add(new SQLiteParameter("@recordId", contact.Id));
                 sqlListPara.Add(new SQLiteParameter("@property", (int)kind));
-                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetDates_ABMultiValue, sqlListPara.ToArray());
+                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetMultiValues_ABMultiValue, sqlListPara.ToArray());
                 if (rowCollection != null)
                 {
                     foreach (DataRow row in rowCollection)
@@ -1137,7 +1137,7 @@ namespace GALTENEX.Optimization.IOS
                 sqlListPara.Add(new SQLiteParameter("@recordId", contact.Id));
                 sqlListPara.Add(new SQLiteParameter("@property", (int)PropertyKind.Date));
 
-                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetDates_ABMultiValue, sqlListPara.ToArray());
+                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetMultiValues_ABMultiValue, sqlListPara.ToArray());
 
                 if (rowCollection != null)
                 {
@@ -1184,7 +1184,7 @@ namespace GALTENEX.Optimization.IOS
                 List<SQLiteParameter> sqlListPara = new List<SQLiteParameter>();
                 sqlListPara.Add(new SQLiteParameter("@recordId", contact.Id));
                 sqlListPara.Add(new SQLiteParameter("@property", (int)kind));
-                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetDates_ABMultiValue, sqlListPara.ToArray());
+                DataRowCollection rowCollection = SqliteMethods.GetDatarows(this.addressHelper, ContactSql.GetMultiValues_ABMultiValue, sqlListPara.ToArray());
                 if (rowCollection != null)
                 {
                     foreach (DataRow row in rowCollection)
@@ -1446,11 +1446,11 @@ namespace GALTENEX.Optimization.IOS
                 int i = 1;
                 while (true)
                 {
-                    var str1 = str + "_" + i.ToString();
-                    if (!accountNameList.Contains(str1))
+                    var numberedName = str + "_" + i.ToString();
+                    if (!accountNameList.Contains(numberedName))
                     {
-                        accountNameList.Add(str1);
-                        return str1;
+                        accountNameList.Add(numberedName);
+                        return numberedName;
                     }
                     i++;
                 }
