@@ -107,8 +107,7 @@ namespace GALTENEX.Optimization.IOS
 
             TI IContactPropertyList<TI>.Add()
             {
-                T retVal = this.Add();
-                return retVal;
+                return this.Add();
             }
             TI IContactPropertyList<TI>.Find(int id)
             {
@@ -357,9 +356,9 @@ namespace GALTENEX.Optimization.IOS
 
             public IContactStringProperty Add(string value)
             {
-                StringProperty s = new StringProperty(value);
-                this.Add(s);
-                return s;
+                StringProperty property = new StringProperty(value);
+                this.Add(property);
+                return property;
             }
         }
 
@@ -372,9 +371,9 @@ namespace GALTENEX.Optimization.IOS
 
             public IOrganizationProperty Add(string name, string company, string title)
             {
-                OrganizationProperty o = new OrganizationProperty(name, company, title);
-                base.Add(o);
-                return o;
+                OrganizationProperty organization = new OrganizationProperty(name, company, title);
+                base.Add(organization);
+                return organization;
             }
 
             public IOrganizationProperty Add(int labelId, string company, string title)
@@ -392,9 +391,9 @@ namespace GALTENEX.Optimization.IOS
 
             public IContactDateProperty Add(string name, DateTime value)
             {
-                IContactDateProperty d = new ContactDateProperty(name, value);
-                this.Add(d);
-                return d;
+                IContactDateProperty date = new ContactDateProperty(name, value);
+                this.Add(date);
+                return date;
             }
 
             public IContactDateProperty Add(int labelId, DateTime value)
