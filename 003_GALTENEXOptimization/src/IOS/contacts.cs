@@ -93,7 +93,7 @@ namespace GALTENEX.Optimization.IOS
             return null;
         }
 
-        static int rainid = 0;
+        static int randomId = 0;
 
         /// <summary>
         /// 添加一个联系人。
@@ -101,18 +101,18 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         public IContact Add()
         {
-            Contact c = new Contact(this.owner);
+            Contact contact = new Contact(this.owner);
 
-            Random rain = new Random(rainid);
-            rainid = rain.Next();
+            Random random = new Random(randomId);
+            randomId = random.Next();
 
-            c.Id = rainid;
-            c.AccountName = "Local";
-            c.AccountId = 0;
-            c.AccountKind = AccountKind.Local;
-            Add(c);
+            contact.Id = randomId;
+            contact.AccountName = "Local";
+            contact.AccountId = 0;
+            contact.AccountKind = AccountKind.Local;
+            Add(contact);
 
-            return c;
+            return contact;
         }
         
         /// <summary>
@@ -150,10 +150,10 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         public IContactGroup Add()
         {
-            ContactGroup g = new ContactGroup(this);
-            Add(g);
+            ContactGroup group = new ContactGroup(this);
+            Add(group);
 
-            return g;
+            return group;
         }
 
         /// <summary>
