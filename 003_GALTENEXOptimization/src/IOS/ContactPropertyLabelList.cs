@@ -55,23 +55,23 @@ namespace GALTENEX.Optimization.IOS {
 
         }
         static public ContactLabelType GetLabelType(string type) {
-            ContactLabelType r;
-            if (string2LabelType.TryGetValue(type, out r)) {
-                return r;
+            ContactLabelType labelType;
+            if (string2LabelType.TryGetValue(type, out labelType)) {
+                return labelType;
             }
             return ContactLabelType.Other;
         }
         static public ContactLabelType DBGetLabelType(string type) {
-            ContactLabelType r;
-            if (db_string2LabelType.TryGetValue(type, out r)) {
-                return r;
+            ContactLabelType labelType;
+            if (db_string2LabelType.TryGetValue(type, out labelType)) {
+                return labelType;
             }
             return ContactLabelType.Other;
         }
         static public String GetLabelType(ContactLabelType type) {
-            String r;
-            if (labelType2String.TryGetValue(type, out r)) {
-                return r;
+            String name;
+            if (labelType2String.TryGetValue(type, out name)) {
+                return name;
             }
             return labelType2String[ContactLabelType.Other];
         }
@@ -136,9 +136,9 @@ namespace GALTENEX.Optimization.IOS {
 
         public ContactPropertyLabel Add(int id, String labelName, String dispName
             , PropertyLabelType labelType, PropertyLabelKind kind) {
-            ContactPropertyLabel r = new ContactPropertyLabel(id, labelName, dispName, labelType, kind);
-            this.Add(r);
-            return r;
+            ContactPropertyLabel label = new ContactPropertyLabel(id, labelName, dispName, labelType, kind);
+            this.Add(label);
+            return label;
         }
         #region IContactPropertyLabelList メンバー
         IContactPropertyLabel IContactPropertyLabelList.Add(int id, String labelName, String dispName
@@ -167,11 +167,11 @@ namespace GALTENEX.Optimization.IOS {
         public IContactPropertyLabel CheckAdd(String idName, PropertyLabelType labelType) {
             int value = 0;
             if (!string.IsNullOrEmpty(idName) && !int.TryParse(idName, out value)) {
-                IContactPropertyLabel r = Find(idName, PropertyLabelType.All, PropertyLabelKind.User);
-                if (r == null) {
-                    r = Add(value, idName, idName, PropertyLabelType.All, PropertyLabelKind.User);
+                IContactPropertyLabel label = Find(idName, PropertyLabelType.All, PropertyLabelKind.User);
+                if (label == null) {
+                    label = Add(value, idName, idName, PropertyLabelType.All, PropertyLabelKind.User);
                 }
-                return r;
+                return label;
             }
             return null;
         }
@@ -202,13 +202,13 @@ namespace GALTENEX.Optimization.IOS {
         }
 
         public IContactPropertyLabel[] GetLabels(PropertyLabelType type) {
-            List<IContactPropertyLabel> l = new List<IContactPropertyLabel>();
+            List<IContactPropertyLabel> labels = new List<IContactPropertyLabel>();
             foreach(IContactPropertyLabel prop in this) {
                 if ((prop.LabelType & type) != 0) {
-                    l.Add(prop);
+                    labels.Add(prop);
                 }
             }
-            return l.ToArray();
+            return labels.ToArray();
         }
     }
 }
