@@ -78,59 +78,59 @@ namespace GALTENEX.Optimization.IOS {
         public ContactPropertyLabelList() {
 
 
-            Add(1, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Number);
-            Add(3, "Mobile", Localization.ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.Number);
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Number);
-            Add(6, "Work Fax", Localization.ML.GetText("INF_WorkFax", "Work Fax"), PropertyLabelType.Number);
-            Add(5, "Home Fax", Localization.ML.GetText("INF_HomeFax", "Home Fax"), PropertyLabelType.Number);
-            Add(7, "Other Fax", Localization.ML.GetText("INF_OtherFax", "Other Fax"), PropertyLabelType.Number);
-            Add(8, "Pager", Localization.ML.GetText("INF_Pager", "Pager"), PropertyLabelType.Number);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Number);
-            Add(4, "Main", Localization.ML.GetText("INF_Main", "Main"), PropertyLabelType.Number);
-            Add(17, "iPhone", Localization.ML.GetText("INF_iPhone", "iPhone"), PropertyLabelType.Number);
-            Add(19, "Radio", Localization.ML.GetText("INF_Radio", "Radio"), PropertyLabelType.Number);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Home, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Mobile, "Mobile", Localization.ML.GetText("INF_Mobile", "Mobile"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Workfax, "Work Fax", Localization.ML.GetText("INF_WorkFax", "Work Fax"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Homefax, "Home Fax", Localization.ML.GetText("INF_HomeFax", "Home Fax"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Otherfax, "Other Fax", Localization.ML.GetText("INF_OtherFax", "Other Fax"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Pager, "Pager", Localization.ML.GetText("INF_Pager", "Pager"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Main, "Main", Localization.ML.GetText("INF_Main", "Main"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.iPhone, "iPhone", Localization.ML.GetText("INF_iPhone", "iPhone"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.Radio, "Radio", Localization.ML.GetText("INF_Radio", "Radio"), PropertyLabelType.Number);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Number);
 
 
 
-            Add(1, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Email);
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Email);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Email);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Email);
+            Add((int)ContactLabelType.Home, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Email);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Email);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Email);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Email);
 
 
-            Add(1, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.WebSites);
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.WebSites);
-            Add(9, "Home Page", Localization.ML.GetText("INF_HomePage", "Home Page"), PropertyLabelType.WebSites);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.WebSites);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.WebSites);
+            Add((int)ContactLabelType.Home, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.WebSites);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.WebSites);
+            Add((int)ContactLabelType.HomePage, "Home Page", Localization.ML.GetText("INF_HomePage", "Home Page"), PropertyLabelType.WebSites);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.WebSites);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.WebSites);
 
 
 
-            Add(10, "Anniversary", Localization.ML.GetText("INF_Anniversary", "Anniversary"), PropertyLabelType.Dates);
+            Add((int)ContactLabelType.Anniversary, "Anniversary", Localization.ML.GetText("INF_Anniversary", "Anniversary"), PropertyLabelType.Dates);
             Add(11, "Birthday", Localization.ML.GetText("INF_Birthday", "Birthday"), PropertyLabelType.Dates);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Dates);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Dates);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Dates);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Dates);
 
 
-            Add(1, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Address);
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Address);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Address);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Address);
+            Add((int)ContactLabelType.Home, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Address);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Address);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Address);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Address);
 
 
-            Add(1, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Im);
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Im);
-            Add(0, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Im);
-            Add(18, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Im);
+            Add((int)ContactLabelType.Home, "Home", Localization.ML.GetText("INF_Home", "Home"), PropertyLabelType.Im);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Im);
+            Add((int)ContactLabelType.Other, "Other", Localization.ML.GetText("INF_Other", "Other"), PropertyLabelType.Im);
+            Add((int)ContactLabelType.AssistantPhone, "AssistantPhone", Localization.ML.GetText("INF_AssistantPhone", "AssistantPhone"), PropertyLabelType.Im);
 
-            Add(12, "AIM", Localization.ML.GetText("INF_AIM", "AIM"), PropertyLabelType.IMProviders);
-            Add(13, "MSN", Localization.ML.GetText("INF_MSN", "MSN"), PropertyLabelType.IMProviders);
-            Add(14, "Yahoo", Localization.ML.GetText("INF_Yahoo", "Yahoo"), PropertyLabelType.IMProviders);
-            Add(15, "ICQ", Localization.ML.GetText("INF_ICQ", "ICQ"), PropertyLabelType.IMProviders);
-            Add(16, "Jabber", Localization.ML.GetText("INF_Jabber", "Jabber"), PropertyLabelType.IMProviders);
+            Add((int)ContactLabelType.AIM, "AIM", Localization.ML.GetText("INF_AIM", "AIM"), PropertyLabelType.IMProviders);
+            Add((int)ContactLabelType.MSN, "MSN", Localization.ML.GetText("INF_MSN", "MSN"), PropertyLabelType.IMProviders);
+            Add((int)ContactLabelType.Yahoo, "Yahoo", Localization.ML.GetText("INF_Yahoo", "Yahoo"), PropertyLabelType.IMProviders);
+            Add((int)ContactLabelType.ICQ, "ICQ", Localization.ML.GetText("INF_ICQ", "ICQ"), PropertyLabelType.IMProviders);
+            Add((int)ContactLabelType.Jabber, "Jabber", Localization.ML.GetText("INF_Jabber", "Jabber"), PropertyLabelType.IMProviders);
 
-            Add(2, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Organization);
+            Add((int)ContactLabelType.Work, "Work", Localization.ML.GetText("INF_Work", "Work"), PropertyLabelType.Organization);
         }
 
 
