@@ -18,11 +18,11 @@ namespace GALTENEX.Optimization.IOS
         private string Dbpath;
         private int devVer;
         private byte[] DbHash;
-        private string DbTmpPath;
+        private string DbSrcPath;
         private List<ContactItem> Contactlist;
         private List<SESmsThread> Smsthreadlist;
         private int CurMaxGroupId;
-        private const string dbHash = "3d0d7e5fb2ce288813306e4d4636395e047a3d28";
+        private const string SmsDBName = "3d0d7e5fb2ce288813306e4d4636395e047a3d28";
         public MessageDB(SmartDevice dev)
         {
             InitRegisterSqlFun();
@@ -31,12 +31,12 @@ namespace GALTENEX.Optimization.IOS
             devVer = dev.OSVersion.Major;
             if (devVer >= 10)
             {
-                DbTmpPath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+                DbSrcPath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28");
                 Dbpath = Path.Combine(Backuppath, "3d/3d0d7e5fb2ce288813306e4d4636395e047a3d28_clear");
             }
             else
             {
-                DbTmpPath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+                DbSrcPath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28");
                 Dbpath = Path.Combine(Backuppath, "3d0d7e5fb2ce288813306e4d4636395e047a3d28_clear");
             }
             Contactlist = new List<ContactItem>();
@@ -52,10 +52,10 @@ namespace GALTENEX.Optimization.IOS
         public bool BeginWrite()
         {
             //拷贝短信数据库 计算hash值
-            if (File.Exists(DbTmpPath))
+            if (File.Exists(DbSrcPath))
             {
-                DbHash = BackupFilesManger.GetBackupFileHash(DbTmpPath);
-                File.Copy(DbTmpPath, Dbpath, true);
+                DbHash = BackupFilesManger.GetBackupFileHash(DbSrcPath);
+                File.Copy(DbSrcPath, Dbpath, true);
             }
             return true;
         }
@@ -69,7 +69,7 @@ namespace GALTENEX.Optimization.IOS
             if (File.Exists(Dbpath)
                 && DbHash != null)
             {
-                File.Copy(Dbpath, DbTmpPath, true);
+                File.Copy(Dbpath, DbSrcPath, true);
                 UpdateMbDbFile(Dbpath, DbHash);
                 File.Delete(Dbpath);
             }
@@ -83,7 +83,7 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private bool UpdateMbDbFile(string filepath, byte[] filehash)
         {
-              bool bret = BackupFilesManger.ModifyBackupManifest(Backuppath, dbHash, filepath, filehash);
+              bool bret = BackupFilesManger.ModifyBackupManifest(Backuppath, SmsDBName, filepath, filehash);
             if (bret == false)
             {
                 Loger.WriteLine("DeleteSms ModifyMbdbFileForDB Failed ", LogerLevel.Error);
@@ -269,9 +269,9 @@ namespace GALTENEX.Optimization.IOS
         }
         private bool WipeSmsDb(ISEProgress progress)
         {
-            //拷贝短信数据库到临时位置
+            //拷贝短信数据库到原位置
             bool bret = false;
-            bret = IOSUtils.TransFile(Dbpath, DbTmpPath, true);
+            bret = IOSUtils.TransFile(Dbpath, DbSrcPath, true);
             if (bret)
             {
                 bret = ModifyMbdbSmsDB();
@@ -624,7 +624,7 @@ namespace GALTENEX.Optimization.IOS
         }
         private bool ModifyMbdbSmsDB()
         {
-            return BackupFilesManger.ModifyBackupManifest(Backuppath, dbHash, DbTmpPath, DbHash);
+            return BackupFilesManger.ModifyBackupManifest(Backuppath, SmsDBName, DbSrcPath, DbHash);
         }
         private SESmsThread GetSmsThreadInfo(SQLiteConnection sqlconn, int chatid)
         {
@@ -985,7 +985,6 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private string GetContryFromSQLTable(SQLiteConnection sqlconn)
         {
-            string strret = string.Empty;
             string strsql = string.Empty;
             if (devVer >= 6)
             {
@@ -995,8 +994,7 @@ namespace GALTENEX.Optimization.IOS
             {
                 strsql = "select country from group_member";
             }
-            strret = GetExceSqlString(sqlconn, strsql);
-            return strret;
+            return GetExceSqlString(sqlconn, strsql);
         }
         private DateTime GetSmsThreadModifyTime(SQLiteConnection sqlconn, int chatid,MessageType type)
         {
@@ -1135,7 +1133,6 @@ namespace GALTENEX.Optimization.IOS
         }
         private string GetBackupAttchmentName(string devpath)
         {
-            string strRet = string.Empty;
             return BackupFilesManger.GetBackupFileName("MediaDomain", devpath);
         }
         /// <summary>
@@ -1244,21 +1241,21 @@ namespace GALTENEX.Optimization.IOS
             //array
             NSArray objarryArray = new NSArray();
             dicplist.Add("$objects", objarryArray);
-            NSDictionary t1list = new NSDictionary();
-            NSDictionary t2list = new NSDictionary();
+            NSDictionary arrayObject = new NSDictionary();
+            NSDictionary classObject = new NSDictionary();
             NSDictionary clsdatalist = new NSDictionary();
             objarryArray.Add("$null");
-            objarryArray.Add(t1list);
-            t1list.Add("$class", clsdatalist);
+            objarryArray.Add(arrayObject);
+            arrayObject.Add("$class", clsdatalist);
             clsdatalist.Add("CF$UID", 2);
-            t1list.Add("NS.objects", new NSArray());
-            objarryArray.Add(t2list);
-            NSArray t3list = new NSArray();
-            t2list.Add("$classes", t3list);
-            t3list.Add("NSMutableArray");
-            t3list.Add("NSArray");
-            t3list.Add("NSObject");
-            t2list.Add("$classname", "NSMutableArray");
+            arrayObject.Add("NS.objects", new NSArray());
+            objarryArray.Add(classObject);
+            NSArray classNames = new NSArray();
+            classObject.Add("$classes", classNames);
+            classNames.Add("NSMutableArray");
+            classNames.Add("NSArray");
+            classNames.Add("NSObject");
+            classObject.Add("$classname", "NSMutableArray");
             //top
             NSDictionary topdata = new NSDictionary();
             dicplist.Add("$top", topdata);
