@@ -43,8 +43,8 @@ namespace GALTENEX.Optimization.IOS
         {
             bool ret = true;
 
-            string[] xx = GetDirectoriesAllFiles(directory);
-            if (xx.Length == 0)
+            string[] allFiles = GetDirectoriesAllFiles(directory);
+            if (allFiles.Length == 0)
             {
                 bool bDel = true;
                 if (extDirs != null && extDirs.Length > 0)
@@ -200,10 +200,10 @@ namespace GALTENEX.Optimization.IOS
                         continue;
                     }
                 }
-                string[] ss = GetDirectoriesAllFiles(folder, extDirs, filetypes);
-                if (ss.Length > 0)
+                string[] folderFiles = GetDirectoriesAllFiles(folder, extDirs, filetypes);
+                if (folderFiles.Length > 0)
                 {
-                    Files.AddRange(ss);
+                    Files.AddRange(folderFiles);
                 }
             }
 
@@ -558,7 +558,7 @@ namespace GALTENEX.Optimization.IOS
                         //替换文件分隔符，并戴上前缀
                         string savepath = filestr.Replace(PCDir, SaveDir).Replace(Path.DirectorySeparatorChar, '/');
 
-                        if (!this.IsNeedImportToDev(savepath, Ignorepath))
+                        if (!this.IsIgnoredPath(savepath, Ignorepath))
                         {
                             ImportFileToDev(filestr, savepath);
                         }
@@ -843,8 +843,8 @@ namespace GALTENEX.Optimization.IOS
                 System.IO.Directory.CreateDirectory(SaveDir);
             }
 
-            string[] veriables = GetFiles(DevDir);
-            foreach (string Devpath in veriables)
+            string[] files = GetFiles(DevDir);
+            foreach (string Devpath in files)
             {
                 if (this.StopWrite)
                 {
@@ -1021,7 +1021,7 @@ namespace GALTENEX.Optimization.IOS
         /// <param name="devpath"></param>
         /// <param name="Igonrepath"></param>
         /// <returns></returns>
-        private bool IsNeedImportToDev(string devpath, string[] Igonrepath)
+        private bool IsIgnoredPath(string devpath, string[] Igonrepath)
         {
             bool bNeedIgore = false;
             if (Igonrepath != null && Igonrepath.Length > 0)
@@ -1193,10 +1193,10 @@ namespace GALTENEX.Optimization.IOS
                                 nComputeProgress = (int)(CaclProgress(len, value) * persize);
                                 if (nComputeProgress <= Maxprogress)
                                 {
-                                    int progress2 = nComputeProgress + (progressStep * StepProgress) + (nStep * Maxprogress);
-                                    if (progress.ProgressPercentage < progress2)
+                                    int totalProgress = nComputeProgress + (progressStep * StepProgress) + (nStep * Maxprogress);
+                                    if (progress.ProgressPercentage < totalProgress)
                                     {
-                                        progress.OnProgress(progress2);
+                                        progress.OnProgress(totalProgress);
                                     }
                                 }
                             }
@@ -1212,13 +1212,13 @@ namespace GALTENEX.Optimization.IOS
 
                 if (Maxprogress == 1)
                 {
-                    int nComputeProgress3 = nComputeProgress + (progressStep * StepProgress) + (nStep * Maxprogress);
-                    if (progress.ProgressPercentage < nComputeProgress3)
+                    int totalProgress = nComputeProgress + (progressStep * StepProgress) + (nStep * Maxprogress);
+                    if (progress.ProgressPercentage < totalProgress)
                     {
-                        progress.OnProgress(nComputeProgress3);
+                        progress.OnProgress(totalProgress);
                     }
 
-                    Loger.WriteLine("Current Progress: " + progress.ProgressPercentage + ", the step progress is: " + nComputeProgress3);
+                    Loger.WriteLine("Current Progress: " + progress.ProgressPercentage + ", the step progress is: " + totalProgress);
                 }
 
                 #endregion
