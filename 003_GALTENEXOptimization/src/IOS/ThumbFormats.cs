@@ -435,11 +435,11 @@ namespace GALTENEX.Optimization.IOS
 
 		public static ThumbFormat[] GetReadThumbFormats(string productType, Version osVersion, FileSystemManger fileSystem, SmartDevice dev)
 		{			
-			Dictionary<int, ThumbFormat> dir = new Dictionary<int, ThumbFormat>();
+			Dictionary<int, ThumbFormat> formatsById = new Dictionary<int, ThumbFormat>();
 
 			foreach (ThumbFormat format in GetWriteThumbFormats(productType, osVersion))
 			{
-				dir[format.id] = format;
+				formatsById[format.id] = format;
 			}
 
 			string[] files = fileSystem.GetFiles("/PhotoData/Thumbnails/");
@@ -469,24 +469,24 @@ namespace GALTENEX.Optimization.IOS
                 }
 
                 ThumbFormat thFormat;
-                if (!dir.ContainsKey(nThumbNum) && thumbFormats.TryGetValue(nThumbNum, out thFormat))
+                if (!formatsById.ContainsKey(nThumbNum) && thumbFormats.TryGetValue(nThumbNum, out thFormat))
                 {
-                    dir[nThumbNum] = thFormat;
+                    formatsById[nThumbNum] = thFormat;
                 }
             }
 
-            ThumbFormat[] retFormats = new ThumbFormat[dir.Count];
-            dir.Values.CopyTo(retFormats, 0);
+            ThumbFormat[] retFormats = new ThumbFormat[formatsById.Count];
+            formatsById.Values.CopyTo(retFormats, 0);
 
 			return retFormats;
 		}
 
 		public static ThumbFormat[] GetReadThumbFormats(string productType, Version osVersion, string[] files)
 		{
-            Dictionary<int, ThumbFormat> dir = new Dictionary<int, ThumbFormat>();
+            Dictionary<int, ThumbFormat> formatsById = new Dictionary<int, ThumbFormat>();
 			foreach (ThumbFormat format in GetWriteThumbFormats(productType, osVersion))
 			{
-				dir[format.id] = format;
+				formatsById[format.id] = format;
 			}
 
 			foreach (string str in files)
@@ -497,9 +497,9 @@ namespace GALTENEX.Optimization.IOS
                     if (Int32.TryParse(Path.GetFileNameWithoutExtension(str), out nThumbNum))
                     {
                         ThumbFormat thFormat;
-                        if (!dir.ContainsKey(nThumbNum) && thumbFormats.TryGetValue(nThumbNum, out thFormat))
+                        if (!formatsById.ContainsKey(nThumbNum) && thumbFormats.TryGetValue(nThumbNum, out thFormat))
                         {
-                            dir[nThumbNum] = thFormat;
+                            formatsById[nThumbNum] = thFormat;
                         }
                     }
                 }
@@ -509,9 +509,9 @@ namespace GALTENEX.Optimization.IOS
                 }
 			}
 
-            ThumbFormat[] retFormats = new ThumbFormat[dir.Count];
+            ThumbFormat[] retFormats = new ThumbFormat[formatsById.Count];
             int i = 0;
-            foreach (ThumbFormat value in dir.Values)
+            foreach (ThumbFormat value in formatsById.Values)
             {
                 retFormats[i] = value.Clone();
                 ++i;
