@@ -442,9 +442,9 @@ namespace GALTENEX.Optimization.IOS
             }
             if (!bexsit)
             {
-                long size2;
+                long readLength;
                 DeletedPhoto deletedInfo = new DeletedPhoto(filename, datetime, size, cachepath);
-                deletedInfo.Icon = new Bitmap(fileSystem.ReadFile(deletedInfo.Path, out size2));
+                deletedInfo.Icon = new Bitmap(fileSystem.ReadFile(deletedInfo.Path, out readLength));
                 ScanChange(deletedInfo);
             }
         }
@@ -546,10 +546,10 @@ namespace GALTENEX.Optimization.IOS
                     {
                         if (!IsExsitThumb(i, photolist))
                         {
-                            string index = String.Format("_{0}.jpg", i);
+                            string name = String.Format("_{0}.jpg", i);
                             DateTime datetime = new DateTime();
                             datetime = datetime.ToUniversalTime();
-                            DeletedPhoto photo = new DeletedPhoto(index, datetime.ToString());
+                            DeletedPhoto photo = new DeletedPhoto(name, datetime.ToString());
                             Stream stream = new MemoryStream();
                             if (ThumbFormats.CreateThumnail(stream, item, dataPath, i))
                             {
