@@ -518,8 +518,8 @@ namespace GALTENEX.Optimization.IOS
 
         public void Parse(System.IO.Stream stream)
         {
-            int thumbsInfoExCount = System.Runtime.InteropServices.Marshal.SizeOf(typeof(ThumbsInfoEx));
-            stream.Seek((int)-thumbsInfoExCount, System.IO.SeekOrigin.End);
+            int thumbsInfoExSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(ThumbsInfoEx));
+            stream.Seek(-thumbsInfoExSize, System.IO.SeekOrigin.End);
             this.thumbEx = ThumbsInfoEx.Parse(stream);
             stream.Seek(this.thumbEx.SelfOffset, System.IO.SeekOrigin.Begin);
             List<ThumbNode> list = new List<ThumbNode>();
@@ -529,7 +529,7 @@ namespace GALTENEX.Optimization.IOS
                 node = new ThumbNode();
                 node = ThumbNode.Parse(stream);
                 list.Add(node);
-            }while (stream.Length - stream.Position > thumbsInfoExCount);
+            }while (stream.Length - stream.Position > thumbsInfoExSize);
             this.ThumbNodes = list.ToArray();
         }
 
