@@ -139,11 +139,11 @@ namespace GALTENEX.Common.Data
                     dataAdapter = null;
                     da.Dispose();
                 }
-                SQLiteCommand c = Command;
-                if (c != null)
+                SQLiteCommand cmd = Command;
+                if (cmd != null)
                 {
                     Command = null;
-                    c.Dispose();
+                    cmd.Dispose();
                 }
                 if (table != null) table.Dispose();
             }
@@ -241,10 +241,10 @@ namespace GALTENEX.Common.Data
             builder.DataSource = src;
             if (!string.IsNullOrEmpty(password)) builder.Password = password;
             builder.Pooling = pooling;
-            SQLiteConnection connection2 = new SQLiteConnection(builder.ToString());
-            Open(connection2);
-            connection2.ChangePassword(password);
-            return connection2;
+            SQLiteConnection conn = new SQLiteConnection(builder.ToString());
+            Open(conn);
+            conn.ChangePassword(password);
+            return conn;
         }
 
         public SqliteHelper(string src)
@@ -299,33 +299,33 @@ namespace GALTENEX.Common.Data
         {
             lock (SyncRoot)
             {
-                var tables2 = tables;
-                if (tables2 != null)
+                var currentTables = tables;
+                if (currentTables != null)
                 {
-                    foreach (var text in tables2)
+                    foreach (var pair in currentTables)
                     {
-                        text.Value.Dispose();
+                        pair.Value.Dispose();
                     }
-                    tables2.Clear();
+                    currentTables.Clear();
                 }
 
-                var dataAdapters2 = dataAdapters;
-                if (dataAdapters2 != null)
+                var currentAdapters = dataAdapters;
+                if (currentAdapters != null)
                 {
-                    foreach (var text in dataAdapters2)
+                    foreach (var pair in currentAdapters)
                     {
-                        text.Value.Dispose();
+                        pair.Value.Dispose();
                     }
-                    dataAdapters2.Clear();
+                    currentAdapters.Clear();
                 }
 
-                var connection2 = connection;
-                if (connection2 != null)
+                var conn = connection;
+                if (conn != null)
                     try
                     {
-                        if (connection2.State == ConnectionState.Open)
+                        if (conn.State == ConnectionState.Open)
                         {
-                            connection2.Close();
+                            conn.Close();
                         }
                     }
                     catch (Exception ex)
@@ -606,7 +606,7 @@ namespace GALTENEX.Common.Data
         {
             lock (this)
             {
-                int num = 0;
+                int rowCount = 0;
                 this.Open();
                 SQLiteTransaction transaction = this.connection.BeginTransaction();
                 try
@@ -615,7 +615,7 @@ namespace GALTENEX.Common.Data
                     {
                         SQLiteCommand command = this.GetCommand(cmdText, p);
                         command.Transaction = transaction;
-                        num += command.ExecuteNonQuery();
+                        rowCount += command.ExecuteNonQuery();
                         command.Transaction = null;
                     }
                     transaction.Commit();
@@ -624,13 +624,13 @@ namespace GALTENEX.Common.Data
                 {
                     Loger.Write(ex);
                     transaction.Rollback();
-                    num = -1;
+                    rowCount = -1;
                 }
                 finally
                 {
                     transaction.Dispose();
                 }
-                return num;
+                return rowCount;
             }
         }
 
