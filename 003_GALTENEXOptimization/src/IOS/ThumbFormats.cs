@@ -876,7 +876,7 @@ namespace GALTENEX.Optimization.IOS
 				return false;
 			}
 			srcStream.Seek(thumbNode.offset, SeekOrigin.Begin);
-			IntPtr bits = Marshal.AllocCoTaskMem((int)thumbNode.size);
+			IntPtr bits = Marshal.AllocCoTaskMem(thumbNode.size);
 			byte* ptr = (byte*)bits.ToPointer();
 			using (UnmanagedMemoryStream rawStream = new UnmanagedMemoryStream(ptr, thumbNode.size, thumbNode.size, FileAccess.ReadWrite))
 			{
