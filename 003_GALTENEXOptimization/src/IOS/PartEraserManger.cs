@@ -139,7 +139,7 @@ namespace GALTENEX.Optimization.IOS
                         if (bCancel)
                         { return; }
                         devicemanger.ClearUpManager.ReportWipeType(cmdmanger.CheckPrivacyKinds, cmdmanger.CheckDeleteKinds);
-                        Console.WriteLine(2001);
+                        Console.WriteLine((int)EraseDataStep.Photo);
                         StartEraserData(EraseDataStep.Photo);
                         break;
                     case SESyncResult.Cancelled:
@@ -391,27 +391,27 @@ namespace GALTENEX.Optimization.IOS
 
         private void SetSuccessEraseCount(WipeSomeCategory step, ICollection datalist, bool isAllCheck, bool existDelete, bool deleteErase)
         {
-            string ostring = string.Empty;
+            string message = string.Empty;
             bool bPrint = false;
             if (isAllCheck)
             {
                 bPrint = true;
-                ostring = string.Format("Check {0}, Count is: all,  Delete exist :{1}, Eraser deleted {2}", step.ToString(), existDelete, deleteErase);
+                message = string.Format("Check {0}, Count is: all,  Delete exist :{1}, Eraser deleted {2}", step.ToString(), existDelete, deleteErase);
             }
             else if (datalist != null && datalist.Count > 0)
             {
                 bPrint = true;
-                ostring = string.Format("Check {0}, Count is: {1},  Delete exist :{2}, Eraser deleted {3}", step.ToString(), datalist.Count, existDelete, deleteErase);
+                message = string.Format("Check {0}, Count is: {1},  Delete exist :{2}, Eraser deleted {3}", step.ToString(), datalist.Count, existDelete, deleteErase);
             }
             else if ((step & cmdmanger.CheckDeleteKinds) == step)
             {
                 bPrint = true;
-                ostring = string.Format("Check {0}, Only Erase deleted data, Eraser  {1}", step, deleteErase);
+                message = string.Format("Check {0}, Only Erase deleted data, Eraser  {1}", step, deleteErase);
             }
 
             if (bPrint)
             {
-                Loger.WriteLine(ostring, LogerLevel.All);
+                Loger.WriteLine(message, LogerLevel.All);
                 totalEraseCount++;
                 if (existDelete == true && deleteErase == true)
                 {
