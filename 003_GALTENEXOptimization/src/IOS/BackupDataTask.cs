@@ -301,7 +301,7 @@ namespace GALTENEX.Optimization.IOS
             try
             {
                 string filename = "/Recordings/Recordings.db";
-                string backupfilepath = "/Recordings/Recordings.db-shm";
+                string shmFile = "/Recordings/Recordings.db-shm";
                 string walFile = "/Recordings/Recordings.db-wal";
                 string localDb = Path.Combine(SavePath, "303e04f2a5b473c5ca2127d65365db4c3e055c05");
                 string localShm = Path.Combine(SavePath, "303e04f2a5b473c5ca2127d65365db4c3e055c05-shm");
@@ -311,7 +311,7 @@ namespace GALTENEX.Optimization.IOS
                     Directory.CreateDirectory(SavePath);
                 }
                 this.smartDev.FileSystem.ExportFileToPC(filename, localDb);
-                this.smartDev.FileSystem.ExportFileToPC(backupfilepath, localShm);
+                this.smartDev.FileSystem.ExportFileToPC(shmFile, localShm);
                 this.smartDev.FileSystem.ExportFileToPC(walFile, localWal);
                 SQLiteHelper.IsSqliteFile(localDb);
                 this.UpdateDataTypeFinish(this.GetBackupFileType("303e04f2a5b473c5ca2127d65365db4c3e055c05"));
@@ -332,7 +332,7 @@ namespace GALTENEX.Optimization.IOS
                     Directory.CreateDirectory(photoDataDir);
                 }
                 string filename = "/PhotoData/Photos.sqlite";
-                string backupfilepath = "/PhotoData/Photos.sqlite-shm";
+                string shmFile = "/PhotoData/Photos.sqlite-shm";
                 string walFile = "/PhotoData/Photos.sqlite-wal";
                 string localDb = Path.Combine(photoDataDir, "Photos.sqlite");
                 string localShm = Path.Combine(photoDataDir, "Photos.sqlite-shm");
@@ -343,7 +343,7 @@ namespace GALTENEX.Optimization.IOS
                     manger = new FileSystemManger(this.smartDev);
                     manger.ExportFileToPC(filename, localDb);
                 }
-                manger.ExportFileToPC(backupfilepath, localShm);
+                manger.ExportFileToPC(shmFile, localShm);
                 manger.ExportFileToPC(walFile, localWal);
                 if (SQLiteHelper.IsSqliteFile(localDb))
                 {
@@ -466,7 +466,7 @@ namespace GALTENEX.Optimization.IOS
             try
             {
                 AppleMobileBackup.CloseAppleMobileBackupExe(false);
-                Thread.Sleep(0x7d0);
+                Thread.Sleep(2000);
                 if (!Directory.Exists(this.smartDev.BackupDir))
                 {
                     Directory.CreateDirectory(this.smartDev.BackupDir);
@@ -549,22 +549,22 @@ namespace GALTENEX.Optimization.IOS
                     new Thread(new ThreadStart(this.BackupThread)).Start();
                     while (!this.bBackupOK)
                     {
-                        Thread.Sleep(0x3e8);
+                        Thread.Sleep(1000);
                     }
-                    int ProgressPercentage = 2;
-                    while (ProgressPercentage < 10)
+                    int step = 2;
+                    while (step < 10)
                     {
-                        int stepProgress = ProgressPercentage * 10;
+                        int stepProgress = step * 10;
                         if (this.ProgressPercentage < stepProgress)
                         {
-                            base.OnProgress(ProgressPercentage * 10);
+                            base.OnProgress(step * 10);
                         }
                         if (this.isCancel)
                         {
                             break;
                         }
                         Thread.Sleep(500);
-                        ProgressPercentage++;
+                        step++;
                     }
                     bool success = (this.taskBackup != null) && (this.taskBackup.ErrorCode == 0);
                     if (success && !this.isCancel)
@@ -610,16 +610,16 @@ namespace GALTENEX.Optimization.IOS
 
         private void UpdateBackupEncrytProgress()
         {
-            int ProgressPercentage = 0;
-            while (ProgressPercentage < 10)
+            int percent = 0;
+            while (percent < 10)
             {
-                if ((this.ProgressPercentage > ProgressPercentage) || ((this.syncResult == SESyncResult.Cancelled) || (this.syncResult == SESyncResult.Failed)))
+                if ((this.ProgressPercentage > percent) || ((this.syncResult == SESyncResult.Cancelled) || (this.syncResult == SESyncResult.Failed)))
                 {
                     return;
                 }
-                base.OnProgress(ProgressPercentage);
-                Thread.Sleep(0x3e8);
-                ProgressPercentage++;
+                base.OnProgress(percent);
+                Thread.Sleep(1000);
+                percent++;
             }
         }
 
@@ -799,7 +799,7 @@ namespace GALTENEX.Optimization.IOS
             try
             {
                 AppleMobileBackup.CloseAppleMobileBackupExe(false);
-                Thread.Sleep(0x7d0);
+                Thread.Sleep(2000);
                 string deviceBackupDir = Path.Combine(this.smartDev.BackupDir, this.smartDev.UDID);
                 if (!Directory.Exists(deviceBackupDir))
                 {
@@ -822,7 +822,7 @@ namespace GALTENEX.Optimization.IOS
                         this.taskBackup.Cancel();
                     }
                     AppleMobileBackup.CloseAppleMobileBackupExe(false);
-                    Thread.Sleep(0x7d0);
+                    Thread.Sleep(2000);
                     if (!Directory.Exists(this.smartDev.BackupDir))
                     {
                         Directory.CreateDirectory(this.smartDev.BackupDir);
