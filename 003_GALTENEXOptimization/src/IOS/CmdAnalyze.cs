@@ -42,8 +42,8 @@ namespace GALTENEX.Optimization.IOS
         public void StartCheck(GALTENEX.Optimization.IOS.COM.CancelCmd cmdcancel)
         {
             this.cancelEvent = cmdcancel;
-            Thread t = new Thread(new ThreadStart(CheckCmdPlist));
-            t.Start();
+            Thread thread = new Thread(new ThreadStart(CheckCmdPlist));
+            thread.Start();
             
         }
         public void Dispose()
@@ -91,17 +91,17 @@ namespace GALTENEX.Optimization.IOS
         }
         public void CheckCmdPlist()
         {
-            bool isPower = false;
+            bool changed = false;
             do
             {
                 string strhash = string.Empty;
-                isPower = false;
+                changed = false;
                 if (IOSUtils.GetFileSHA1(this.cmdplistpath, out strhash))
                 {
                     if (string.IsNullOrEmpty(this.cmdfilehash))
                     {
                         this.cmdfilehash = strhash;
-                        isPower = true;
+                        changed = true;
                     }
                     else
                     {
@@ -110,11 +110,11 @@ namespace GALTENEX.Optimization.IOS
                         }
                         else
                         {
-                            isPower = true;
+                            changed = true;
                             this.cmdfilehash = strhash;
                         }
                     }
-                    if (isPower)
+                    if (changed)
                     {
                         this.Reset();
                         GetCmdPlist();
@@ -127,23 +127,23 @@ namespace GALTENEX.Optimization.IOS
         {
             if (File.Exists(this.cmdplistpath))
             {
-                NSPropertyList obj = null;
+                NSPropertyList plist = null;
                 using (FileStream fsSource = new FileStream(this.cmdplistpath,
                     FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    obj = PListHelper.LoadPropertyList(fsSource);
+                    plist = PListHelper.LoadPropertyList(fsSource);
                     fsSource.Close();
                 }
-                if (obj != null)
+                if (plist != null)
                 {
-                    if (obj.ContentDict.ContainsKey("OperationType"))
+                    if (plist.ContentDict.ContainsKey("OperationType"))
                     {
-                        switch (((int)obj.ContentDict["OperationType"]))
+                        switch (((int)plist.ContentDict["OperationType"]))
                         {
                             case 1000:
 	                            break;
                             case 2000:
-                                GetEraserPrivacyCmd(obj);
+                                GetEraserPrivacyCmd(plist);
                                 break;
                             case 2222:
                                 this.Cancel();
@@ -314,15 +314,15 @@ namespace GALTENEX.Optimization.IOS
                                 {
                                     smsitem.chat_id = (int)item["ThreadId"];
                                 }
-                                IOSSmsItem item1 = new IOSSmsItem(smsitem);
-                                this.smsitemlist.Add(item1);
+                                IOSSmsItem iosSmsItem = new IOSSmsItem(smsitem);
+                                this.smsitemlist.Add(iosSmsItem);
                             }
                             else if (item.ContainsKey("ThreadId"))
                             {
                                 SESmsThread thread = new SESmsThread();
                                 thread.chat_id = (int)item["ThreadId"];
-                                ThreadItem item2 = new ThreadItem(thread, false);
-                                this.smsthreadlist.Add(item2);
+                                ThreadItem threadItem = new ThreadItem(thread, false);
+                                this.smsthreadlist.Add(threadItem);
                             }
                         }
                         if (smsArray.Count > 0)
@@ -343,9 +343,9 @@ namespace GALTENEX.Optimization.IOS
                     {
                         for (int i = 0; i < smsAttachmentArray.Count; i++)
                         {
-                            string id = smsAttachmentArray[i] as string;
+                            string path = smsAttachmentArray[i] as string;
                             Attchment attch = new Attchment();
-                            attch.attchmentPath = id;
+                            attch.attchmentPath = path;
                             IOSAttachment attachitem = new IOSAttachment(attch);
                             this.attachlist.Add(attachitem);
                         }
