@@ -282,10 +282,10 @@ namespace GALTENEX.Optimization.IOS.COM
                                     phonename = System.Text.RegularExpressions.Regex.Replace(phonename, @"[\u00A0-]", string.Empty);
                                     phonename = System.Text.RegularExpressions.Regex.Replace(phonename, @"[ ]", string.Empty);
                                 }
-                                ContactItem cima = new ContactItem();
-                                cima.ContactName = fullname;
-                                cima.ContactPhone = phonename;
-                                ListContacts.Add(cima);
+                                ContactItem contact = new ContactItem();
+                                contact.ContactName = fullname;
+                                contact.ContactPhone = phonename;
+                                ListContacts.Add(contact);
                             }
                         }
                     }
@@ -406,8 +406,8 @@ namespace GALTENEX.Optimization.IOS.COM
             bool bret = false;
             try
             {
-                string AddressBook = @"d1f062e2da26192a6625d968274bfda8d07821e4";
-                string filepath = Path.Combine(Backuppath, AddressBook);
+                string Bookmarks = @"d1f062e2da26192a6625d968274bfda8d07821e4";
+                string filepath = Path.Combine(Backuppath, Bookmarks);
 
                 string filepathget = filepath + "_get";
                 if (!File.Exists(filepathget))
@@ -499,7 +499,7 @@ namespace GALTENEX.Optimization.IOS.COM
 
         public static string GetContactName(List<ContactItem> Contactlist, string country, string phonenum)
         {
-            string cima = string.Empty;
+            string contactName = string.Empty;
             if (phonenum.Length <= 0)
             {
                 return phonenum;
@@ -520,7 +520,7 @@ namespace GALTENEX.Optimization.IOS.COM
                 {
                     if (!string.IsNullOrEmpty(SelectPhoneNumbers.Find(a => { return a == phoneitem.ContactPhone; })))
                     {
-                        cima = phoneitem.ContactName;
+                        contactName = phoneitem.ContactName;
                         break;
                     }
                 }
@@ -529,11 +529,11 @@ namespace GALTENEX.Optimization.IOS.COM
             {
                 Loger.WriteLine("GetContactName failed: " + ex.Message, LogerLevel.Error);
             }
-            if (string.IsNullOrEmpty(cima))
+            if (string.IsNullOrEmpty(contactName))
             {
-                cima = phonenum;
+                contactName = phonenum;
             }
-            return cima;
+            return contactName;
         }
 
         private static List<string> GetSelectPhonesAddress(string country, string phone)
