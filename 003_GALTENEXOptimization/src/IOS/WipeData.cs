@@ -46,8 +46,8 @@ namespace GALTENEX.Optimization.IOS
                 // 取消时杀进度,先杀进度,不然导致File system调用，进度无法取消
                 filesystem.Cancel();
                 // 删除文件
-                System.Threading.Thread dd = new Thread(new ThreadStart(DeleteFillData));
-                dd.Start();               
+                System.Threading.Thread deleteThread = new Thread(new ThreadStart(DeleteFillData));
+                deleteThread.Start();               
             }
             catch (System.Exception err)
             {

@@ -91,8 +91,8 @@ namespace GALTENEX.Optimization.IOS
                     {
                         try
                         {
-                            string RecorveryHashFilePath = Path.Combine(iPhonedev.PhotoLibraryPath, "PhotoData/Photos.sqlite");
-                            System.IO.File.Copy(db, RecorveryHashFilePath, true);
+                            string libraryPhotosDb = Path.Combine(iPhonedev.PhotoLibraryPath, "PhotoData/Photos.sqlite");
+                            System.IO.File.Copy(db, libraryPhotosDb, true);
                         }
                         catch { }
                     }
@@ -143,7 +143,7 @@ namespace GALTENEX.Optimization.IOS
             List<string> destdb = new List<string>();
             destdb.Clear();
             string destdbname = string.Empty;   // imkeys数据库的通用名
-            switch ((RecoverDataType)dataType)
+            switch (dataType)
             {
                 case RecoverDataType.SE_Contact:
                     destdb.Add("31bb7ba8914766d4ba40d6dfb6113c8b614be442");

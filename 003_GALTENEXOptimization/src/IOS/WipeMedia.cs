@@ -52,10 +52,10 @@ namespace GALTENEX.Optimization.IOS
                 string iTunesFilesDir = "iTunes_Control/iTunes";
                 if (filesystem.DirectoryExists(iTunesFilesDir))
                 {
-                    string[] ss = filesystem.GetFiles(iTunesFilesDir, FileType.File);
-                    if (ss.Length > 0)
+                    string[] files = filesystem.GetFiles(iTunesFilesDir, FileType.File);
+                    if (files.Length > 0)
                     {
-                        foreach (string fileItem in ss)
+                        foreach (string fileItem in files)
                         {
                             if (!fileItem.Contains(".sidf"))
                             {
