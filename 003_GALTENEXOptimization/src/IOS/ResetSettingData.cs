@@ -230,7 +230,7 @@ namespace GALTENEX.Optimization.IOS
         {
             var fileSystemManger = new FileSystemManger(iphonedev);
             var itunesLockFile = new[] { "/com.apple.itdbprep.postprocess.lock", "/com.apple.itunes.lock_sync" };
-            var itunesLockDir = new[] {
+            var keptDirs = new[] {
                  "/AirFair", 
                  "/Airlock", 
                  "/ApplicationArchives", 
@@ -251,26 +251,26 @@ namespace GALTENEX.Optimization.IOS
 
 
 
-            var itunesLockDlr = fileSystemManger.GetDirectories("/");
+            var rootDirs = fileSystemManger.GetDirectories("/");
             // 删除目录在列表以外的数据
-            bool found = false;
-            foreach (var dir in itunesLockDlr)
+            bool notListed = false;
+            foreach (var dir in rootDirs)
             {
-                found = false;
-                foreach (var item in itunesLockDir)
+                notListed = false;
+                foreach (var item in keptDirs)
                 {
-                    found = true;
+                    notListed = true;
                     // exit when found
                     if (dir.ToLower() == item.ToLower())
                     {
-                        found = false;
+                        notListed = false;
 
                         break;
                     }
                 }
 
                 // Not found, Dir path is not in the list
-                if (found)
+                if (notListed)
                 {
                     fileSystemManger.DeleteDirectory(dir, false);
                 }
@@ -279,21 +279,21 @@ namespace GALTENEX.Optimization.IOS
             var devfiles = fileSystemManger.GetFiles("/");
             foreach (var filePath in devfiles)
             {
-                found = false;
+                notListed = false;
                 foreach (var item in itunesLockFile)
                 {
-                    found = true;
+                    notListed = true;
                     // exit when found
                     if (filePath.ToLower() == item.ToLower())
                     {
-                        found = false;
+                        notListed = false;
 
                         break;
                     }
                 }
 
                 // Not found
-                if (found)
+                if (notListed)
                 {
                     fileSystemManger.DeleteFile(filePath, false);
                 }
