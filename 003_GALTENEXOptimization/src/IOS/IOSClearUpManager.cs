@@ -185,10 +185,10 @@ namespace GALTENEX.Optimization.IOS
         private string GetAttchmentNeedPath(string strpath)
         {
             string newpath = string.Empty;
-            int key = strpath.IndexOf("Library");
-            if (key >= 0)
+            int index = strpath.IndexOf("Library");
+            if (index >= 0)
             {
-                newpath = strpath.Substring(key);
+                newpath = strpath.Substring(index);
             }
             return newpath;
         }
