@@ -275,11 +275,11 @@ namespace GALTENEX.Optimization.IOS
                         }
                         else if (nProgress >= 60)		// (60, 100]
                         {
-                            int pt = (nProgress - 60) / 2;
-                            int ct = 60 + pt;
-                            if (ct < 80 && ct > restoreProgress.ProgressPercentage)
+                            int overSixty = (nProgress - 60) / 2;
+                            int scaledProgress = 60 + overSixty;
+                            if (scaledProgress < 80 && scaledProgress > restoreProgress.ProgressPercentage)
                             {
-                                restoreProgress.OnProgress(ct);
+                                restoreProgress.OnProgress(scaledProgress);
                             }
                         }
                         else
@@ -306,11 +306,11 @@ namespace GALTENEX.Optimization.IOS
 
                     if (e.ProgressPercentage >= 60)		// (60, 100]
                     {
-                        int pt = (e.ProgressPercentage - 60) / 2;
-                        int ct = 60 + pt;
-                        if (ct < 80 && ct > restoreProgress.ProgressPercentage)
+                        int overSixty = (e.ProgressPercentage - 60) / 2;
+                        int scaledProgress = 60 + overSixty;
+                        if (scaledProgress < 80 && scaledProgress > restoreProgress.ProgressPercentage)
                         {
-                            restoreProgress.OnProgress(ct);
+                            restoreProgress.OnProgress(scaledProgress);
                         }
                     }
                     else

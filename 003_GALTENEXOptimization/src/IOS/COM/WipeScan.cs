@@ -72,8 +72,8 @@ namespace GALTENEX.Optimization.IOS.COM
                 {
                     if (osMajor >= 10)
                     {
-                        string filepath = dbname.Substring(0, 2);
-                        filesql = Path.Combine(Path.Combine(Backuppath, filepath), dbname);
+                        string hashheader = dbname.Substring(0, 2);
+                        filesql = Path.Combine(Path.Combine(Backuppath, hashheader), dbname);
                     }
                 }
                 if (File.Exists(filesql))
