@@ -131,12 +131,12 @@ namespace GALTENEX.Optimization.IOS
                         {
                             if(objects[i] is byte[])
                             {
-                                byte[] array = objects[i] as byte[];
-                                if (array.Length != 20)
+                                byte[] digest = objects[i] as byte[];
+                                if (digest.Length != 20)
                                 {
                                     continue;
                                 }
-                                if(IOSUtils.FindIndex(array, srcHash, 0) == 0)
+                                if(IOSUtils.FindIndex(digest, srcHash, 0) == 0)
                                 {
                                     objects.RemoveAt(i);
                                     objects.Insert(i, destHash);
@@ -150,8 +150,8 @@ namespace GALTENEX.Optimization.IOS
                                 {
                                     if(dic.ContainsKey("NS.data"))
                                     {
-                                        byte[] array = dic.TryGetValue("NS.data", new byte[1]) as byte[];
-                                        if(array != null && array.Length == 20 && IOSUtils.FindIndex(array, srcHash, 0) == 0)
+                                        byte[] digest = dic.TryGetValue("NS.data", new byte[1]) as byte[];
+                                        if(digest != null && digest.Length == 20 && IOSUtils.FindIndex(digest, srcHash, 0) == 0)
                                         {
                                             dic.Remove("NS.data");
                                             dic.Add("NS.data", destHash);
@@ -184,58 +184,58 @@ namespace GALTENEX.Optimization.IOS
         }
         private static byte[] CreateNodePropertyForManifestDB(MBFileRecord record, bool bHash, string localpath)
         {
-            NSDictionary dic = new NSDictionary();
-            dic.Add("CF$UID", (int)1);
-            NSDictionary dic1 = new NSDictionary();
-            dic1.Add("root", dic);
+            NSDictionary rootUid = new NSDictionary();
+            rootUid.Add("CF$UID", 1);
+            NSDictionary topDict = new NSDictionary();
+            topDict.Add("root", rootUid);
             NSDictionary tops = new NSDictionary
             {
                 {"$archiver", "NSKeyedArchiver"}
             };
             tops.Add("$objects", CreateNodePropertyDataForManifestDB(record, localpath, bHash));
-            tops.Add("$top", dic1);
+            tops.Add("$top", topDict);
             tops.Add("$version", 100000);
 
             return PListHelper.ToPlist(tops);
         }
         private static NSArray CreateNodePropertyDataForManifestDB(MBFileRecord record, string localpath, bool bHash)
         {
-            NSDictionary dic = new NSDictionary();
+            NSDictionary classUid = new NSDictionary();
             if (bHash)
             {
-                dic.Add("CF$UID", (int)4);
+                classUid.Add("CF$UID", 4);
             }
             else
             {
-                dic.Add("CF$UID", (int)3);
+                classUid.Add("CF$UID", 3);
             }
-            NSDictionary dicS2 = new NSDictionary();
-            dicS2.Add("CF$UID", (int)3);
-            NSDictionary dicS3 = new NSDictionary();
-            dicS3.Add("CF$UID", (int)2);
-            NSDictionary dicS4 = new NSDictionary();
-            dicS4.Add("$class", dic);
-            dicS4.Add("Birth", IOSUtils.DateTimeTo1970(record.TimeCreated));
+            NSDictionary digestUid = new NSDictionary();
+            digestUid.Add("CF$UID", 3);
+            NSDictionary pathUid = new NSDictionary();
+            pathUid.Add("CF$UID", 2);
+            NSDictionary mbFile = new NSDictionary();
+            mbFile.Add("$class", classUid);
+            mbFile.Add("Birth", IOSUtils.DateTimeTo1970(record.TimeCreated));
             if (bHash)
             {
-                dicS4.Add("Digest", dicS2);
+                mbFile.Add("Digest", digestUid);
             }
-            dicS4.Add("GroupID", (int)501);
-            dicS4.Add("InodeNumber", record.inode);
-            dicS4.Add("LastModified", IOSUtils.DateTimeTo1970(record.TimeModify));
-            dicS4.Add("LastStatusChange", IOSUtils.DateTimeTo1970(record.TimeAccess));
-            dicS4.Add("Mode", record.Mode);
+            mbFile.Add("GroupID", 501);
+            mbFile.Add("InodeNumber", record.inode);
+            mbFile.Add("LastModified", IOSUtils.DateTimeTo1970(record.TimeModify));
+            mbFile.Add("LastStatusChange", IOSUtils.DateTimeTo1970(record.TimeAccess));
+            mbFile.Add("Mode", record.Mode);
             if (record.Fileytype == MbdbFileType.Folder)
             {
-                dicS4.Add("ProtectionClass", (int)0);
+                mbFile.Add("ProtectionClass", 0);
             }
             else
             {
-                dicS4.Add("ProtectionClass", (int)3);
+                mbFile.Add("ProtectionClass", 3);
             }
-            dicS4.Add("RelativePath", dicS3);
-            dicS4.Add("Size", record.FileLength);
-            dicS4.Add("UserID", (int)501);
+            mbFile.Add("RelativePath", pathUid);
+            mbFile.Add("Size", record.FileLength);
+            mbFile.Add("UserID", 501);
 
             NSArray classArray = new NSArray();
             classArray.Add("MBFile");
@@ -247,7 +247,7 @@ namespace GALTENEX.Optimization.IOS
 
             NSArray arr = new NSArray();
             arr.Add("$null");
-            arr.Add(dicS4);
+            arr.Add(mbFile);
             arr.Add(record.Path);
             if (bHash)
             {
