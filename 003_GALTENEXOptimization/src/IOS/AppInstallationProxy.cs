@@ -292,32 +292,32 @@ namespace GALTENEX.Optimization.IOS
             sysAppDic.Add("com.apple.podcasts", 10380902);
             sysAppDic.Add("com.apple.facetime", 2799697);
 
-            sysAppDic.Add("com.apple.MobileSMS", (long)479232);
-            sysAppDic.Add("com.apple.mobilecal", (long)1237319);
-            sysAppDic.Add("com.apple.mobileslideshow", (long)503808);
-            sysAppDic.Add("com.apple.camera", (long)249856);
-            sysAppDic.Add("com.apple.weather", (long)25899827);
-            sysAppDic.Add("com.apple.Maps", (long)7769948);
-            sysAppDic.Add("com.apple.videos", (long)1048576);
-            sysAppDic.Add("com.apple.stocks", (long)663552);
-            sysAppDic.Add("com.apple.reminders", (long)1048576);
-            sysAppDic.Add("com.apple.mobilenotes", (long)7161774);
-            sysAppDic.Add("com.apple.Passbook", (long)225280);
-            sysAppDic.Add("com.apple.MobileStore", (long)487424);
-            sysAppDic.Add("com.apple.Health", (long)1572864);
-            sysAppDic.Add("com.apple.iBooks", (long)49073356);
-            sysAppDic.Add("com.apple.AppStore", (long)1142947);
-            sysAppDic.Add("com.apple.Preferences", (long)9667870);
-            sysAppDic.Add("com.apple.mobilesafari", (long)4771020);
-            sysAppDic.Add("com.apple.mobilephone", (long)2705326);
-            sysAppDic.Add("com.apple.mobilemail", (long)2485125);
-            sysAppDic.Add("com.apple.Music", (long)638976);
-            sysAppDic.Add("com.apple.Photo-Booth", (long)503808);
+            sysAppDic.Add("com.apple.MobileSMS", 479232);
+            sysAppDic.Add("com.apple.mobilecal", 1237319);
+            sysAppDic.Add("com.apple.mobileslideshow", 503808);
+            sysAppDic.Add("com.apple.camera", 249856);
+            sysAppDic.Add("com.apple.weather", 25899827);
+            sysAppDic.Add("com.apple.Maps", 7769948);
+            sysAppDic.Add("com.apple.videos", 1048576);
+            sysAppDic.Add("com.apple.stocks", 663552);
+            sysAppDic.Add("com.apple.reminders", 1048576);
+            sysAppDic.Add("com.apple.mobilenotes", 7161774);
+            sysAppDic.Add("com.apple.Passbook", 225280);
+            sysAppDic.Add("com.apple.MobileStore", 487424);
+            sysAppDic.Add("com.apple.Health", 1572864);
+            sysAppDic.Add("com.apple.iBooks", 49073356);
+            sysAppDic.Add("com.apple.AppStore", 1142947);
+            sysAppDic.Add("com.apple.Preferences", 9667870);
+            sysAppDic.Add("com.apple.mobilesafari", 4771020);
+            sysAppDic.Add("com.apple.mobilephone", 2705326);
+            sysAppDic.Add("com.apple.mobilemail", 2485125);
+            sysAppDic.Add("com.apple.Music", 638976);
+            sysAppDic.Add("com.apple.Photo-Booth", 503808);
 
-            sysAppDic.Add("com.teiron.pphelperns", (long)28626124);
-            sysAppDic.Add("com.apple.newsstand", (long)28626124);
-            sysAppDic.Add("com.apple.news", (long)28626124);
-            sysAppDic.Add("com.apple.Fitness", (long)28626124);
+            sysAppDic.Add("com.teiron.pphelperns", 28626124);
+            sysAppDic.Add("com.apple.newsstand", 28626124);
+            sysAppDic.Add("com.apple.news", 28626124);
+            sysAppDic.Add("com.apple.Fitness", 28626124);
         }
 
         private long GetAppSizeFromSysDic(string id)
@@ -330,20 +330,20 @@ namespace GALTENEX.Optimization.IOS
         }
 
         //解析返回数据
-        private List<GALTENEX.Optimization.IOS.AppItemInfo> AnalyseRecvInstallPlist(GALTENEX.Serialization.NSPropertyList plist, AppUser nType)
+        private List<AppItemInfo> AnalyseRecvInstallPlist(NSPropertyList plist, AppUser nType)
         {
-            List<GALTENEX.Optimization.IOS.AppItemInfo> ret = new List<GALTENEX.Optimization.IOS.AppItemInfo>();
+            List<AppItemInfo> ret = new List<AppItemInfo>();
             ret.Clear();
 
-            if (plist.ContentDict.Count > 0 && plist.ContentDict.ContainsKey("CurrentList") && plist.ContentDict["CurrentList"] is GALTENEX.Serialization.NSArray)
+            if (plist.ContentDict.Count > 0 && plist.ContentDict.ContainsKey("CurrentList") && plist.ContentDict["CurrentList"] is NSArray)
             {
-                GALTENEX.Serialization.NSArray appArray = plist.ContentDict["CurrentList"] as GALTENEX.Serialization.NSArray;
+                NSArray appArray = plist.ContentDict["CurrentList"] as NSArray;
                 for (int i = 0; i < appArray.Count; i++)
                 {
-                    if (appArray[i] is GALTENEX.Serialization.NSDictionary)
+                    if (appArray[i] is NSDictionary)
                     {
-                        GALTENEX.Serialization.NSDictionary dic = appArray[i] as GALTENEX.Serialization.NSDictionary;
-                        GALTENEX.Optimization.IOS.AppItemInfo appitem = GetAppFromRecvInstall(dic);
+                        NSDictionary dic = appArray[i] as NSDictionary;
+                        AppItemInfo appitem = GetAppFromRecvInstall(dic);
                         if (!String.IsNullOrEmpty(appitem.Identifier))
                         {
 
@@ -439,7 +439,7 @@ namespace GALTENEX.Optimization.IOS
                     ap = "Any";
                     break;
             }
-            GALTENEX.Serialization.NSArray attrs = new GALTENEX.Serialization.NSArray();
+            NSArray attrs = new NSArray();
             attrs.Add("CFBundleIdentifier");
             attrs.Add("CFBundleDisplayName");
             attrs.Add("Path");
@@ -452,7 +452,7 @@ namespace GALTENEX.Optimization.IOS
             NSDictionary cNSDictionary = new NSDictionary();
             cNSDictionary.Add("ApplicationType", ap);
             cNSDictionary.Add("ReturnAttributes", attrs);
-            NSDictionary mxxc = new GALTENEX.Serialization.NSDictionary
+            NSDictionary mxxc = new NSDictionary
             {
                 {"ClientOptions",cNSDictionary},
                 {"Command","Browse"}
@@ -470,7 +470,7 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private byte[] CreateDelOneApp(string strAppID)
         {
-            NSDictionary cNSDictionary = new GALTENEX.Serialization.NSDictionary
+            NSDictionary cNSDictionary = new NSDictionary
             {
                 { "ApplicationIdentifier", strAppID},
                 {"Command","Uninstall"}
