@@ -115,12 +115,12 @@ namespace GALTENEX.Optimization.IOS
                 {
                     int nCurroPos = 0;
 
-                    int nTmp = nProgress / appids.Length;
-                    if (nTmp <= 0)
+                    int step = nProgress / appids.Length;
+                    if (step <= 0)
                     {
-                        nTmp = 1;
+                        step = 1;
                     }
-                    nCurroPos = nTmp;
+                    nCurroPos = step;
                     foreach (AppItemInfo appid in appids)
                     {
                         if (bCancle)
@@ -138,7 +138,7 @@ namespace GALTENEX.Optimization.IOS
                         }
 
                         progress.OnProgress(nCurroPos);
-                        nCurroPos += nTmp;
+                        nCurroPos += step;
                     }
                     ret = !bDelFailed;
                 }
@@ -396,19 +396,19 @@ namespace GALTENEX.Optimization.IOS
             }
             if (dic.ContainsKey("DynamicDiskUsage"))
             {
-                long _tmp = 0L;
-                if (long.TryParse(dic["DynamicDiskUsage"].ToString(), out _tmp))
+                long size = 0L;
+                if (long.TryParse(dic["DynamicDiskUsage"].ToString(), out size))
                 {
-                    info.DataSize = _tmp;
+                    info.DataSize = size;
                 }
                 
             }
             if (dic.ContainsKey("StaticDiskUsage"))
             {
-                long _tmp = 0L;
-                if (long.TryParse(dic["StaticDiskUsage"].ToString(), out _tmp))
+                long size = 0L;
+                if (long.TryParse(dic["StaticDiskUsage"].ToString(), out size))
                 {
-                    info.AppSize = _tmp;
+                    info.AppSize = size;
                 }
             }
             if (dic.ContainsKey("Path"))
@@ -449,17 +449,17 @@ namespace GALTENEX.Optimization.IOS
             attrs.Add("CFBundleVersion");
 
 
-            NSDictionary cNSDictionary = new NSDictionary();
-            cNSDictionary.Add("ApplicationType", ap);
-            cNSDictionary.Add("ReturnAttributes", attrs);
-            NSDictionary mxxc = new NSDictionary
+            NSDictionary clientOptions = new NSDictionary();
+            clientOptions.Add("ApplicationType", ap);
+            clientOptions.Add("ReturnAttributes", attrs);
+            NSDictionary request = new NSDictionary
             {
-                {"ClientOptions",cNSDictionary},
+                {"ClientOptions",clientOptions},
                 {"Command","Browse"}
             };
 
 
-            return PListHelper.ToPlist(mxxc);
+            return PListHelper.ToPlist(request);
         }
 
 
@@ -470,13 +470,13 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private byte[] CreateDelOneApp(string strAppID)
         {
-            NSDictionary cNSDictionary = new NSDictionary
+            NSDictionary request = new NSDictionary
             {
                 { "ApplicationIdentifier", strAppID},
                 {"Command","Uninstall"}
             };
 
-            return PListHelper.ToPlist(cNSDictionary);
+            return PListHelper.ToPlist(request);
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace GALTENEX.Optimization.IOS
             try
             {
                 //创建安装代理服务
-                string servicename1 = "com.apple.mobile.installation_proxy";
+                string serviceName = "com.apple.mobile.installation_proxy";
 
                 ret = iphonedev.StartSession();
                 if (!ret)
@@ -500,7 +500,7 @@ namespace GALTENEX.Optimization.IOS
                 else
                 {
                     InstallationProxyServices = new Service(iphonedev.deviceHandle);
-                    ret = InstallationProxyServices.Create(servicename1);
+                    ret = InstallationProxyServices.Create(serviceName);
                     if (!ret)
                     {
                         Loger.WriteLine("StartInstallationProxyServices Create service failed", LogerLevel.Error);
