@@ -54,7 +54,7 @@ namespace GALTENEX.Optimization.IOS
                         res = SpringboardServices.ReceiveBinaryPacket(out plist);
                         if (res && plist != null)
                         {
-                            AsyncGetAppIconByPlist(plist, userapplist, sysapplist, mbdbapplist);
+                            GetAppsFromPlist(plist, userapplist, sysapplist, mbdbapplist);
                         }
                     }
                 }
@@ -76,7 +76,7 @@ namespace GALTENEX.Optimization.IOS
         /// 解析iPhone返回的信息
         /// </summary>
         /// <param name="plist"></param>
-        private void AsyncGetAppIconByPlist(NSPropertyList plist, List<AppItemInfo> userapplist, List<AppItemInfo> sysapplist, List<AppItemInfo> mbdbapplist)
+        private void GetAppsFromPlist(NSPropertyList plist, List<AppItemInfo> userapplist, List<AppItemInfo> sysapplist, List<AppItemInfo> mbdbapplist)
         {
             if (plist != null && plist.ContentArray.Count > 0)
             {
@@ -341,7 +341,7 @@ namespace GALTENEX.Optimization.IOS
         /// <returns></returns>
         private bool IsNeedWriteMbdbApp(string AppID)
         {
-            bool sw = true;
+            bool needWrite = true;
             string[] sysApp = {
                                   "com.apple.mobilephone",
                                   "com.apple.Music",
@@ -374,17 +374,17 @@ namespace GALTENEX.Optimization.IOS
                 {
                     if (AppID.ToLower() == sysApp[i].ToLower())
                     {
-                        sw = false;
+                        needWrite = false;
                         break;
                     }
                 }
             }
             catch (System.Exception e)
             {
-                sw = true;
+                needWrite = true;
                 Loger.WriteLine("IsNeedWriteMbdbApp failed: " + e.Message, LogerLevel.Error);
             }
-            return sw;
+            return needWrite;
         }
 
         /// <summary>
