@@ -103,22 +103,22 @@ namespace GALTENEX.Optimization.IOS
 
             try
             {
-                int nTemp = 0;
+                int uninstallProgress = 0;
                 DelOtherFiles();
                 DelAllDownAndInstallFailed();
                 if (userapplist.Count > 0)
                 {
                     if (!iphonedev.Jailbreaked)
                     {
-                        nTemp = 100;
+                        uninstallProgress = 100;
                     }
                     else
                     {
-                        nTemp = 80;
+                        uninstallProgress = 80;
                     }
 
                     //卸载第三方应用
-                    ret = DelUserApp(progress, nTemp);
+                    ret = DelUserApp(progress, uninstallProgress);
                 }
 
                 if (ret)
@@ -186,11 +186,11 @@ namespace GALTENEX.Optimization.IOS
                 pathDown = "/jb-install";
                 ret = iphonedev.FileSystem.DeleteDirectory(pathDown, false);
 
-                string pathDown2 = "/Downloads";
-                ret = iphonedev.FileSystem.DeleteDirectory(pathDown2, false);
-                if (!iphonedev.FileSystem.DirectoryExists(pathDown2))
+                string pathDownloads = "/Downloads";
+                ret = iphonedev.FileSystem.DeleteDirectory(pathDownloads, false);
+                if (!iphonedev.FileSystem.DirectoryExists(pathDownloads))
                 {
-                    iphonedev.FileSystem.CreateDirectory(pathDown2);
+                    iphonedev.FileSystem.CreateDirectory(pathDownloads);
                 }
 
                 pathDown = "/PublicStaging";
@@ -386,20 +386,20 @@ namespace GALTENEX.Optimization.IOS
                 };
 
                 string[] dirs = sfs.GetDirectories("/");
-                bool flag = false;
+                bool needDelete = false;
                 foreach (string s in dirs)
                 {
-                    flag = false;
-                    foreach (string s2 in exceptDir)
+                    needDelete = false;
+                    foreach (string exceptPath in exceptDir)
                     {
-                        flag = true;
-                        if (s.ToLower() == s2.ToLower())
+                        needDelete = true;
+                        if (s.ToLower() == exceptPath.ToLower())
                         {
-                            flag = false;
+                            needDelete = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (needDelete)
                     {
                         sfs.DeleteDirectory(s, false);
                     }
@@ -408,17 +408,17 @@ namespace GALTENEX.Optimization.IOS
                 string[] files = sfs.GetFiles("/");
                 foreach (string s in files)
                 {
-                    flag = false;
-                    foreach (string s3 in exceptFile)
+                    needDelete = false;
+                    foreach (string exceptPath in exceptFile)
                     {
-                        flag = true;
-                        if (s.ToLower() == s3.ToLower())
+                        needDelete = true;
+                        if (s.ToLower() == exceptPath.ToLower())
                         {
-                            flag = false;
+                            needDelete = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (needDelete)
                     {
                         sfs.DeleteFile(s, false);
                     }
@@ -558,9 +558,9 @@ namespace GALTENEX.Optimization.IOS
         {
             if (progress != null)
             {
-                Random r = new Random();
-                int n = r.Next(minValue, maxValue);
-                progress.OnProgress(n);
+                Random random = new Random();
+                int percent = random.Next(minValue, maxValue);
+                progress.OnProgress(percent);
             }
         }
 
