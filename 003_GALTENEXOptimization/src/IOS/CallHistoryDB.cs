@@ -63,13 +63,13 @@ namespace GALTENEX.Optimization.IOS
             return Execute(storeData ? "DELETE FROM ZCALLRECORD" : "DELETE FROM call");
         }
 
-        private bool Execute(string sql, params SQLiteParameter[] p)
+        private bool Execute(string sql, params SQLiteParameter[] parameters)
         {
             try
             {
                 using (SqliteHelper helper = new SqliteHelper(workPath))
                 {
-                    helper.ExecuteNonQuery(sql, p);
+                    helper.ExecuteNonQuery(sql, parameters);
                     helper.Close();
                 }
                 return true;
