@@ -36,7 +36,7 @@ namespace GALTENEX.Optimization.IOS
             return nret == 0;
         }
 
-        public static GALTENEX.Optimization.Tasks.ISEAsyncTask2 RestoreByiTunes(ITunesBackup iBackup, String uuid, String Savepath, String Password, SESyncCompletedHandler completed, object userState)
+        public static ISEAsyncTask2 RestoreByiTunes(ITunesBackup iBackup, String uuid, String Savepath, String Password, SESyncCompletedHandler completed, object userState)
         {
             try
             {
