@@ -10,8 +10,7 @@ namespace System
         {
             byte[] randomNumbers = new byte[sizeof(Int64)];
             rand.NextBytes(randomNumbers);
-            var randomInt64 = BitConverter.ToInt64(randomNumbers, 0);
-            return randomInt64;
+            return BitConverter.ToInt64(randomNumbers, 0);
         }
         public static int RandomInt32Value()
         {
