@@ -140,7 +140,7 @@ namespace System
                     ++pbStrEnd;
                 }
                 int count = (int)(pbStrEnd - pb);
-                return new string((sbyte*)pb, 0, count, Encoding.UTF8);
+                return new string(pb, 0, count, Encoding.UTF8);
             }
             return null;
         }
