@@ -165,9 +165,7 @@ namespace System
             {
                 for (int i = 0; i < a.Length; i++)
                 {
-                    string strA = a[i];
-                    string strB = b[i];
-                    result &= string.Equals(strA, strB);
+                    result &= string.Equals(a[i], b[i]);
                 }
             }
             return result;
