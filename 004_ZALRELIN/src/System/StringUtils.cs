@@ -140,7 +140,7 @@ namespace System
                     ++pbStrEnd;
                 }
                 int count = (int)(pbStrEnd - pb);
-                return new string((sbyte*)pb, 0, count, Encoding.UTF8);
+                return new string(pb, 0, count, Encoding.UTF8);
             }
             return null;
         }
@@ -165,9 +165,7 @@ namespace System
             {
                 for (int i = 0; i < a.Length; i++)
                 {
-                    string strA = a[i];
-                    string strB = b[i];
-                    result &= string.Equals(strA, strB);
+                    result &= string.Equals(a[i], b[i]);
                 }
             }
             return result;
