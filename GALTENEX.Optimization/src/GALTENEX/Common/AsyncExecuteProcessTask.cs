@@ -16,6 +16,7 @@ namespace GALTENEX.Common {
         private string processName;
         private bool isExited;
         private bool completedOnProcessExited;
+        private readonly object exitWaitLock = new object(); // one WaitForExit() at a time: Mono's fails when two wait for the end of the output together
 
         private AsyncExecuteCompletedEventHandler execCompleted;
 
@@ -114,7 +115,7 @@ namespace GALTENEX.Common {
                         while (!IsCompleted && !IsCancelled && !isExited) {
                             isExited = process.WaitForExit(100);
                         }
-                        if (isExited) process.WaitForExit(); // the asynchronous readers deliver the last lines after the exit
+                        if (isExited) lock (exitWaitLock) process.WaitForExit(); // the asynchronous readers deliver the last lines after the exit
                     }
                 }
             } catch(Exception ex) {
@@ -154,7 +155,7 @@ namespace GALTENEX.Common {
                 isExited = process.WaitForExit(100);
             } while (!IsCompleted && !isExited && !IsCancelled && (millisecondsTimeout < 0 || Environment.TickCount - startTicks < millisecondsTimeout));
 
-            if (isExited) process.WaitForExit(); // the output readers deliver the last lines after the exit
+            if (isExited) lock (exitWaitLock) process.WaitForExit(); // the output readers deliver the last lines after the exit
 
             return isExited;
         }
@@ -164,7 +165,7 @@ namespace GALTENEX.Common {
                 var startTicks = Environment.TickCount;
                 do {
                     isExited = process.WaitForExit(100);
-                    if (isExited) process.WaitForExit(); // the output readers deliver the last lines after the exit
+                    if (isExited) lock (exitWaitLock) process.WaitForExit(); // the output readers deliver the last lines after the exit
                     if (isExited || IsCancelled || (millisecondsTimeout >= 0 && Environment.TickCount - startTicks >= millisecondsTimeout)) break;
                 } while (outputResult.Length == 0);
             }
@@ -176,7 +177,7 @@ namespace GALTENEX.Common {
             isExited = true;
 
             if (Synchronous) {
-                process.WaitForExit(); // the output readers deliver the last lines after the exit
+                lock (exitWaitLock) process.WaitForExit(); // the output readers deliver the last lines after the exit
                 OnCompleted(null); // asynchronous: OnExecute completes once the output is read
             }
         }
