@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Mac's AppKit namespace (NSApplication, NSApplicationDelegate): only what
-// 005_DataEraser calls. Main stands for the Cocoa run loop: it creates the class registered as
+// DataEraser calls. Main stands for the Cocoa run loop: it creates the class registered as
 // "AppDelegate" in the entry assembly, calls its DidFinishLaunching(NSObject), then blocks until
 // the process is ended.
 using System;

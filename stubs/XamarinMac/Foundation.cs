@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Mac's Foundation namespace (NSObject, RegisterAttribute): only the members
-// that 005_DataEraser (MainClass.cs, AppDelegate.cs) uses, so the program builds and runs on Mono/Linux.
+// that DataEraser (MainClass.cs, AppDelegate.cs) uses, so the program builds and runs on Mono/Linux.
 using System;
 
 namespace Foundation

@@ -57,7 +57,7 @@ namespace DataEraser.Tests
         public static Process StartProgram(string device, IEnumerable<string> args, List<string> output)
         {
             string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
-            string exe = Path.Combine(RepoRoot(), "005_DataEraser", "bin", configuration, "net48", "DataEraser.exe");
+            string exe = Path.Combine(RepoRoot(), "DataEraser", "bin", configuration, "net48", "DataEraser.exe");
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
