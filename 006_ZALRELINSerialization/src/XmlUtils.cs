@@ -125,8 +125,8 @@ namespace ZALRELIN.Serialization
 
 		public static void ImportAttributes(XmlDocument doc, XmlNode fromElem, XmlNode toElem)
 		{
-			int num = fromElem.Attributes.Count;
-			for(int i = 0; i < num; i++)
+			int count = fromElem.Attributes.Count;
+			for(int i = 0; i < count; i++)
 			{
 				if(fromElem.Attributes[i].Specified)
 				{
@@ -150,27 +150,26 @@ namespace ZALRELIN.Serialization
 
 		public static XmlNode XmlImportNode(XmlDocument doc, XmlNode node, string newPrefix, string newLocalName, string newNamespaceURI, bool deep)
 		{
-			XmlNode node2 = null;
+			XmlNode newNode = null;
 			if(node == null)
 			{
 				throw new InvalidOperationException("Cannot import a null node.");
 			}
-			XmlNodeType nodeType = node.NodeType;
-			switch(nodeType)
+			switch(node.NodeType)
 			{
 				case XmlNodeType.Attribute:
-					node2 = doc.CreateAttribute(newPrefix, newLocalName, newNamespaceURI);
-					ImportChildren(doc, node, node2, true);
-					return node2;
+					newNode = doc.CreateAttribute(newPrefix, newLocalName, newNamespaceURI);
+					ImportChildren(doc, node, newNode, true);
+					return newNode;
 
 				case XmlNodeType.Element:
-					node2 = doc.CreateElement(newPrefix, newLocalName, newNamespaceURI);
-					ImportAttributes(doc, node, node2);
+					newNode = doc.CreateElement(newPrefix, newLocalName, newNamespaceURI);
+					ImportAttributes(doc, node, newNode);
 					if(deep)
 					{
-						ImportChildren(doc, node, node2, deep);
+						ImportChildren(doc, node, newNode, deep);
 					}
-					return node2;
+					return newNode;
 
 				case XmlNodeType.Text:
 					return doc.CreateTextNode(node.Value);
@@ -188,16 +187,16 @@ namespace ZALRELIN.Serialization
 					return doc.CreateComment(node.Value);
 
 				case XmlNodeType.DocumentType:
-					XmlDocumentType doc2 = (XmlDocumentType)node;
-					return doc.CreateDocumentType(doc2.Name, doc2.PublicId, doc2.SystemId, doc2.InternalSubset);
+					XmlDocumentType docType = (XmlDocumentType)node;
+					return doc.CreateDocumentType(docType.Name, docType.PublicId, docType.SystemId, docType.InternalSubset);
 
 				case XmlNodeType.DocumentFragment:
-					node2 = doc.CreateDocumentFragment();
+					newNode = doc.CreateDocumentFragment();
 					if(deep)
 					{
-						ImportChildren(doc, node, node2, deep);
+						ImportChildren(doc, node, newNode, deep);
 					}
-					return node2;
+					return newNode;
 
 				case XmlNodeType.Whitespace:
 					return doc.CreateWhitespace(node.Value);
@@ -206,8 +205,8 @@ namespace ZALRELIN.Serialization
 					return doc.CreateSignificantWhitespace(node.Value);
 
 				case XmlNodeType.XmlDeclaration:
-					XmlDeclaration doc3 = (XmlDeclaration)node;
-					return doc.CreateXmlDeclaration(doc3.Version, doc3.Encoding, doc3.Standalone);
+					XmlDeclaration declaration = (XmlDeclaration)node;
+					return doc.CreateXmlDeclaration(declaration.Version, declaration.Encoding, declaration.Standalone);
 			}
 			throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Cannot import nodes of type '{0}'.", new object[] { node.NodeType.ToString() }));
 		}
