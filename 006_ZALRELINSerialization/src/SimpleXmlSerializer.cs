@@ -188,8 +188,7 @@ namespace ZALRELIN.Serialization
 			}
 			if (ele != null)
 			{
-				object childObj = null;
-				childObj = DeserializeArray(ele, memberInfo, childType, elementName);
+				object childObj = DeserializeArray(ele, memberInfo, childType, elementName);
 				SetMemberValue(memberInfo, obj, childObj);
 			}
 		}
@@ -414,22 +413,22 @@ namespace ZALRELIN.Serialization
 				elementName = xmlItem.ElementName;
 			foreach (object childObj in enumerable)
 			{
-				string enumEleName = string.Empty;
-				Type enumType = childObj.GetType();
+				string itemEleName = string.Empty;
+				Type itemType = childObj.GetType();
 				if (string.IsNullOrEmpty(elementName))
 				{
-					XmlRootAttribute xmlRoot = (XmlRootAttribute)Attribute.GetCustomAttribute(enumType, typeof(XmlRootAttribute), true);
+					XmlRootAttribute xmlRoot = (XmlRootAttribute)Attribute.GetCustomAttribute(itemType, typeof(XmlRootAttribute), true);
 					if (xmlRoot != null)
-						enumEleName = xmlRoot.ElementName;
+						itemEleName = xmlRoot.ElementName;
 				}
 				else
-					enumEleName = elementName;
-				if (string.IsNullOrEmpty(enumEleName))
-					enumEleName = enumType.Name;
+					itemEleName = elementName;
+				if (string.IsNullOrEmpty(itemEleName))
+					itemEleName = itemType.Name;
 
-				XmlElement childEle = Node.OwnerDocument.CreateElement(enumEleName);
+				XmlElement childEle = Node.OwnerDocument.CreateElement(itemEleName);
 				Node.AppendChild(childEle);
-				SerializeObject(childEle, memberInfo, enumType, childObj);
+				SerializeObject(childEle, memberInfo, itemType, childObj);
 			}
 		}
 		bool IsDefaultValue(MemberInfo memberInfo, Type childType, object childObj)
@@ -662,19 +661,19 @@ namespace ZALRELIN.Serialization
 				}
 			}
 		}
-		bool IsSameValue(MemberInfo memberInfo, object childObj, object newChildObj)
+		bool IsSameValue(MemberInfo memberInfo, object newChildObj, object oldChildObj)
 		{
 			XmlKeyAttribute xmlKey = (XmlKeyAttribute)Attribute.GetCustomAttribute(memberInfo, typeof(XmlKeyAttribute), true);
 			if (xmlKey != null && xmlKey.Key)
 			{
 				return false;
 			}
-			if (childObj == newChildObj)
+			if (newChildObj == oldChildObj)
 				return true;
-			else if (childObj != null)
-				return childObj.Equals(newChildObj);
 			else if (newChildObj != null)
-				return newChildObj.Equals(childObj);
+				return newChildObj.Equals(oldChildObj);
+			else if (oldChildObj != null)
+				return oldChildObj.Equals(newChildObj);
 			return false;
 		}
 		void SerializeChildNode(XmlElement Node, object obj, MemberInfo memberInfo, object newChildObj, object oldChildObj)
