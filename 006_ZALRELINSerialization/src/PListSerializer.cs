@@ -1256,18 +1256,18 @@ namespace ZALRELIN.Serialization
                 }
             }
         }
-        private bool IsSameValue(MemberInfo memberInfo, object childObj, object newChildObj)
+        private bool IsSameValue(MemberInfo memberInfo, object newChildObj, object oldChildObj)
         {
             XmlKeyAttribute keyAttr = (XmlKeyAttribute)Attribute.GetCustomAttribute(memberInfo, typeof(XmlKeyAttribute), true);
             bool isKey = keyAttr != null && keyAttr.Key;
             if (!isKey)
             {
-                if (childObj == newChildObj)
+                if (newChildObj == oldChildObj)
                     return true;
-                else if (childObj != null)
-                    return childObj.Equals(newChildObj);
                 else if (newChildObj != null)
-                    return newChildObj.Equals(childObj);
+                    return newChildObj.Equals(oldChildObj);
+                else if (oldChildObj != null)
+                    return oldChildObj.Equals(newChildObj);
             }
             return false;
         }
