@@ -173,7 +173,7 @@ namespace ZALRELIN.Serialization
                     }
                     else
                     {
-                        bool isAttrValue = true;
+                        bool isChildNode = true;
                         foreach (Attribute attr in attributes)
                         {
                             if (attr is XmlAttributeAttribute)
@@ -191,7 +191,7 @@ namespace ZALRELIN.Serialization
                                 {
                                     this.SetMemberValue(memberInfo, obj, node);
                                 }
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
 
                             }
@@ -210,7 +210,7 @@ namespace ZALRELIN.Serialization
                                         node = this.DeserializeChildObject(node, memberInfo, childType);
                                     this.SetMemberValue(memberInfo, obj, node);
                                 }
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                             else if (attr is XmlTextAttribute)
@@ -220,17 +220,17 @@ namespace ZALRELIN.Serialization
                                 {
                                     this.SetMemberValue(memberInfo, obj, node);
                                 }
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                             else if (attr is XmlIgnoreAttribute)
                             {
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                         }
 
-                        if (isAttrValue)
+                        if (isChildNode)
                         {
                             this.DeserializeChildNode(Node, obj, memberInfo, childType);
                         }
@@ -959,7 +959,7 @@ namespace ZALRELIN.Serialization
                     }
                     else
                     {
-                        bool isAttrValue = true;
+                        bool isChildNode = true;
                         foreach (Attribute attr in attributes)
                         {
                             if (attr is XmlAttributeAttribute)
@@ -976,7 +976,7 @@ namespace ZALRELIN.Serialization
                                     Node[attrName] = childObj;
                                 }
 
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                             else if (attr is XmlElementAttribute)
@@ -991,24 +991,24 @@ namespace ZALRELIN.Serialization
                                 {
                                     this.SerializeObject(Node, memberInfo, elementName, childType, childObj);
                                 }
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                             else if (attr is XmlTextAttribute)
                             {
                                 Node[memberInfo.Name] = childObj;
 
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                             else if (attr is XmlIgnoreAttribute)
                             {
-                                isAttrValue = false;
+                                isChildNode = false;
                                 break;
                             }
                         }
 
-                        if (isAttrValue)
+                        if (isChildNode)
                         {
                             SerializeChildNode(Node, obj, memberInfo, childObj);
                         }
@@ -1214,7 +1214,7 @@ namespace ZALRELIN.Serialization
                         }
                         else
                         {
-                            bool isAttrValue = true;
+                            bool isChildNode = true;
                             foreach (Attribute attr in attributes)
                             {
                                 if (attr is XmlAttributeAttribute)
@@ -1230,24 +1230,24 @@ namespace ZALRELIN.Serialization
                                         Node[attrName] = newChildObj;
                                     }
 
-                                    isAttrValue = false;
+                                    isChildNode = false;
                                     break;
                                 }
                                 else if (attr is XmlTextAttribute)
                                 {
                                     Node[memberInfo.Name] = newChildObj;
 
-                                    isAttrValue = false;
+                                    isChildNode = false;
                                     break;
                                 }
                                 else if (attr is XmlIgnoreAttribute)
                                 {
-                                    isAttrValue = false;
+                                    isChildNode = false;
                                     break;
                                 }
                             }
 
-                            if (isAttrValue && !IsSameValue(memberInfo,newChildObj, oldChildObj))
+                            if (isChildNode && !IsSameValue(memberInfo,newChildObj, oldChildObj))
                             {
                                 SerializeChildNode(Node, newObj, memberInfo, newChildObj, oldChildObj);
                             }
