@@ -40,8 +40,8 @@ namespace ZALRELIN.Serialization
 
             foreach (System.Reflection.FieldInfo fi in fis)
             {
-                object[] attributes1 = fi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
-                if (attributes1.Length == 0)
+                object[] ignoreAttributes = fi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
+                if (ignoreAttributes.Length == 0)
                 {
                     memInfo = fi;
                     break;
@@ -50,8 +50,8 @@ namespace ZALRELIN.Serialization
 
             foreach (System.Reflection.PropertyInfo pi in pis)
             {
-                object[] attributes1 = pi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
-                if (attributes1.Length == 0)
+                object[] ignoreAttributes = pi.GetCustomAttributes(typeof(System.Xml.Serialization.XmlIgnoreAttribute), true);
+                if (ignoreAttributes.Length == 0)
                 {
                     memInfo = pi;
                     break;
@@ -397,9 +397,7 @@ namespace ZALRELIN.Serialization
             {
                 NSArray childEle = oChild as NSArray;
                 elementName = string.Empty;
-                object value = null;
-
-                value = DeserializeArray(childEle,memberInfo, childType, elementName);
+                object value = DeserializeArray(childEle,memberInfo, childType, elementName);
 
                 this.SetMemberValue(memberInfo, obj, value);
             }
@@ -1035,10 +1033,10 @@ namespace ZALRELIN.Serialization
 
             }
 
-            NSDictionary child1 = new NSDictionary();
-            Node.Add(elementName, child1); //新建个child手点并父结点
-            this.Serialize(child1, obj);
-            return child1;
+            NSDictionary child = new NSDictionary();
+            Node.Add(elementName, child); //新建个child手点并父结点
+            this.Serialize(child, obj);
+            return child;
         }
 
         /// <summary>
@@ -1085,8 +1083,8 @@ namespace ZALRELIN.Serialization
             FieldInfo[] fieldInfos = enumType.GetFields(BindingFlags.GetField | BindingFlags.Public | BindingFlags.Static);
             foreach (var info in fieldInfos)
             {
-                object temObj = enumType.InvokeMember(info.Name, BindingFlags.GetField, null, value, null);
-                if (temObj.Equals(value))
+                object fieldValue = enumType.InvokeMember(info.Name, BindingFlags.GetField, null, value, null);
+                if (fieldValue.Equals(value))
                 {
                     XmlEnumAttribute att = (XmlEnumAttribute)Attribute.GetCustomAttribute(info, typeof(XmlEnumAttribute), true);
                     if (att != null)
@@ -1158,12 +1156,12 @@ namespace ZALRELIN.Serialization
             XmlRootAttribute rootAttr = (XmlRootAttribute)Attribute.GetCustomAttribute(
                 objType, typeof(XmlRootAttribute), true);
             if (rootAttr != null)            {                elementName = rootAttr.ElementName;            }            else            {                elementName = objType.Name;            }
-            object temp;
-            if (!Node.TryGetValue(elementName,out temp)){
-                temp = new NSDictionary();
-                Node.Add(elementName, temp as NSDictionary);
+            object child;
+            if (!Node.TryGetValue(elementName,out child)){
+                child = new NSDictionary();
+                Node.Add(elementName, child);
             }
-            this.Serialize((NSDictionary)temp, objType, newObj, oldObj);
+            this.Serialize((NSDictionary)child, objType, newObj, oldObj);
         }
 
         public void Serialize(
@@ -1382,8 +1380,7 @@ namespace ZALRELIN.Serialization
             this.Serialize(oldDict, oldObj);
             NSDictionary newDict = new NSDictionary();
             this.Serialize(newDict, newObj);
-            NSDictionary changes = this.CompareDict(oldDict, newDict);
-            return changes;
+            return this.CompareDict(oldDict, newDict);
         }
 
         private NSDictionary CompareDict(NSDictionary olddict, NSDictionary newDict)
