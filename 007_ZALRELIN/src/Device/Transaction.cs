@@ -424,12 +424,12 @@ namespace ZALRELIN.Device
         {
             lock (this.queue.SyncRoot)
             {
-                Array array = this.queue.ToArray();
+                Array nodes = this.queue.ToArray();
                 this.queue.Clear();
-                foreach (Task index in array)
+                foreach (Task node in nodes)
                 {
-                    if (index.level < level)
-                        this.queue.Enqueue(index);
+                    if (node.level < level)
+                        this.queue.Enqueue(node);
                     else
                         break;
                 }
@@ -482,10 +482,10 @@ namespace ZALRELIN.Device
             get
             {
                 List<AsyncTask> tasks = new List<AsyncTask>();
-                object[] tasks2 = this.commitingTasks;
-                if (tasks2 != null)
+                object[] commiting = this.commitingTasks;
+                if (commiting != null)
                 {
-                    foreach (Task task in tasks2)
+                    foreach (Task task in commiting)
                         tasks.Add(task.task);
                 }
                 return tasks.ToArray();
@@ -495,10 +495,10 @@ namespace ZALRELIN.Device
         public T[] GetCommitingTasks<T>() where T : class,IAsyncTask
         {
             List<T> tasks = new List<T>();
-            object[] tasks2 = this.commitingTasks;
-            if (tasks2 != null)
+            object[] commiting = this.commitingTasks;
+            if (commiting != null)
             {
-                foreach (Task task in tasks2)
+                foreach (Task task in commiting)
                 {
                     this.GetChildTasks(task.task, tasks);
                 }
