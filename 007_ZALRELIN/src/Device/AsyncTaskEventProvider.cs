@@ -13,8 +13,8 @@ namespace ZALRELIN.Device
 		public AsyncTaskEventProvider(IConnectionPointContainer container)
 		{
 			connectionPointContainer = container;
-			Guid clsid = typeof(IAsyncTaskHandlers).GUID;
-			connectionPointContainer.FindConnectionPoint(ref clsid, out connectionPoint);
+			Guid iid = typeof(IAsyncTaskHandlers).GUID;
+			connectionPointContainer.FindConnectionPoint(ref iid, out connectionPoint);
 			connectionPoint.Advise(this, out cookie);
 		}
 
