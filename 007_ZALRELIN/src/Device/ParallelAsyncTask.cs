@@ -85,9 +85,9 @@ namespace ZALRELIN.Device
 					{
 						if(parallelResult ==ParallelResult.OneSuccess)
 						{
-							success &= (object)relTask == (object)oneTask;
+							success &= relTask == oneTask;
 						}else{
-							success &= (object)relTask != (object)oneTask;
+							success &= relTask != oneTask;
 						}
 					}
 

@@ -94,7 +94,7 @@ namespace ZALRELIN.Device
 					taskQueue.Clear();
 					foreach (ISchedulableAsyncTask t in old)
 					{
-						if ((object)t != (object)task)
+						if (t != task)
 						{
 							taskQueue.Enqueue(t);
 						}
