@@ -333,8 +333,7 @@ namespace ZALRELIN.Tasks.Download
                             if (responseUri != null && !string.IsNullOrEmpty(responseUri.ToString())
                                 && string.Compare(responseUri.ToString(), sourceUrl, true) != 0)
                             {
-                                string actualfileName = inputFileName;
-                                actualfileName = InitDestFileName(responseUri, actualfileName);
+                                InitDestFileName(responseUri, inputFileName);
                                 GetDispostionAttachmentFileName(response);
                             }
 
@@ -432,9 +431,7 @@ namespace ZALRELIN.Tasks.Download
 
         protected HttpWebResponse SendRequest(string url)
         {
-            WebRequest request = WebRequest.Create(url);
-
-            return SendRequest((HttpWebRequest)request);
+            return SendRequest((HttpWebRequest)WebRequest.Create(url));
         }
 
         protected HttpWebResponse SendRequest(System.Net.HttpWebRequest request)
@@ -595,9 +592,7 @@ namespace ZALRELIN.Tasks.Download
 
         protected virtual WebResponse GetResponse(WebRequest request)
         {
-            WebResponse response = request.GetResponse();
-
-            return response;
+            return request.GetResponse();
         }
 
         private void Download(WebResponse response, Stream destStream, bool isResume)
@@ -708,7 +703,7 @@ namespace ZALRELIN.Tasks.Download
                 if (IsSuccess
                     && this.totalLength <= 0)
                 {
-                    TotalLength = (long)this.downloadedLength;
+                    TotalLength = this.downloadedLength;
                     OnProgress(new CancelableProgressChangedEventArgs(100, this));
                 }
             }
@@ -1029,9 +1024,8 @@ namespace ZALRELIN.Tasks.Download
         {
             get
             {
-                bool isNetwork = !(existBehavior == DownloadFileExistBehavior.SimpleSkip
+                return !(existBehavior == DownloadFileExistBehavior.SimpleSkip
                     || existBehavior == DownloadFileExistBehavior.TimeSizeMatchSkip);
-                return isNetwork;
             }
         }
     }
