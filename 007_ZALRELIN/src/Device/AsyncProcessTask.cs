@@ -272,8 +272,7 @@ namespace ZALRELIN.Device
 				this.outputBuffer = new System.Text.StringBuilder();
 				this.redirected = this.RedirectOutput();
 				this.processName = Path.GetFileName(startInfo.FileName);
-				Process process = this.Start(startInfo);
-				this.process = process;
+				this.process = this.Start(startInfo);
 				if (redirected)
 				{
 					BeginOutputReadLine();
