@@ -1115,7 +1115,7 @@ namespace ZALRELIN.Serialization
                     else if (value is byte[])
                         return value;
                     else
-                        return value;
+                        return fieldInfo.FieldType.IsInterface ? Convert.ChangeType(value, fieldInfo.FieldType) : value;
                 }
                 catch (Exception ex)
                 {
@@ -1138,7 +1138,7 @@ namespace ZALRELIN.Serialization
                         else if (value is byte[])
                             return value;
                         else
-                            return value;
+                            return propertyInfo.PropertyType.IsInterface ? Convert.ChangeType(value, propertyInfo.PropertyType) : value;
 
                     }catch(Exception ex)
                     {

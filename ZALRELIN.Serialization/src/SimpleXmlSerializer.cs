@@ -119,7 +119,14 @@ namespace ZALRELIN.Serialization
 					return enumType.InvokeMember(memberInfo.Name, BindingFlags.GetField, null, value, null);
 				}
 			}
-			return Enum.Parse(enumType, value.ToString(), true);
+			try
+			{
+				return Enum.Parse(enumType, value.ToString(), true);
+			}
+			catch (ArgumentException)
+			{
+				return value;
+			}
 		}
 		void SetMemberValue(MemberInfo memberInfo, object obj, object value)
 		{
@@ -428,7 +435,10 @@ namespace ZALRELIN.Serialization
 
 				XmlElement childEle = Node.OwnerDocument.CreateElement(itemEleName);
 				Node.AppendChild(childEle);
-				SerializeObject(childEle, memberInfo, itemType, childObj);
+				if (itemType.IsPrimitive || childObj is string)
+					SerializeObject(childEle, memberInfo, itemType, childObj);
+				else
+					Serialize(childEle, childObj);
 			}
 		}
 		bool IsDefaultValue(MemberInfo memberInfo, Type childType, object childObj)
@@ -555,7 +565,7 @@ namespace ZALRELIN.Serialization
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return value;
+					return fieldInfo.FieldType.IsInterface ? Convert.ChangeType(value, fieldInfo.FieldType) : value;
 				}
 				catch (Exception ex)
 				{
@@ -575,7 +585,7 @@ namespace ZALRELIN.Serialization
 						return value;
 					if (value is byte[])
 						return Convert.ToBase64String((byte[])value);
-					return value;
+					return propertyInfo.PropertyType.IsInterface ? Convert.ChangeType(value, propertyInfo.PropertyType) : value;
 				}
 				catch (Exception ex)
 				{

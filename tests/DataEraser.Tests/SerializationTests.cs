@@ -88,6 +88,30 @@ namespace DataEraser.Tests
 		public ArrayList Items;
 	}
 
+	public interface ISampleShape { }
+
+	public class SampleSquare : ISampleShape
+	{
+		public int Side;
+	}
+
+	public class SampleDrawing
+	{
+		public string Name;
+		public ISampleShape Shape;
+	}
+
+	public struct SamplePoint
+	{
+		public int A;
+	}
+
+	public class SamplePoints
+	{
+		[XmlArrayItem(Type = typeof(SamplePoint))]
+		public ArrayList Points;
+	}
+
 	// Part 006: job L5 (object <-> plist tree, object <-> simple XML).
 	public class SerializationTests
 	{
@@ -146,6 +170,23 @@ namespace DataEraser.Tests
 			dict = new NSDictionary();
 			serializer.Serialize(dict, new SampleNote { Text = "hello" });
 			Assert.Equal("hello", ((SampleNote)serializer.Deserialize(dict, typeof(SampleNote))).Text);
+		}
+
+		[Fact]
+		public void AMemberDeclaredAsAnInterfaceIsLeftOutAndTheRestReadsBack()
+		{
+			var drawing = new SampleDrawing { Name = "d", Shape = new SampleSquare { Side = 3 } };
+			var plistSerializer = new PListSerializer();
+			var dict = new NSDictionary();
+			plistSerializer.Serialize(dict, drawing);
+			Assert.Equal("d", ((SampleDrawing)plistSerializer.Deserialize(PListHelper.PropFromPlist(PListHelper.ToPlist(dict)).ContentDict, typeof(SampleDrawing))).Name);
+
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var xmlSerializer = new SimpleXmlSerializer();
+			XmlElement element = xmlSerializer.SerializeToNewChild(root, drawing);
+			Assert.Equal("d", ((SampleDrawing)xmlSerializer.Deserialize(element, typeof(SampleDrawing))).Name);
 		}
 
 		[Fact]
@@ -241,6 +282,16 @@ namespace DataEraser.Tests
 		}
 
 		[Fact]
+		public void SimpleXmlSerializerSkipsAnEnumNameTheEnumDoesNotHold()
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml("<SampleRecord><Mode>Grumpy</Mode><Name>Q</Name></SampleRecord>");
+			var back = (SampleRecord)new SimpleXmlSerializer().Deserialize(doc.DocumentElement, typeof(SampleRecord));
+			Assert.Equal("Q", back.Name);
+			Assert.Equal(SampleMode.None, back.Mode);
+		}
+
+		[Fact]
 		public void SimpleXmlSerializerRoundTripsArraysAndLists()
 		{
 			var lists = new SampleLists
@@ -260,6 +311,18 @@ namespace DataEraser.Tests
 			Assert.Equal(new[] { 1, 2 }, back.Counts);
 			Assert.Equal(new[] { SampleMode.Fill }, back.Modes);
 			Assert.Equal("a", back.Inners[0].Path);
+		}
+
+		[Fact]
+		public void SimpleXmlSerializerWritesStructItemsOfAListByTheirFields()
+		{
+			var doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			doc.AppendChild(root);
+			var serializer = new SimpleXmlSerializer();
+			XmlElement element = serializer.SerializeToNewChild(root, new SamplePoints { Points = new ArrayList { new SamplePoint { A = 1 }, new SamplePoint { A = 2 } } });
+			var back = (SamplePoints)serializer.Deserialize(element, typeof(SamplePoints));
+			Assert.Equal(new object[] { new SamplePoint { A = 1 }, new SamplePoint { A = 2 } }, back.Points.ToArray());
 		}
 
 		[Fact]
